@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace CALVETIA.Extensions.FeatureEdit
+{
+    public class viewPropertyFieldTemplate : ITemplate
+    {
+        private List<Control> c;
+        public viewPropertyFieldTemplate(FeatProperty p)
+        {
+            c = new List<Control>();
+
+            // bool.Parse throws on values other than "True" or "False". The disabled box comes
+            // with a text label for its state.
+            if (p.PropertyType == 1)
+            {
+                CheckBox chk = new CheckBox();
+                chk.ID = p.Name;
+                chk.Checked = bool.Parse(p.Value.ToString());
+                chk.Enabled = false;
+                c.Add(chk);
+
+                var lbl = new Label();
+                lbl.Text = chk.Checked ? "(כן)" : "(לא)";
+                lbl.ID = "lbl_" + p.Name;
+                c.Add(lbl);
+            }
+            else
+            {
+                var lbl = new Label();
+                if (p.Value != null)
+                {
+                    if (p.LookUpValues != null && p.LookUpValues.Count > 0)
+                    {
+                        // The cast needs p.Value to be a boxed int, or it throws
+                        // InvalidCastException. Only the first matching key is shown, and the raw
+                        // label is then hidden.
+                        var lup = p.LookUpValues.Where(x => x.Key == (int)(p.Value));
+                        foreach (var item in lup)
+                        {
+                            var lblTxt = new Label();
+                            lblTxt.Text = HttpUtility.HtmlEncode(item.Value);
+                            lblTxt.ID = p.Name + "_txt";
+                            lbl.Visible = false;
+                            c.Add(lblTxt);
+                            break;
+                        }
+                            
+                    }
+                    lbl.Text = HttpUtility.HtmlEncode(p.Value.ToString());
+                }
+                // The raw label is always added under p.Name, even when it is hidden or empty.
+                lbl.ID = p.Name;
+                c.Add(lbl);
+            }
+            
+        }
+
+        public void InstantiateIn(System.Web.UI.Control container)
+        {
+            foreach (Control control in c)
+            {
+                container.Controls.Add(control);
+            }
+        }
+    }
+}

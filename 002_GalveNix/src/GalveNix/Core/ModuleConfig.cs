@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace GalveNix.Core
+{
+    public class ModuleConfig : Dictionary<string, ConfigProperty>
+    {
+    }
+}

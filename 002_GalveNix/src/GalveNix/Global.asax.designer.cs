@@ -1,0 +1,8 @@
+#pragma warning disable 1591
+
+namespace GalveNix {
+    
+    
+    public partial class Global {
+    }
+}
