@@ -1,0 +1,1 @@
+<%@ Application Inherits="CALVETIA.Global" Language="C#" %>

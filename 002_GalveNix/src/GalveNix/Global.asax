@@ -1,0 +1,1 @@
+<%@ Application Inherits="GalveNix.Global" Language="C#" %>

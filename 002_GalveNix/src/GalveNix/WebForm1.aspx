@@ -1,0 +1,8 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="GalveNix.WebForm1" %>
+<!DOCTYPE html>
+<html>
+<head><title>WebForm1</title></head>
+<body>
+    <form id="form1" runat="server"></form>
+</body>
+</html>

@@ -1,0 +1,62 @@
+#!/usr/bin/env bash
+# Builds if needed, prepares what the first run needs under data/, then serves the three web
+# application roots through fastcgi-mono-server4 behind nginx, on 127.0.0.1 only, in the foreground.
+# PORT (default 8080) is the HTTP port; the FastCGI server takes PORT+1.
+set -euo pipefail
+cd "$(dirname "$0")"
+top=$(pwd)
+port=${PORT:-8080}
+fcgi=$((port + 1))
+export MONO_IOMAP=all
+cal=$top/001_CALVETIA/src/CALVETIA
+gal=$top/002_GalveNix/src/GalveNix
+survey=$top/001_CALVETIA/src/WebSurvey
+
+if [ ! -f "$cal/bin/MapSite.dll" ] || [ "${BUILD:-}" = 1 ]; then
+  dotnet build MapSite.csproj -nologo -v q
+fi
+
+data=$top/data
+run=$data/run-$port
+mkdir -p "$data" "$run/tmp"
+
+cat > "$run/nginx.conf" <<CONF
+worker_processes 1;
+daemon off;
+pid $run/nginx.pid;
+error_log $run/error.log;
+events { worker_connections 64; }
+http {
+  access_log off;
+  client_body_temp_path $run/tmp/body;
+  fastcgi_temp_path $run/tmp/fastcgi;
+  proxy_temp_path $run/tmp/proxy;
+  uwsgi_temp_path $run/tmp/uwsgi;
+  scgi_temp_path $run/tmp/scgi;
+  client_max_body_size 50m;
+  server {
+    listen 127.0.0.1:$port;
+    root $top;
+    location / {
+      fastcgi_pass 127.0.0.1:$fcgi;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+    }
+  }
+}
+CONF
+
+pids=()
+stop() { kill "${pids[@]}" 2>/dev/null || true; wait 2>/dev/null || true; }
+trap stop EXIT INT TERM
+fastcgi-mono-server4 /applications=/CALVETIA:$cal/,/GalveNix:$gal/,/WebSurvey:$survey/ \
+  /socket=tcp:127.0.0.1:$fcgi /printlog=false > "$run/fastcgi.log" 2>&1 &
+pids+=($!)
+nginx -c "$run/nginx.conf" -p "$run" &
+pids+=($!)
+echo "Serving on:"
+echo "  http://127.0.0.1:$port/CALVETIA/Default.aspx"
+echo "  http://127.0.0.1:$port/GalveNix/around.aspx"
+echo "  http://127.0.0.1:$port/WebSurvey/Default.aspx"
+wait -n "${pids[@]}"

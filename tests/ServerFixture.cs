@@ -1,0 +1,110 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Starts the program with the README's start command on a free loopback port.</summary>
+    public class ServerFixture : IDisposable
+    {
+        public static readonly string Top = FindTop();
+        public readonly int Port;
+        public readonly HttpClient Client;
+        private readonly Process _process;
+
+        public ServerFixture()
+        {
+            Port = FreePort();
+            var info = new ProcessStartInfo("bash", Path.Combine(Top, "start.sh"))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            info.EnvironmentVariables["PORT"] = Port.ToString();
+            _process = Process.Start(info);
+            _process.OutputDataReceived += (s, e) => { };
+            _process.ErrorDataReceived += (s, e) => { };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            Client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false })
+            {
+                BaseAddress = new Uri("http://127.0.0.1:" + Port + "/"),
+                Timeout = TimeSpan.FromSeconds(120)
+            };
+            var deadline = DateTime.Now.AddSeconds(120);
+            while (true)
+            {
+                try
+                {
+                    if (Client.GetAsync("WebSurvey/Default.aspx").Result.StatusCode == HttpStatusCode.OK) break;
+                }
+                catch (Exception) { }
+                if (DateTime.Now > deadline || _process.HasExited) throw new InvalidOperationException("the server did not start");
+                Thread.Sleep(500);
+            }
+        }
+
+        public string Get(string path, out HttpStatusCode status)
+        {
+            var response = Client.GetAsync(path).Result;
+            status = response.StatusCode;
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        public string Get(string path)
+        {
+            HttpStatusCode status;
+            var body = Get(path, out status);
+            Assert.True(status == HttpStatusCode.OK, path + " answered " + status + ": " + body);
+            return body;
+        }
+
+        private static int FreePort()
+        {
+            var random = new Random();
+            while (true)
+            {
+                int port = random.Next(20000, 40000);
+                if (IsFree(port) && IsFree(port + 1)) return port;
+            }
+        }
+
+        private static bool IsFree(int port)
+        {
+            try
+            {
+                var listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (SocketException) { return false; }
+        }
+
+        private static string FindTop()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "start.sh"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public void Dispose()
+        {
+            Client.Dispose();
+            if (!_process.HasExited)
+            {
+                Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
+                _process.WaitForExit(10000);
+            }
+        }
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture> { }
+}
