@@ -18,7 +18,13 @@ fi
 
 data=$top/data
 run=$data/run-$port
-mkdir -p "$data" "$run/tmp"
+mkdir -p "$data/repository" "$run/tmp"
+# The databases, from the schema files shipped beside them, the first time.
+for sql in "$cal"/App_Data/*.sql "$gal"/App_Data/*.sql; do
+  [ -e "$sql" ] || continue
+  db=${sql%.sql}.db3
+  [ -f "$db" ] || sqlite3 "$db" < "$sql"
+done
 
 cat > "$run/nginx.conf" <<CONF
 worker_processes 1;
@@ -47,6 +53,8 @@ http {
 }
 CONF
 
+# The native SQLite file sits in bin/; ASP.NET loads the assemblies from a copy elsewhere.
+export LD_LIBRARY_PATH=$cal/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
 pids=()
 stop() { kill "${pids[@]}" 2>/dev/null || true; wait 2>/dev/null || true; }
 trap stop EXIT INT TERM

@@ -32,7 +32,7 @@ namespace Tests
             _process.ErrorDataReceived += (s, e) => { };
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
-            Client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false })
+            Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false })
             {
                 BaseAddress = new Uri("http://127.0.0.1:" + Port + "/"),
                 Timeout = TimeSpan.FromSeconds(120)
@@ -62,6 +62,25 @@ namespace Tests
             HttpStatusCode status;
             var body = Get(path, out status);
             Assert.True(status == HttpStatusCode.OK, path + " answered " + status + ": " + body);
+            return body;
+        }
+
+        /// <summary>Requests a page, then posts its form back with its hidden fields and the given ones.</summary>
+        public string PostBack(string path, params string[] fields)
+        {
+            var page = Get(path);
+            var form = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(page,
+                "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            foreach (var f in fields)
+            {
+                var pair = f.Split(new[] { '=' }, 2);
+                form[pair[0]] = pair[1];
+            }
+            var response = Client.PostAsync(path, new FormUrlEncodedContent(form)).Result;
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.StatusCode == HttpStatusCode.OK, path + " answered " + response.StatusCode + ": " + body);
             return body;
         }
 

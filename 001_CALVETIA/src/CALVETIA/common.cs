@@ -6,8 +6,6 @@ using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using OSGeo.MapGuide;
-using OSGeo.MapGuide.Geometry;
-using OSGeo.MapGuide.RxTypes;
 namespace CALVETIA
 {
     public class common
