@@ -54,7 +54,15 @@ namespace CALVETIA
                 var results = from p in entities.TBL_Project
                               select p;
 
-                return results.ToList();
+                // Each filter names a column and the value it must hold; one left empty selects all.
+                IEnumerable<TBL_Project> rows = results.ToList();
+                foreach (var filter in new[] { new[] { SelectedFilter1, SelectedFilter1val }, new[] { SelectedFilter2, SelectedFilter2val }, new[] { SelectedFilter3, SelectedFilter3val } })
+                    if (!string.IsNullOrEmpty(filter[0]) && !string.IsNullOrEmpty(filter[1]))
+                    {
+                        var column = typeof(TBL_Project).GetProperty(filter[0]);
+                        rows = rows.Where(p => System.Convert.ToString(column.GetValue(p, null)) == filter[1]).ToList();
+                    }
+                return rows.ToList();
             }
 
 

@@ -1,7 +1,8 @@
 using System;
 using System.Data;
 using System.Data.Entity.Infrastructure;
-using System.Data.Objects;
+using System.Data.Entity;
+using System.Data.Entity.Core.Objects;
 using System.Linq;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -46,11 +47,11 @@ namespace CALVETIA.Extensions
             {
 
                 GetPolygonDetails(Convert.ToDecimal(mgPolygonID));
-                FillProjectDetailsUI();
                 if (!this.Page.IsPostBack)
                 {
                     ClearSessions();
                     FillDropDowns();
+                    FillProjectDetailsUI();
                 }
             }
             catch (OSGeo.MapGuide.MgException)
@@ -157,8 +158,16 @@ namespace CALVETIA.Extensions
         {
             if (_currentPolygon != null)
             {
+                Func<DropDownList, int?> chosen = d => d.SelectedValue == "" ? (int?)null : int.Parse(d.SelectedValue);
+                _currentPolygon.SiteTypeID = chosen(drpSiteTypes);
+                _currentPolygon.SponsorID = chosen(DrpSponsor);
+                _currentPolygon.OrdererID = chosen(DrpOrderer);
+                _currentPolygon.PriorityID = chosen(DrpPriority);
+                _currentPolygon.PerfStatusID = chosen(DrpPrefStatus);
+                _currentPolygon.CoordinatorID = chosen(DrpCoordinator);
                 using (ZallavexEntities db = new ZallavexEntities())
                 {
+                    db.TBL_Project.Attach(_currentPolygon);
                     ObjectStateManager stateManager = ((IObjectContextAdapter)db).ObjectContext.ObjectStateManager;
                     stateManager.ChangeObjectState(_currentPolygon, EntityState.Modified);
                     db.SaveChanges();
