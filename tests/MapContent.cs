@@ -14,6 +14,7 @@ namespace Tests
         public readonly string SessionId;
         public readonly MgResourceService Resources;
         public readonly MgFeatureService Features;
+        public string IdentityName = "ID";
 
         public MapContent()
         {
@@ -32,7 +33,7 @@ namespace Tests
         {
             var cls = new MgClassDefinition();
             cls.SetName(name);
-            var id = new MgDataPropertyDefinition("ID");
+            var id = new MgDataPropertyDefinition(IdentityName);
             id.SetDataType(MgPropertyType.Int32);
             id.SetAutoGeneration(true);
             id.SetReadOnly(true);
@@ -72,7 +73,7 @@ namespace Tests
             commands.Add(new MgInsertFeatures("Schema:" + className, props));
             var reader = ((MgFeatureProperty)Features.UpdateFeatures(new MgResourceIdentifier(featureSource), commands, false).GetItem(0)).GetValue();
             reader.ReadNext();
-            return reader.GetInt32("ID");
+            return reader.GetInt32(IdentityName);
         }
 
         public string Layer(string name, string featureSource, string className, string legendLabel = "")

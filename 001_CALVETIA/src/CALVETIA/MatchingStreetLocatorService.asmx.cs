@@ -124,6 +124,7 @@ namespace CALVETIA
 
             string errMsg = string.Empty;
 
+            InitializeWebTier();
             /*Get the AC list*/
             foreach (var obj in GetAllCompletionList(" NOT STREET NULL  AND CITYNAME LIKE '" + EscapeFilterValue(City) + "'  ", KeyLayer1, SearchFld1, KeySession, KeyMapName).ToList()
                 )

@@ -10,8 +10,6 @@ using System.Xml;
 using System.Configuration;
 using System.Text;
 using System.Linq;
-using CALVETIA.NameValidations;
-using CALVETIA.Miscellaneous;
 using System.Web.Security;
 using System.Web.Services;
 
@@ -103,6 +101,7 @@ namespace CALVETIA.Extensions.SearchInBlock
 			AppName = ConfigurationManager.AppSettings["appname"];           
 			if (!IsPostBack)
 			{               
+				InitializeWebTier();
                 #region load values
 
 				sessionId = Request[KeySession];
@@ -122,6 +121,7 @@ namespace CALVETIA.Extensions.SearchInBlock
 				setfieldSession_viewState(KeyLayer1);
 				setfieldSession_viewState(KeyLayer2);
 
+				acLayer = Request[KeyACLayer];
 				Session[KeyACLayer] = acLayer;
 				NullFiledVal = Request[IdField1];
 				ViewState.Add(IdField1, NullFiledVal);
@@ -420,7 +420,7 @@ namespace CALVETIA.Extensions.SearchInBlock
 		    layer = GetLayerToSearch(GetfieldSession_viewState(KeySession), GetfieldSession_viewState(KeyMapName), GetfieldSession_viewState(KeyLayer1));
 		    string F_myvalues = SearchFilterBuilder(GetSelectedValuesOfSelect(controlToSearch), "OR");
 		    string xml = GetMainFeatureSelection(GetfieldSession_viewState(KeyLayer1), F_myvalues, featureService);
-		    SetSelectedMultiValuesOnMap(GetXmlMultiselectFromFeature(F_myvalues, map, layer, ref featureService), filter, layer, ref featureService);
+		    SetSelectedMultiValuesOnMap(GetXmlMultiselectFromFeature(F_myvalues, map, layer, ref featureService), F_myvalues, layer, ref featureService);
         }
 
 		string GetXmlMultiselectFromFeature(string Filter, MgMap _map, MgLayer _layer, ref MgFeatureService _featureServ)
@@ -606,7 +606,7 @@ namespace CALVETIA.Extensions.SearchInBlock
 				MgLayer layer = (MgLayer)map.GetLayers().GetItem(layerName);
 
 				MgFeatureQueryOptions options = new MgFeatureQueryOptions();
-				options.AddFeatureProperty("NAME");
+				options.AddFeatureProperty(property);
 				options.SetFilter(string.Format("FeatId=1", property, "NAME"));
 				MgFeatureReader read = featureService.SelectFeatures(new MgResourceIdentifier(layer.GetFeatureSourceId()), layer.GetFeatureClassName(), options);
 

@@ -111,6 +111,7 @@ namespace CALVETIA.Extensions.SearchInBlock
 
             if (!IsPostBack)
             {
+                InitializeWebTier();
                 #region Session ID
                 sessionId = Request[KeySession];
                 Session[KeySession] = sessionId;
@@ -134,6 +135,7 @@ namespace CALVETIA.Extensions.SearchInBlock
                 setfieldSession_viewState(IdField2);
                 setfieldSession_viewState(KeyLayer1);
                 setfieldSession_viewState(KeyLayer2);
+                acLayer = Request[KeyACLayer];
                 Session[KeyACLayer] = acLayer;
                 NullFiledVal = Request[IdField1];
                 ViewState.Add(IdField1, NullFiledVal);
@@ -472,7 +474,7 @@ namespace CALVETIA.Extensions.SearchInBlock
             string multiFilter = SearchFilterBuilder(GetSelectedValuesOfSelect(controlToSearch), "OR");
 
             string filterSelection = GetMainFeatureSelection(GetfieldSession_viewState(KeyLayer1), multiFilter, featureService);
-            SetSelectedMultiValuesOnMap(GetXmlMultiselectFromFeature(multiFilter, map, layer, ref featureService), filter, layer, ref featureService);
+            SetSelectedMultiValuesOnMap(GetXmlMultiselectFromFeature(multiFilter, map, layer, ref featureService), multiFilter, layer, ref featureService);
         }
         /// <summary>
         /// Ruun Query to get features to select  
@@ -833,7 +835,7 @@ namespace CALVETIA.Extensions.SearchInBlock
 
                 // Creates a feature query options to define what features should be returned by a query...
                 MgFeatureQueryOptions _query = new MgFeatureQueryOptions();
-                _query.AddFeatureProperty("NAME");
+                _query.AddFeatureProperty(property);
                 _query.SetFilter(string.Format("FeatId=1", property, "NAME"));
 
 
