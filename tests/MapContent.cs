@@ -41,8 +41,9 @@ namespace Tests
             cls.GetIdentityProperties().Add(id);
             foreach (var p in stringProperties)
             {
-                var s = new MgDataPropertyDefinition(p);
-                s.SetDataType(MgPropertyType.String);
+                // "NAME" is a string property, "NAME:int" an Int32 one
+                var s = new MgDataPropertyDefinition(p.Split(':')[0]);
+                s.SetDataType(p.EndsWith(":int") ? MgPropertyType.Int32 : MgPropertyType.String);
                 s.SetLength(255);
                 cls.GetProperties().Add(s);
             }
@@ -65,7 +66,8 @@ namespace Tests
             foreach (var v in values)
             {
                 var pair = v.Split(new[] { '=' }, 2);
-                props.Add(new MgStringProperty(pair[0], pair[1]));
+                int number;
+                props.Add(int.TryParse(pair[1], out number) ? (MgProperty)new MgInt32Property(pair[0], number) : new MgStringProperty(pair[0], pair[1]));
             }
             var factory = new MgGeometryFactory();
             props.Add(new MgGeometryProperty("Geometry", new MgAgfReaderWriter().Write(factory.CreatePoint(factory.CreateCoordinateXY(x, y)))));
@@ -76,11 +78,14 @@ namespace Tests
             return reader.GetInt32(IdentityName);
         }
 
-        public string Layer(string name, string featureSource, string className, string legendLabel = "")
+        /// <summary>A layer definition of the class; mappings "property=alias" name the properties it shows.</summary>
+        public string Layer(string name, string featureSource, string className, string legendLabel = "", params string[] mappings)
         {
             string id = Folder + "Layers/" + name + ".LayerDefinition";
             Set(id, "<LayerDefinition version=\"1.0.0\"><VectorLayerDefinition><ResourceId>" + featureSource + "</ResourceId><FeatureName>Schema:"
-                + className + "</FeatureName><FeatureNameType>FeatureClass</FeatureNameType><Geometry>Geometry</Geometry>"
+                + className + "</FeatureName><FeatureNameType>FeatureClass</FeatureNameType>"
+                + string.Concat(mappings.Select(m => "<PropertyMapping><Name>" + m.Split('=')[0] + "</Name><Value>" + m.Split('=')[1] + "</Value></PropertyMapping>"))
+                + "<Geometry>Geometry</Geometry>"
                 + "<VectorScaleRange><MaxScale>1000000</MaxScale><AreaTypeStyle><AreaRule><LegendLabel>" + legendLabel
                 + "</LegendLabel><AreaSymbolization2D /></AreaRule></AreaTypeStyle></VectorScaleRange></VectorLayerDefinition></LayerDefinition>");
             return id;
@@ -105,6 +110,29 @@ namespace Tests
             }
             Set(id, xml + "</MapDefinition>");
             return id;
+        }
+
+        /// <summary>The session's runtime map of a map definition, with the given features of a layer selected.</summary>
+        public MgMap OpenMap(string mapDefinition, string mapName, string layerName = null, params int[] selected)
+        {
+            var map = new MgMap();
+            map.Create(Resources, new MgResourceIdentifier(mapDefinition), mapName);
+            map.Save(Resources);
+            if (layerName != null)
+            {
+                var layer = map.GetLayers().GetItem(layerName);
+                var selection = new MgSelection(map);
+                foreach (int id in selected) selection.AddFeatureIdInt32(layer, layer.GetFeatureClassName(), id);
+                selection.Save(Resources, mapName);
+            }
+            return map;
+        }
+
+        /// <summary>The physical data file of a feature source made by FeatureSource.</summary>
+        public static string DataFile(string featureSource)
+        {
+            var id = new MgResourceIdentifier(featureSource);
+            return Path.Combine(ServerFixture.Top, "data/repository/Library", id.Path, id.Name + ".FeatureSource_DATA", id.Name + ".sdf");
         }
 
         public void Set(string resourceId, string xml)

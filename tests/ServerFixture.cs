@@ -68,7 +68,12 @@ namespace Tests
         /// <summary>Requests a page, then posts its form back with its hidden fields and the given ones.</summary>
         public string PostBack(string path, params string[] fields)
         {
-            var page = Get(path);
+            return PostBackFrom(path, Get(path), fields);
+        }
+
+        /// <summary>Posts a page's form back with its hidden fields and the given ones.</summary>
+        public string PostBackFrom(string path, string page, params string[] fields)
+        {
             var form = new System.Collections.Generic.Dictionary<string, string>();
             foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(page,
                 "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))

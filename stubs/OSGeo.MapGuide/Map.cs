@@ -322,7 +322,26 @@ namespace OSGeo.MapGuide
     }
 
     /// <summary>Selected features by layer and class, saved with the session as the selection XML (FeatureSet).</summary>
-    public class MgSelection
+    public class MgSelection : MgSelectionBase
+    {
+        public MgSelection() { }
+        public MgSelection(MgMap map) : base(map) { }
+        public MgSelection(MgMap map, string xmlSelectionString) : base(map) { FromXml(xmlSelectionString); }
+
+        public void Open(MgResourceService resourceService, string mapName)
+        {
+            Clear();
+            var id = MgMap.RuntimeId(resourceService.SessionId, mapName, "Selection");
+            if (resourceService.ResourceExists(id)) FromXml(resourceService.GetResourceContent(id).ToString());
+        }
+
+        public void Save(MgResourceService resourceService, string mapName)
+        {
+            resourceService.SetResource(MgMap.RuntimeId(resourceService.SessionId, mapName, "Selection"), new MgByteReader(ToXml(), MgMimeType.Xml), null);
+        }
+    }
+
+    public class MgSelectionBase
     {
         private readonly MgMapBase _map;
         private readonly List<Entry> _entries = new List<Entry>();
@@ -334,21 +353,8 @@ namespace OSGeo.MapGuide
             public readonly List<object> Ids = new List<object>();
         }
 
-        public MgSelection() { }
-        public MgSelection(MgMap map) { _map = map; }
-        public MgSelection(MgMap map, string xmlSelectionString) { _map = map; FromXml(xmlSelectionString); }
-
-        public void Open(MgResourceService resourceService, string mapName)
-        {
-            _entries.Clear();
-            var id = MgMap.RuntimeId(resourceService.SessionId, mapName, "Selection");
-            if (resourceService.ResourceExists(id)) FromXml(resourceService.GetResourceContent(id).ToString());
-        }
-
-        public void Save(MgResourceService resourceService, string mapName)
-        {
-            resourceService.SetResource(MgMap.RuntimeId(resourceService.SessionId, mapName, "Selection"), new MgByteReader(ToXml(), MgMimeType.Xml), null);
-        }
+        public MgSelectionBase() { }
+        public MgSelectionBase(MgMapBase map) { _map = map; }
 
         private Entry For(MgLayerBase layer, string className)
         {

@@ -1,5 +1,5 @@
 using System;
-using System.Data.SqlClient;
+using System.Data.SQLite;
 
 namespace CALVETIA
 {
@@ -23,7 +23,15 @@ namespace CALVETIA
         /// <param name="e">Exception e is of type System.Exception. and will be added to the error log</param>
         public int AddError(Exception e)
         {
-            return 1; 
+            using (var connection = new SQLiteConnection(mConnectionString))
+            using (var command = new SQLiteCommand(commandText, connection))
+            {
+                command.Parameters.AddWithValue("@ErrorType", e.GetType().FullName);
+                command.Parameters.AddWithValue("@ErrorMessage", e.Message);
+                command.Parameters.AddWithValue("@ErrorStack", e.StackTrace ?? string.Empty);
+                connection.Open();
+                return command.ExecuteNonQuery();
+            }
         }
 
         private string commandText =

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Globalization;
 using OSGeo.MapGuide;
 using System.Xml;
+using SdfEditor = GalveNix.SdfEditor;
 
 
 namespace CALVETIA

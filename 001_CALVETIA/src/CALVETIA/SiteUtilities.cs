@@ -1,5 +1,6 @@
 using System.Web;
 using OSGeo.MapGuide;
+using GalveNix;
 
 namespace CALVETIA
 {

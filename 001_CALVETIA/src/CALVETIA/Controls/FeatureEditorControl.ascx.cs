@@ -7,6 +7,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using CALVETIA.Core;
+using GalveNix.Core;
 using OSGeo.MapGuide;
 using WebUI.Controls;
 
@@ -122,7 +123,7 @@ namespace CALVETIA.Controls
                             {
                                 var dropDown = (DropDownList)control;
                                 _feature.Properties[dropDown.ID].Value = dropDown.SelectedValue;
-                                row[dropDown.ID] = dropDown.SelectedItem;
+                                row[dropDown.ID] = dropDown.SelectedValue;
                             }
                             else if (control.GetType() == typeof(CheckBox))
                             {

@@ -3,6 +3,7 @@ using System.Configuration;
 using System.IO;
 using System.Web.Script.Serialization;
 using OSGeo.MapGuide;
+using GalveNix.Core;
 
 namespace CALVETIA.Core {
   public static class ZenvivelFileManager {

@@ -4,13 +4,8 @@ using System.Web.UI.WebControls;
 namespace WebUI.Controls
 {
 
-    public class ViewFooterTemplate : ITemplate
+    public partial class ViewFooterTemplate : ITemplate
     {
-
-        public void InstantiateIn(System.Web.UI.Control container)
-        {
-            Button b = new Button() { Text = "עדכון", CausesValidation = false, CommandName = "Edit" };
-            container.Controls.Add(b);
-        }
+        // Members: 002_GalveNix/src/WebUI/Controls/ViewFooterTemplate.cs
     }
 }

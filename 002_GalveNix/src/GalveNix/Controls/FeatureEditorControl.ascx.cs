@@ -164,9 +164,7 @@ namespace GalveNix.Controls
                             {
                                 var dropDownList = (DropDownList) control;
                                 this._feature.Properties[dropDownList.ID].Value = dropDownList.SelectedValue;
-                                // The row receives the ListItem itself while the feature receives
-                                // its value string.
-                                row[dropDownList.ID] = dropDownList.SelectedItem;
+                                row[dropDownList.ID] = dropDownList.SelectedValue;
                             }
                             else if(control.GetType() == typeof(CheckBox))
                             {

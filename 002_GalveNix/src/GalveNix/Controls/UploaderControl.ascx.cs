@@ -41,7 +41,7 @@ namespace GalveNix.Controls
 
         private void BindFileList()
         {
-            FileList.DataSource = ZenvivelFile.GetFiles(ViewState["ProjectName"].ToString(), _featureSource, _featureId);
+            FileList.DataSource = CALVETIA.Core.ZenvivelFile.GetFiles(ViewState["ProjectName"].ToString(), _featureSource, _featureId);
             FileList.DataBind();
         }
 

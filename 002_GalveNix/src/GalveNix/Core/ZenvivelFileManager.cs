@@ -7,7 +7,7 @@ namespace GalveNix.Core {
     public static class ZenvivelFileManager {
 
         public static void AddFile(Stream input, string projectName, string mapName, string featureSource, long uid, string fileName, string description) {
-            ZenvivelFile file = ZenvivelFile.AddFile(projectName, mapName, featureSource, uid, fileName, description);
+            CALVETIA.Core.ZenvivelFile file = CALVETIA.Core.ZenvivelFile.AddFile(projectName, mapName, featureSource, uid, fileName, description);
             if (file != null) {
                 // file written on the next to the spatial storage
                 string folderName = Path.GetDirectoryName(file.PathToFile);
@@ -37,7 +37,7 @@ namespace GalveNix.Core {
 
             string fileRepository = ConfigurationManager.AppSettings["FilesRepositoryupload"];
 
-            string fileToDelete = ZenvivelFile.DeleteFile(projectName, fileId);
+            string fileToDelete = CALVETIA.Core.ZenvivelFile.DeleteFile(projectName, fileId);
             if (!String.IsNullOrEmpty(fileToDelete)) {
                 DBUploadFiles dbUpload = new DBUploadFiles(projectName);
                 string fullPath = fileRepository +
@@ -94,7 +94,7 @@ namespace GalveNix.Core {
         #region Beware! in conjunction with register.aspx.cs
 
         public static void UpdateFile(string projectName, long id, string description) {
-            ZenvivelFile.UpdateFile(projectName, id, description);
+            CALVETIA.Core.ZenvivelFile.UpdateFile(projectName, id, description);
         }
 
         static readonly string SpatialDataFolder = ConfigurationManager.AppSettings["SpatialDataFolder"];

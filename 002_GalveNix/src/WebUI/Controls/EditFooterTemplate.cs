@@ -6,7 +6,7 @@ using GalveNix.Core;
 
 namespace WebUI.Controls
 {
-    public class EditFooterTemplate : ITemplate
+    public partial class EditFooterTemplate : ITemplate
     {
         #region ITemplate Members
 

@@ -11,7 +11,7 @@ namespace WebUI.Controls
     /// Builds its controls once, in the constructor. InstantiateIn hands out those same instances,
     /// so each template fills one container; adding them elsewhere moves them there.
     /// </summary>
-    public class EditPropertyFieldTemplate : ITemplate
+    public partial class EditPropertyFieldTemplate : ITemplate
     {
         private readonly List<Control> controls;
 

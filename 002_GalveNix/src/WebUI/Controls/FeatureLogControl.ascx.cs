@@ -7,7 +7,7 @@ using System.Web.UI;
 
 namespace WebUI.Controls
 {
-	public class FeatureLogControl : UserControl
+	public partial class FeatureLogControl : UserControl
 	{
 		protected Repeater LogRepeater;
 

@@ -2,12 +2,11 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using GalveNix.Core.DAL;
 using GalveNix.Core;
 
 namespace WebUI.Controls
 {
-    public class ViewFooterTemplate : ITemplate
+    public partial class ViewFooterTemplate : ITemplate
     {
         #region ITemplate Members
 

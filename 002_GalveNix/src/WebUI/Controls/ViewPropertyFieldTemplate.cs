@@ -9,7 +9,7 @@ using GalveNix.Core;
 
 namespace WebUI.Controls
 {
-    public class ViewPropertyFieldTemplate : ITemplate
+    public partial class ViewPropertyFieldTemplate : ITemplate
     {
         List<Control> controls = null;
         
@@ -23,7 +23,7 @@ namespace WebUI.Controls
             controls =new List<Control>();
 
 
-            if (p.PropertyType == FeatureProperty.eGisDataTypeEnum.Boolean)
+            if (p.PropertyType == OSGeo.MapGuide.MgPropertyType.Boolean)
             {
                 CheckBox chk = new CheckBox();
               

@@ -10,6 +10,7 @@ using System.IO;
 using System.Collections.Specialized;
 
 using CALVETIA.Controls;
+using GalveNix;
 
 
 namespace CALVETIA.Extensions.FeatureCard
@@ -24,7 +25,7 @@ namespace CALVETIA.Extensions.FeatureCard
 
         Boolean iseditmode = false;
         FeatPropertyCollection fpCollection;
-        CALVETIA.Core.ZenvivelMgHelper _helper;
+        GalveNix.Core.ZenvivelMgHelper _helper;
         private bool _refresh;
 
         #endregion
@@ -108,7 +109,7 @@ namespace CALVETIA.Extensions.FeatureCard
             }
 
             SiteUtilities siteUtilities = new SiteUtilities(new MapSettings(mgProjectId));
-            _helper = new CALVETIA.Core.ZenvivelMgHelper(ViewState["SESSION"].ToString(), ViewState["MAPNAME"].ToString(), ViewState["LAYOUT"].ToString());
+            _helper = new GalveNix.Core.ZenvivelMgHelper(ViewState["SESSION"].ToString(), ViewState["MAPNAME"].ToString(), ViewState["LAYOUT"].ToString());
             _helper._projectname = ViewState["ProjectName"].ToString();
 
             if (!IsPostBack)
@@ -140,7 +141,7 @@ namespace CALVETIA.Extensions.FeatureCard
 
             try
             {
-                CALVETIA.Core.Feature sFeature = CALVETIA.Core.Feature.GetSingleFeature(_helper, ViewState["Filter"].ToString(), ViewState["LayerName"].ToString(), ViewState["UIDKEY"].ToString());
+                GalveNix.Core.Feature sFeature = GalveNix.Core.Feature.GetSingleFeature(_helper, ViewState["Filter"].ToString(), ViewState["LayerName"].ToString(), ViewState["UIDKEY"].ToString());
                 featureEditorControl.Activate(_helper, sFeature);
                 FileUploadControl.Visible = true;
                 FileUploaderDisabled.Visible = false;

@@ -14,7 +14,7 @@ namespace CALVETIA.Extensions.FeatureCard
 
         protected global::System.Web.UI.WebControls.Panel FileUploaderDisabled;
 
-        protected global::CALVETIA.Controls.UploaderControl FileUploadControl;
+        protected global::GalveNix.Controls.UploaderControl FileUploadControl;
 
         protected global::System.Web.UI.WebControls.Literal scriptHole;
     }

@@ -13,6 +13,7 @@ using System.Linq;
 
 using OSGeo.MapGuide;
 using System.Collections.Specialized;
+using GalveNix;
 
 
   
@@ -90,7 +91,7 @@ namespace CALVETIA.Extensions.FeatureEdit
 
                     ViewState.Add("mgProjectId", mgProjectId);
 
-                    Session["mgSessionId"] = GetRequestParameters()["SESSION"];
+                    Session["SESSION"] = GetRequestParameters()["SESSION"];
 
                     ViewState.Add("mgSessionId", GetRequestParameters()["SESSION"]);
                     #endregion
@@ -98,9 +99,9 @@ namespace CALVETIA.Extensions.FeatureEdit
 
                 else
                 {
-                    if (Session["mgSessionId"] == null)
+                    if (Session["SESSION"] == null)
                     {
-                        Session["mgSessionId"] = ViewState["mgSessionId"];
+                        Session["SESSION"] = ViewState["mgSessionId"];
                     }
 
                     mgProjectId = (int)ViewState["mgProjectId"];
@@ -251,7 +252,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                             {
                                 DropDownList lookupBox = (DropDownList)ctrl;
                                 fpCollection.PropertiesCollection[lookupBox.ID].Value = lookupBox.SelectedValue;
-                                objRow[lookupBox.ID] = lookupBox.SelectedItem;
+                                objRow[lookupBox.ID] = lookupBox.SelectedValue;
                             }
                             else if (ctrl.GetType() == typeof(CheckBox))
                             {

@@ -99,15 +99,15 @@ namespace GalveNix.Extensions.FeatureEdit
                         return;
                     }
                     ViewState.Add("mgProjectId", projectId);
-                    Session["mgSessionId"]=GetRequestParameters()["SESSION"];
+                    Session["SESSION"]=GetRequestParameters()["SESSION"];
                     ViewState.Add("mgSessionId", GetRequestParameters()["SESSION"]);
                 }
                 else
                 {
                     // If the server session was lost, the MapGuide session id kept in ViewState is
                     // restored into it.
-                    if (Session["mgSessionId"] == null)
-                        Session["mgSessionId"] = ViewState["mgSessionId"];
+                    if (Session["SESSION"] == null)
+                        Session["SESSION"] = ViewState["mgSessionId"];
 
                     // This cast expects the int stored on the first load. Without it, the
                     // ViewState lookup returns null and the cast throws.
@@ -198,7 +198,7 @@ namespace GalveNix.Extensions.FeatureEdit
             {
                 // Only InvalidOperationException is logged. Any other exception propagates to the
                 // page.
-                ErrorLog myLog = new ErrorLog(ConfigurationManager.ConnectionStrings["ErrorLogConnectionString"].ConnectionString);
+                CALVETIA.ErrorLog myLog = new CALVETIA.ErrorLog(ConfigurationManager.ConnectionStrings["ErrorLogConnectionString"].ConnectionString);
                 myLog.AddError(ex);
             }
         }

@@ -1,5 +1,4 @@
 using System.Web.UI;
-using GalveNix.Extensions.Logger;
 
 namespace GalveNix.Extensions.FeatureEdit
 {

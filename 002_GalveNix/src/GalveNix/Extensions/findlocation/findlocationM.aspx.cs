@@ -14,7 +14,6 @@ using System.Reflection;
 using System.Text;
 using System.Xml.Serialization;
 using System.Web;
-using GalveNix.Extensions.Logger;
 
 
 namespace GalveNix.Extensions.findlocation

@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using OSGeo.MapGuide;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("server")]
+    public class FeatureCardTests
+    {
+        private readonly ServerFixture _server;
+        private readonly MapContent _content = new MapContent { IdentityName = "FeatId" };
+        private readonly string _featureSource;
+        private readonly int _feature;
+
+        public FeatureCardTests(ServerFixture server)
+        {
+            _server = server;
+            _featureSource = _content.FeatureSource("Parcels", "NAME", "FK_1_Type:int");
+            _feature = _content.Insert(_featureSource, "Parcels", 5, 5, "NAME=Old", "FK_1_Type=1");
+            MapContent.Sql(MapContent.DataFile(_featureSource), "CREATE TABLE \"1\" (ID INTEGER, Value TEXT, Code INTEGER); INSERT INTO \"1\" VALUES (1, 'One', 1), (2, 'Two', 2)");
+            var layer = _content.Layer("Parcels", _featureSource, "Parcels", "Parcels", "NAME=Name", "FK_1_Type=Type");
+            var map = _content.Map("Card" + Guid.NewGuid().ToString("N"), "Base|Infrastructure", "Parcels|" + layer + "|Parcels|true|Base");
+            _content.OpenMap(map, "Main", "Parcels", _feature);
+        }
+
+        private string Card(string part)
+        {
+            return part + (part == "GalveNix" ? "/Extensions/FeatureCard/FeatureEditor.aspx" : "/Extensions/FeatureCard/FeatureCard.aspx")
+                + "?SESSION=" + _content.SessionId + "&MAPNAME=Main&LAYOUT=Main&mgProjectId=1&ProjectName=Test&UIDKEY=FeatId";
+        }
+
+        private static string Button(string page, string text)
+        {
+            return Regex.Match(page, "<input type=\"submit\" name=\"([^\"]*)\" value=\"" + text + "\"").Groups[1].Value;
+        }
+
+        private string FeatureValue(string property)
+        {
+            var reader = _content.Features.SelectFeatures(new MgResourceIdentifier(_featureSource), "Schema:Parcels", null);
+            reader.ReadNext();
+            return property == "NAME" ? reader.GetString(property) : reader.GetInt32(property).ToString();
+        }
+
+        [Theory]
+        [InlineData("GalveNix")]
+        [InlineData("CALVETIA")]
+        public void CardShowsEditsAndSavesTheSelectedFeature(string part)
+        {
+            string sdfFiles = Path.Combine(ServerFixture.Top, part == "GalveNix" ? "002_GalveNix/src/GalveNix" : "001_CALVETIA/src/CALVETIA", "XML/SDF_Files.xml");
+            string original = File.ReadAllText(sdfFiles);
+            File.WriteAllText(sdfFiles, original.Replace("</root>", "<FeatureSource ID=\"" + _featureSource + "\" file=\"" + MapContent.DataFile(_featureSource) + "\" /></root>"));
+            try
+            {
+                var page = _server.Get(Card(part));
+                Assert.Contains(">Old<", page);
+                Assert.Contains(">One<", page);
+                var edit = _server.PostBackFrom(Card(part), page, Button(page, "עדכון") + "=עדכון");
+                Assert.Contains("<option value=\"2\">Two</option>", edit);
+                string name = Regex.Match(edit, "name=\"([^\"]*\\$NAME)\"").Groups[1].Value;
+                string type = Regex.Match(edit, "<select name=\"([^\"]*FK_1_Type)\"").Groups[1].Value;
+                var saved = _server.PostBackFrom(Card(part), edit, Button(edit, "אישור") + "=אישור", name + "=New", type + "=2");
+                Assert.Contains(">New<", saved);
+                Assert.Contains("mapFrame.Refresh()", saved);
+                Assert.Equal("New", FeatureValue("NAME"));
+                Assert.Equal("2", FeatureValue("FK_1_Type"));
+            }
+            finally { File.WriteAllText(sdfFiles, original); }
+        }
+    
+        private static string Link(string page, string text)
+        {
+            return Regex.Match(page, @"href=""javascript:__doPostBack\(&#39;([^&]*)&#39;,&#39;&#39;\)""[^>]*>" + text + "<").Groups[1].Value;
+        }
+
+        [Theory]
+        [InlineData("GalveNix")]
+        [InlineData("CALVETIA")]
+        public void FeatureEditShowsEditsAndSavesTheSelectedFeature(string part)
+        {
+            string path = part + "/Extensions/FeatureEdit/FeatureEdit.aspx?SESSION=" + _content.SessionId + "&mgProjectId=1&isedit=1";
+            var page = _server.Get(path);
+            Assert.Contains(">Old<", page);
+            var edit = _server.PostBackFrom(path, page, "__EVENTTARGET=" + Link(page, "עדכון"));
+            string name = Regex.Match(edit, "name=\"([^\"]*\\$NAME)\"").Groups[1].Value;
+            var saved = _server.PostBackFrom(path, edit, "__EVENTTARGET=" + Link(edit, "אישור"), name + "=New");
+            Assert.Contains(">New<", saved);
+            Assert.Equal("New", FeatureValue("NAME"));
+        }
+    }
+}
