@@ -25,6 +25,9 @@ for sql in "$cal"/App_Data/*.sql "$gal"/App_Data/*.sql; do
   db=${sql%.sql}.db3
   [ -f "$db" ] || sqlite3 "$db" < "$sql"
 done
+# The file attachments database of project Main (appSettings SQLiteFolder), from its schema.
+mkdir -p "$data/projects"
+[ -f "$data/projects/Main.db3" ] || sqlite3 "$data/projects/Main.db3" < "$gal/App_Data/Projects/project.sql"
 
 cat > "$run/nginx.conf" <<CONF
 worker_processes 1;
@@ -48,6 +51,12 @@ http {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      # Mono loses APPL_PHYSICAL_PATH once a Request[name] lookup has read every server variable.
+      set \$app_root "";
+      if (\$uri ~ ^/CALVETIA/) { set \$app_root $cal/; }
+      if (\$uri ~ ^/GalveNix/) { set \$app_root $gal/; }
+      if (\$uri ~ ^/WebSurvey/) { set \$app_root $survey/; }
+      fastcgi_param APPL_PHYSICAL_PATH \$app_root;
     }
   }
 }

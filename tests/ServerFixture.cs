@@ -74,6 +74,12 @@ namespace Tests
         /// <summary>Posts a page's form back with its hidden fields and the given ones.</summary>
         public string PostBackFrom(string path, string page, params string[] fields)
         {
+            return PostBackFrom(path, page, null, fields);
+        }
+
+        /// <summary>The same, with a file (field name, file name, content) in a multipart body.</summary>
+        public string PostBackFrom(string path, string page, Tuple<string, string, byte[]> file, params string[] fields)
+        {
             var form = new System.Collections.Generic.Dictionary<string, string>();
             foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(page,
                 "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
@@ -83,7 +89,15 @@ namespace Tests
                 var pair = f.Split(new[] { '=' }, 2);
                 form[pair[0]] = pair[1];
             }
-            var response = Client.PostAsync(path, new FormUrlEncodedContent(form)).Result;
+            HttpContent content = new FormUrlEncodedContent(form);
+            if (file != null)
+            {
+                var multipart = new MultipartFormDataContent();
+                foreach (var pair in form) multipart.Add(new StringContent(pair.Value), pair.Key);
+                multipart.Add(new ByteArrayContent(file.Item3), file.Item1, file.Item2);
+                content = multipart;
+            }
+            var response = Client.PostAsync(path, content).Result;
             var body = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.StatusCode == HttpStatusCode.OK, path + " answered " + response.StatusCode + ": " + body);
             return body;

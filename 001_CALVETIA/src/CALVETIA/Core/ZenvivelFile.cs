@@ -126,8 +126,8 @@ namespace CALVETIA.Core
             {
                 string baseFolder = ConfigurationManager.AppSettings["FilesRepositoryupload"];
                 // The setting is joined with no separator, so it must end with one.
-                string folder = baseFolder + ProjectName + @"\" + FeatureSourceId + @"\" + UID;
-                string path = folder + @"\" + FileName;
+                string folder = baseFolder + ProjectName + Path.DirectorySeparatorChar + FeatureSourceId + Path.DirectorySeparatorChar + UID;
+                string path = folder + Path.DirectorySeparatorChar + FileName;
 
                 // An empty setting resolves against the current directory.
                 string root = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder);

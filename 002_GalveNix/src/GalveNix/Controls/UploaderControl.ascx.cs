@@ -82,8 +82,6 @@ namespace GalveNix.Controls
         {
             try
             {
-                _activated = true;
-
                 if (!IsPostBack)
                 {
                     ViewState.Add("SESSION", Request["SESSION"]);

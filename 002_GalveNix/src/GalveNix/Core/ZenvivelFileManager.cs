@@ -20,7 +20,7 @@ namespace GalveNix.Core {
                     throw new ArgumentException("Invalid file name.", "fileName");
                 }
                 FileStream fs = new FileStream(targetPath,
-                                                  FileMode.OpenOrCreate,
+                                                  FileMode.Create,
                                                   FileAccess.Write);
                 using (BinaryWriter writer = new BinaryWriter(fs)) {
                     using (BinaryReader reader = new BinaryReader(input)) {
@@ -40,10 +40,8 @@ namespace GalveNix.Core {
             string fileToDelete = CALVETIA.Core.ZenvivelFile.DeleteFile(projectName, fileId);
             if (!String.IsNullOrEmpty(fileToDelete)) {
                 DBUploadFiles dbUpload = new DBUploadFiles(projectName);
-                string fullPath = fileRepository +
-                    String.Format(
-                        "{0}\\{1}\\{2}\\{3}", projectName,
-                        dbUpload.GetFeatureSourceId(featureSource, false), featureId,
+                string fullPath = fileRepository + Path.Combine(projectName,
+                        dbUpload.GetFeatureSourceId(featureSource, false).ToString(), featureId.ToString(),
                         fileToDelete);
                 string folderPath = Path.GetDirectoryName(fullPath);
                 File.Delete(fullPath);

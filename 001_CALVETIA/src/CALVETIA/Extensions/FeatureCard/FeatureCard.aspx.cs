@@ -143,6 +143,7 @@ namespace CALVETIA.Extensions.FeatureCard
             {
                 GalveNix.Core.Feature sFeature = GalveNix.Core.Feature.GetSingleFeature(_helper, ViewState["Filter"].ToString(), ViewState["LayerName"].ToString(), ViewState["UIDKEY"].ToString());
                 featureEditorControl.Activate(_helper, sFeature);
+                FileUploadControl.Activate(_helper, null);
                 FileUploadControl.Visible = true;
                 FileUploaderDisabled.Visible = false;
             }

@@ -133,6 +133,7 @@ namespace GalveNix.Extensions.FeatureCard
                 Feat = Feature.GetSingleFeature(_helper, ViewState["Filter"].ToString(), ViewState["LayerName"].ToString(), (string)ViewState["UIDKEY"]);
                 //fetch the feature
                 featureEditorControl.Activate(_helper, Feat);
+                FileUploadControl.Activate(_helper, null);
 
                 FileUploadControl.Visible = true;
                 FileUploaderDisabled.Visible = false;

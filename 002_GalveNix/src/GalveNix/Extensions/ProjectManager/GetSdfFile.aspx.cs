@@ -54,8 +54,8 @@ namespace GalveNix.Extensions.ProjectManager
             MapName = Request["map"];
             LayoutId = Request["layout"];
 
-            // When layerId is present, the layer definition is cleared, and the page returns below
-            // without sending a file.
+            // When layerId is present, the layer definition is cleared, and the layer at that index
+            // of the map gives the feature source.
             if (Request["layerId"] != null)
             {
                 this.LayerDefinition = String.Empty;
@@ -67,6 +67,7 @@ namespace GalveNix.Extensions.ProjectManager
                 this.LayerDefinition = Request["layerDefinition"];
             }
                 //initialize MapGuide API
+            utilityfunctions.InitializeWebTiers();
             MgUserInformation userInfo = new MgUserInformation(SessionId);
             MgSiteConnection conn = new MgSiteConnection();
 
@@ -80,7 +81,6 @@ namespace GalveNix.Extensions.ProjectManager
             //Initialize the map with the desired map 
             map.Open(resourceService, MapName);
 
-            // Only the layerDefinition path can produce a download.
             if (!string.IsNullOrEmpty(LayerDefinition))
             {
                 //Get the layer feature source using the specified layerDefinition resource string
@@ -89,7 +89,7 @@ namespace GalveNix.Extensions.ProjectManager
             }
             else
             {
-                return;
+                featureSourceId = new MgResourceIdentifier(map.GetLayers().GetItem(LayerId).GetFeatureSourceId());
             }
 
             if (featureSourceId != null)
