@@ -3,8 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Web.Http;
 using System.Net.Http;
-using CALVETIA.DAL;
-using CALVETIA.Models;
+using GalveNix.Core;
 
 namespace CALVETIA.Core
 {
@@ -36,7 +35,7 @@ namespace CALVETIA.Core
                     DefaultValue = Convert.ToInt32(value);
                     break;
                 case ConfigPropertyType.Boolean:
-                    DefaultValue = (value.ToLower() == "true" ? (object)1 : value.ToLower() == "1");
+                    DefaultValue = value.ToLower() == "true" || value.ToLower() == "1";
                     break;
             }
         }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Web;
 using System.Xml;
 using OSGeo.MapGuide;
+using GalveNix.Core;
 
 namespace CALVETIA.Core
 {
@@ -44,6 +45,7 @@ namespace CALVETIA.Core
             // It reads and writes only the configuration file, not the map.
             InitDefaultInfraTypes();
             this._helper = helper;
+            this._config = new LayoutModulesConfiguration(helper.Layout).GetModuleConfig("Maintenance");
             this._uidKey = string.IsNullOrEmpty(uidKey) ? "UID" : uidKey;
             this._parentLayer = parentLayer;
             var mapPath = this._helper.Map.MapDefinition.Path;

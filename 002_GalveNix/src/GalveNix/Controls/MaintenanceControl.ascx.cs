@@ -4,6 +4,7 @@ using System.Web.UI;
 using System.Linq;
 using System.Web.UI.WebControls;
 using GalveNix.Core;
+using CALVETIA.Core;
 using OSGeo.MapGuide;
 
 namespace GalveNix.Controls

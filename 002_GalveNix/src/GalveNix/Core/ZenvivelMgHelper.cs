@@ -30,6 +30,12 @@ namespace GalveNix.Core
             _connection.Open(new MgUserInformation(session));
         }
 
+        /// <summary>The web layout the session's viewer shows.</summary>
+        public string Layout
+        {
+            get { return _layout; }
+        }
+
         public MgResourceService ResourceService
         {
             get { return _resourceService ?? (_resourceService = (MgResourceService)_connection.CreateService(MgServiceType.ResourceService)); }

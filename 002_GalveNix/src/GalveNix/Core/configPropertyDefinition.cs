@@ -17,7 +17,7 @@ namespace GalveNix.Core
                     DefaultValue = Convert.ToInt32(value);
                     break;
                 case ConfigPropertyType.Boolean:
-                    DefaultValue = value.ToLower() == "true" ? (object)1 : (object)(value.ToLower() == "1");
+                    DefaultValue = value.ToLower() == "true" || value.ToLower() == "1";
                     break;
             }
         }

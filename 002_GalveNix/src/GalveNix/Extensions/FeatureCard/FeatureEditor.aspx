@@ -2,6 +2,7 @@
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
 <%@ Register Src="~/Controls/FeatureEditorControl.ascx" TagPrefix="uc" TagName="FeatureEditorControl" %>
 <%@ Register Src="~/Controls/UploaderControl.ascx" TagPrefix="uc" TagName="UploaderControl" %>
+<%@ Register Src="~/Controls/MaintenanceControl.ascx" TagPrefix="uc" TagName="MaintenanceControl" %>
 <!DOCTYPE html>
 <html>
 <head><title>כרטיס ישות</title></head>
@@ -19,6 +20,11 @@
                 <ContentTemplate>
                     <asp:Panel ID="FileUploaderDisabled" runat="server">אין קבצים לישות זו</asp:Panel>
                     <uc:UploaderControl ID="FileUploadControl" runat="server" Visible="false" />
+                </ContentTemplate>
+            </ajaxToolkit:TabPanel>
+            <ajaxToolkit:TabPanel ID="MaintenanceTab" runat="server" HeaderText="תחזוקה">
+                <ContentTemplate>
+                    <uc:MaintenanceControl ID="maintenanceControl" runat="server" />
                 </ContentTemplate>
             </ajaxToolkit:TabPanel>
         </ajaxToolkit:TabContainer>

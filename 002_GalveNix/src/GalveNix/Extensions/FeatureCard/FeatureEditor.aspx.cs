@@ -27,6 +27,7 @@ namespace GalveNix.Extensions.FeatureCard
         protected GalveNix.Controls.FeatureEditorControl featureEditorControl;
         protected AjaxControlToolkit.TabPanel FilesTab;
         protected Panel FileUploaderDisabled;
+        protected GalveNix.Controls.MaintenanceControl maintenanceControl;
         protected GalveNix.Controls.UploaderControl FileUploadControl;
         protected Literal scriptHole;
 
@@ -51,6 +52,7 @@ namespace GalveNix.Extensions.FeatureCard
             base.OnInit(e);
             //Forces map refreeh and ajax control refresh after delete or update of any field
             featureEditorControl.RefreshRequired += new EventHandler(ForceRefresh);
+            maintenanceControl.RefreshRequired += new EventHandler(ForceRefresh);
         }
 
 
@@ -134,6 +136,7 @@ namespace GalveNix.Extensions.FeatureCard
                 //fetch the feature
                 featureEditorControl.Activate(_helper, Feat);
                 FileUploadControl.Activate(_helper, null);
+                maintenanceControl.Activate(_helper, (string)ViewState["UIDKEY"], Feat.UID, layer);
 
                 FileUploadControl.Visible = true;
                 FileUploaderDisabled.Visible = false;
