@@ -22,7 +22,7 @@ namespace Tests
             var fs = _content.FeatureSource("Pipes", "NAME");
             int pipe = _content.Insert(fs, "Pipes", 3, 4, "NAME=Main pipe");
             var layer = _content.Layer("Pipes", fs, "Pipes", "Pipes", "NAME=Name");
-            var map = _map = _content.Map(folder, "Maint" + Guid.NewGuid().ToString("N"), "Infra|תשתיות", "Pipes|" + layer + "|Pipes|true|Infra");
+            var map = _map = _content.MapIn(folder, "Maint" + Guid.NewGuid().ToString("N"), "Infra|תשתיות", "Pipes|" + layer + "|Pipes|true|Infra");
             _content.OpenMap(map, "Main", "Pipes", pipe);
             return "GalveNix/Extensions/FeatureCard/FeatureEditor.aspx?SESSION=" + _content.SessionId + "&MAPNAME=Main&LAYOUT=Main&mgProjectId=1&ProjectName=Main";
         }

@@ -94,10 +94,10 @@ namespace Tests
         /// <summary>A map definition in folder Maps/ whose layers are "name|layerDefinition|legend label|visible|group".</summary>
         public string Map(string mapName, string groups, params string[] layers)
         {
-            return Map("Maps/", mapName, groups, layers);
+            return MapIn("Maps/", mapName, groups, layers);
         }
 
-        public string Map(string folder, string mapName, string groups, params string[] layers)
+        public string MapIn(string folder, string mapName, string groups, params string[] layers)
         {
             string id = Folder + folder + mapName + ".MapDefinition";
             string xml = "<MapDefinition><Name>" + mapName + "</Name><CoordinateSystem>" + System.Security.SecurityElement.Escape(Wkt) + "</CoordinateSystem>";
