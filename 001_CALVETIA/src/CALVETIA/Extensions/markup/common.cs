@@ -307,4 +307,12 @@ namespace CALVETIA.Extensions.markup
         public const int Close = 6;
         public const int None = 7;
     }
+
+    /// <summary>The client operating systems GetClientOS tells apart.</summary>
+    public enum ClientOS
+    {
+        Win32,
+        Mac,
+        Linux
+    }
 }

@@ -7,6 +7,7 @@ using System.Collections.Specialized;
 using System.Collections.Generic;
 using OSGeo.MapGuide;
 using CALVETIA.Extensions.findlocation;
+using GalveNix.Extensions.markup;
 
 
 namespace CALVETIA.Extensions.markup

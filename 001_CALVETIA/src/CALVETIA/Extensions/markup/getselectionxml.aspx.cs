@@ -6,6 +6,7 @@ using System.Web.UI.HtmlControls;
 using System.Collections.Specialized;
 using OSGeo.MapGuide;
 using CALVETIA.Extensions.findlocation;
+using GalveNix.Extensions.markup;
 
 
 namespace CALVETIA.Extensions.markup

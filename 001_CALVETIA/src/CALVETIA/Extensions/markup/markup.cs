@@ -142,7 +142,8 @@ namespace CALVETIA.Extensions.markup
 				GetParameter(this.args, "MAPNAME"));
             MgResourceIdentifier markupDefinition = new MgResourceIdentifier(GetParameter(args, "OPENMARKUP"));
             int layerPos = mgMap.GetLayers().IndexOf("_"+markupDefinition.GetName());
-            mgMap.GetLayers().RemoveAt(layerPos);
+            if (layerPos >= 0)
+                mgMap.GetLayers().RemoveAt(layerPos);
             mgMap.Save(resourceService);
         }
 

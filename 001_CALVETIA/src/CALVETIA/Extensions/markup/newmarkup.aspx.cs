@@ -8,7 +8,7 @@ using System.Web.UI.HtmlControls;
 namespace CALVETIA.Extensions.markup
 {
 	///<summary>MarkupEditor for viewer Custom Tasks</summary>
-    public class newmarkup : CALVETIA.Extensions.utilityfunctions
+    public class newmarkup : CALVETIA.utilityfunctions
     {
         public bool projectManagerAllowed = false;
 

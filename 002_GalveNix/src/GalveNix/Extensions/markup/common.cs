@@ -239,4 +239,12 @@ namespace GalveNix.Extensions.markup
             return str;
         }
     }
+
+    /// <summary>The client operating systems GetClientOS tells apart.</summary>
+    public enum ClientOS
+    {
+        Windows,
+        Macintosh,
+        Other
+    }
 }

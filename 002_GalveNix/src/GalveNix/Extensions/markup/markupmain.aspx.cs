@@ -9,6 +9,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using OSGeo.MapGuide;
 using System.Collections.Specialized;
+using CALVETIA.Extensions.markup;
 
 
 
@@ -55,7 +56,7 @@ namespace GalveNix.Extensions.markup
             args = GetRequestParameters();
       
             // The manager reads its own arguments from the same request parameter collection.
-            markupManager = new GalveNix.Extensions.markup.MarkupManager(args);
+            markupManager = new CALVETIA.Extensions.markup.MarkupManager(args);
 
             try
             {
@@ -72,25 +73,25 @@ namespace GalveNix.Extensions.markup
                        
                     switch (commandType)
                     {
-                        // AddText is accepted but does nothing here.
-                        case (int) MarkupCommand.AddText : 
+                        // Edit is accepted but does nothing here.
+                        case (int) MarkupCommand.Edit : 
                             break;
 
                          // refreshMap tells the client page to reload the map after markup layers
                          // change.
-                         case (int) MarkupCommand.CreateMarkup : 
+                         case (int) MarkupCommand.Create : 
                             markupManager.CreateMarkup(_sesseion, _mapName); 
                              //props will get refreshed since a new markup has been created
                             //through javascript it will refresh the props
                             refreshMap = true; 
                          break;
-                        case (int) MarkupCommand.OpenMarkup : 
+                        case (int) MarkupCommand.Open : 
                             markupManager.OpenMarkup(); 
                              //props will gets refreshed since a new markup has been opened
                             //through javascript it will refresh the props
                             refreshMap = true; 
                          break;
-                        case (int) MarkupCommand.DeleteMarkup : 
+                        case (int) MarkupCommand.Delete : 
                             // When deletion fails, an inline error box is shown instead of
                             // throwing.
                             if (!markupManager.DeleteMarkup())
@@ -100,7 +101,7 @@ namespace GalveNix.Extensions.markup
                             }
                             break;
 
-                        case  (int) MarkupCommand.CloseMarkup : 
+                        case  (int) MarkupCommand.Close : 
                             //props will get refreshed since a markup has been closed it will resize the markups found list 
                             //through javascript it will refresh the props
 
