@@ -131,7 +131,10 @@ namespace Tests
         public void NewMarkupPagesAnswerTheirForm()
         {
             Assert.Contains("name=\"MARKUPNAME\"", _server.Get("CALVETIA/Extensions/markup/newmarkup.aspx?SESSION=" + _content.SessionId));
-            Assert.Contains("name=\"MARKUPNAME\"", _server.Get("GalveNix/Extensions/markup/new_markup.aspx?SESSION=" + _content.SessionId));
+            var taskPage = _server.Get("GalveNix/Extensions/markup/new_markup.aspx?SESSION=" + _content.SessionId);
+            Assert.Contains("name=\"MARKUPNAME\"", taskPage);
+            Assert.Contains("_form1\"", taskPage);
+            Assert.Contains("שכבת סימון חדשה", taskPage);
         }
     }
 }

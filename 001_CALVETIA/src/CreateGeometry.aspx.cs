@@ -6,12 +6,13 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using OSGeo.MapGuide;
 
-public class filter_classes_CreateGeometry : System.Web.UI.Page
+public partial class filter_classes_CreateGeometry : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
         // this page creates and draws a query geometry on the map
         // 
+        GalveNix.utilityfunctions.InitializeWebTiers();
         if (Request["COMMAND"] == "ClearGeom") ClearSpatialFilter();
         else ShowSpatialFilter();
 

@@ -45,6 +45,7 @@ namespace GalveNix
             try
             {
                 GetRequestParameters();
+                InitializeWebTier();
                 // The legend needs mapName, sessionId and scale, so request parameters must be
                 // read first.
                 getGetLegendInfo = GetLegendInfo();

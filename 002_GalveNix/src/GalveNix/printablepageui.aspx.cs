@@ -5,7 +5,7 @@ using OSGeo.MapGuide;
 using System.Data.SQLite;
 
 namespace GalveNix{
-	public class printablepageui
+	public class printablepageui : printablepage
 	{
 		protected System.Web.UI.HtmlControls.HtmlForm form1;
 	}
