@@ -89,5 +89,15 @@ namespace Tests
             Assert.Contains(">New<", saved);
             Assert.Equal("New", FeatureValue("NAME"));
         }
+    
+        [Fact]
+        public void ErrorLogAddsARowForTheError()
+        {
+            string database = Path.Combine(Path.GetTempPath(), "errorlog-" + Guid.NewGuid().ToString("N") + ".db3");
+            MapContent.Sql(database, File.ReadAllText(Path.Combine(ServerFixture.Top, "001_CALVETIA/src/CALVETIA/App_Data/ErrorLog.sql")));
+            Assert.Equal(1, new CALVETIA.ErrorLog("Data Source=" + database).AddError(new InvalidOperationException("bad value")));
+            Assert.Equal("System.InvalidOperationException|bad value", MapContent.Scalar(database, "SELECT ErrorType || '|' || ErrorMessage FROM ErrorLog"));
+            File.Delete(database);
+        }
     }
 }

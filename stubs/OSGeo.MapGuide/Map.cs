@@ -12,18 +12,16 @@ using System.Xml.Linq;
 
 namespace OSGeo.MapGuide
 {
-    public class MgLayerGroup
+    /// <summary>What layers and layer groups of a map share: name, legend entry, visibility and group.</summary>
+    public abstract class MgLayerItem
     {
-        private string _name;
-        internal MgLayerGroup Parent;
-        internal string ParentName;
+        internal string ObjectId = Guid.NewGuid().ToString();
+        internal MgLayerGroup Group;
+        internal string GroupName;
 
-        public MgLayerGroup(string name) { _name = name; ObjectId = Guid.NewGuid().ToString(); Visible = true; DisplayInLegend = true; LegendLabel = ""; }
-
-        internal string ObjectId;
-        public string Name { get { return _name; } set { _name = value; } }
-        public string GetName() { return _name; }
-        public void SetName(string name) { _name = name; }
+        public string Name { get; set; }
+        public string GetName() { return Name; }
+        public void SetName(string name) { Name = name; }
         public string GetObjectId() { return ObjectId; }
         public string LegendLabel { get; set; }
         public string GetLegendLabel() { return LegendLabel; }
@@ -31,13 +29,19 @@ namespace OSGeo.MapGuide
         public bool Visible { get; set; }
         public bool GetVisible() { return Visible; }
         public void SetVisible(bool visible) { Visible = visible; }
-        public bool IsVisible() { return Visible && (Parent == null || Parent.IsVisible()); }
+        public bool IsVisible() { return Visible && (Group == null || Group.IsVisible()); }
         public bool DisplayInLegend { get; set; }
         public bool GetDisplayInLegend() { return DisplayInLegend; }
         public void SetDisplayInLegend(bool display) { DisplayInLegend = display; }
+        public MgLayerGroup GetGroup() { return Group; }
+        public void SetGroup(MgLayerGroup group) { Group = group; }
+    }
+
+    public class MgLayerGroup : MgLayerItem
+    {
+        public MgLayerGroup(string name) { Name = name; Visible = true; DisplayInLegend = true; LegendLabel = ""; }
+
         public bool ExpandInLegend { get; set; }
-        public MgLayerGroup GetGroup() { return Parent; }
-        public void SetGroup(MgLayerGroup group) { Parent = group; }
     }
 
     public class MgLayerGroupCollection : MgCollection<MgLayerGroup>
@@ -64,7 +68,7 @@ namespace OSGeo.MapGuide
         public bool Remove(MgLayerGroup group) { return Items.Remove(group); }
     }
 
-    public class MgLayerBase
+    public class MgLayerBase : MgLayerItem
     {
         internal string SessionId;
         private bool _refresh;
@@ -77,7 +81,6 @@ namespace OSGeo.MapGuide
             SessionId = resourceService.SessionId;
             LayerDefinition = layerDefinition;
             Name = layerDefinition.Name;
-            ObjectId = Guid.NewGuid().ToString();
             LegendLabel = "";
             Visible = true;
             Selectable = true;
@@ -94,31 +97,12 @@ namespace OSGeo.MapGuide
             }
         }
 
-        internal string ObjectId;
         internal string GeometryProperty = "";
         internal string Filter = "";
-        internal MgLayerGroup Group;
-        internal string GroupName;
 
-        public string Name { get; set; }
-        public string GetName() { return Name; }
-        public void SetName(string name) { Name = name; }
-        public string GetObjectId() { return ObjectId; }
-        public string LegendLabel { get; set; }
-        public string GetLegendLabel() { return LegendLabel; }
-        public void SetLegendLabel(string label) { LegendLabel = label; }
-        public bool Visible { get; set; }
-        public bool GetVisible() { return Visible; }
-        public void SetVisible(bool visible) { Visible = visible; }
-        public bool IsVisible() { return Visible && (Group == null || Group.IsVisible()); }
         public bool Selectable { get; set; }
         public bool GetSelectable() { return Selectable; }
         public void SetSelectable(bool selectable) { Selectable = selectable; }
-        public bool DisplayInLegend { get; set; }
-        public bool GetDisplayInLegend() { return DisplayInLegend; }
-        public void SetDisplayInLegend(bool display) { DisplayInLegend = display; }
-        public MgLayerGroup GetGroup() { return Group; }
-        public void SetGroup(MgLayerGroup group) { Group = group; }
         public MgResourceIdentifier LayerDefinition { get; internal set; }
         public MgResourceIdentifier GetLayerDefinition() { return LayerDefinition; }
         public string FeatureSourceId { get; internal set; }
@@ -251,7 +235,7 @@ namespace OSGeo.MapGuide
                 Groups.Add(new MgLayerGroup((string)g.Element("Name"))
                 {
                     Visible = Flag(g, "Visible", true), DisplayInLegend = Flag(g, "ShowInLegend", true),
-                    LegendLabel = (string)g.Element("LegendLabel") ?? "", ParentName = (string)g.Element("Group") ?? ""
+                    LegendLabel = (string)g.Element("LegendLabel") ?? "", GroupName = (string)g.Element("Group") ?? ""
                 });
             foreach (var l in definition.Elements("MapLayer"))
             {
@@ -274,7 +258,7 @@ namespace OSGeo.MapGuide
 
         private void Link()
         {
-            foreach (var g in Groups) g.Parent = Groups.FirstOrDefault(p => p.Name == g.ParentName && g.ParentName != "");
+            foreach (var g in Groups) g.Group = Groups.FirstOrDefault(p => p.Name == g.GroupName && g.GroupName != "");
             foreach (var l in Layers) l.Group = Groups.FirstOrDefault(p => p.Name == l.GroupName && l.GroupName != "");
         }
 
@@ -288,7 +272,7 @@ namespace OSGeo.MapGuide
                 {
                     ObjectId = (string)g.Attribute("ObjectId"), Visible = (bool)g.Attribute("Visible"),
                     DisplayInLegend = (bool)g.Attribute("DisplayInLegend"), LegendLabel = (string)g.Attribute("LegendLabel"),
-                    ParentName = (string)g.Attribute("Group")
+                    GroupName = (string)g.Attribute("Group")
                 });
             foreach (var l in map.Elements("Layer"))
                 Layers.Add(new MgLayer
@@ -310,7 +294,7 @@ namespace OSGeo.MapGuide
                 new XAttribute("SRS", MapSRS ?? ""),
                 Groups.Select(g => new XElement("Group", new XAttribute("Name", g.Name), new XAttribute("ObjectId", g.ObjectId),
                     new XAttribute("Visible", g.Visible), new XAttribute("DisplayInLegend", g.DisplayInLegend),
-                    new XAttribute("LegendLabel", g.LegendLabel ?? ""), new XAttribute("Group", g.Parent == null ? "" : g.Parent.Name))),
+                    new XAttribute("LegendLabel", g.LegendLabel ?? ""), new XAttribute("Group", g.Group == null ? "" : g.Group.Name))),
                 Layers.Select(l => new XElement("Layer", new XAttribute("Name", l.Name), new XAttribute("ObjectId", l.GetObjectId()),
                     new XAttribute("LayerDefinition", l.LayerDefinition.ToString()), new XAttribute("FeatureSourceId", l.FeatureSourceId ?? ""),
                     new XAttribute("FeatureClassName", l.FeatureClassName ?? ""), new XAttribute("Geometry", l.GeometryProperty ?? ""),
