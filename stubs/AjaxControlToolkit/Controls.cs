@@ -43,8 +43,6 @@ namespace AjaxControlToolkit
     [ParseChildren(false), PersistChildren(true)]
     public class TabContainer : WebControl
     {
-        public int ActiveTabIndex { get; set; }
-
         protected override HtmlTextWriterTag TagKey { get { return HtmlTextWriterTag.Div; } }
     }
 
@@ -79,10 +77,8 @@ namespace AjaxControlToolkit
             get { return Page == null ? null : Page.Request.Files[UniqueID]; }
         }
 
-        public bool HasFile { get { return File != null && File.ContentLength > 0; } }
         public string FileName { get { return File == null ? "" : Path.GetFileName(File.FileName); } }
         public Stream FileContent { get { return File == null ? null : File.InputStream; } }
-        public HttpPostedFile PostedFile { get { return File; } }
 
         protected override void Render(HtmlTextWriter writer)
         {

@@ -18,17 +18,9 @@ namespace OSGeo.MapGuide
     {
         internal string Filter;
         internal readonly List<string> Properties = new List<string>();
-        internal string SpatialProperty;
-        internal MgGeometry SpatialGeometry;
-        internal int SpatialOperation;
 
         public void SetFilter(string filter) { Filter = filter; }
-        public string GetFilter() { return Filter; }
         public void AddFeatureProperty(string name) { Properties.Add(name); }
-        public void SetSpatialFilter(string geometryProperty, MgGeometry geometry, int spatialOperation)
-        {
-            SpatialProperty = geometryProperty; SpatialGeometry = geometry; SpatialOperation = spatialOperation;
-        }
     }
 
     public class MgFeatureAggregateOptions : MgFeatureQueryOptions
@@ -38,21 +30,6 @@ namespace OSGeo.MapGuide
 
         public void SelectDistinct(bool yes) { Distinct = yes; }
         public void AddComputedProperty(string alias, string expression) { Computed.Add(new KeyValuePair<string, string>(alias, expression)); }
-    }
-
-    public class MgFeatureSpatialOperations
-    {
-        public const int Contains = 0;
-        public const int Crosses = 1;
-        public const int Disjoint = 2;
-        public new const int Equals = 3;
-        public const int Intersects = 4;
-        public const int Overlaps = 5;
-        public const int Touches = 6;
-        public const int Within = 7;
-        public const int CoveredBy = 8;
-        public const int Inside = 9;
-        public const int EnvelopeIntersects = 10;
     }
 
     public abstract class MgFeatureCommand { internal string ClassName; }
@@ -91,8 +68,6 @@ namespace OSGeo.MapGuide
         internal MgReader(List<KeyValuePair<string, int>> columns, List<Dictionary<string, object>> rows) { Columns = columns; _rows = rows; }
 
         public bool ReadNext() { return ++_index < _rows.Count; }
-        public int GetPropertyCount() { return Columns.Count; }
-        public string GetPropertyName(int index) { return Columns[index].Key; }
 
         public int GetPropertyType(string name)
         {
@@ -127,7 +102,6 @@ namespace OSGeo.MapGuide
         public string GetString(string name) { return Convert.ToString(Value(name), CultureInfo.InvariantCulture); }
         public MgDateTime GetDateTime(string name) { return new MgDateTime((DateTime)Value(name)); }
         public MgByteReader GetGeometry(string name) { return new MgByteReader((byte[])Value(name), MgMimeType.Agf); }
-        public MgByteReader GetBLOB(string name) { return new MgByteReader((byte[])Value(name), MgMimeType.Binary); }
 
         public void Close() { }
         public void Dispose() { }
@@ -368,33 +342,11 @@ namespace OSGeo.MapGuide
                     {
                         var row = new Dictionary<string, object>();
                         foreach (var p in cls.GetProperties()) row[p.Name] = FromColumn(reader[p.Name], cls.TypeOf(p.Name));
-                        if (options != null && options.SpatialGeometry != null && !SpatialMatch(row, options)) continue;
                         rows.Add(row);
                     }
             }
             catch (SQLiteException e) { throw new MgFdoException("Invalid filter or query: " + e.Message, e); }
             return new MgFeatureReader(cls, columns, rows);
-        }
-
-        private static bool SpatialMatch(Dictionary<string, object> row, MgFeatureQueryOptions options)
-        {
-            object wkb;
-            if (!row.TryGetValue(options.SpatialProperty, out wkb) || wkb == null) return false;
-            var geometry = MgGeometry.FromWkb((byte[])wkb).Geometry;
-            var filter = options.SpatialGeometry.Geometry;
-            switch (options.SpatialOperation)
-            {
-                case MgFeatureSpatialOperations.Contains: return geometry.Contains(filter);
-                case MgFeatureSpatialOperations.Crosses: return geometry.Crosses(filter);
-                case MgFeatureSpatialOperations.Disjoint: return geometry.Disjoint(filter);
-                case MgFeatureSpatialOperations.Equals: return geometry.EqualsTopologically(filter);
-                case MgFeatureSpatialOperations.Overlaps: return geometry.Overlaps(filter);
-                case MgFeatureSpatialOperations.Touches: return geometry.Touches(filter);
-                case MgFeatureSpatialOperations.Within: case MgFeatureSpatialOperations.Inside: return geometry.Within(filter);
-                case MgFeatureSpatialOperations.CoveredBy: return geometry.CoveredBy(filter);
-                case MgFeatureSpatialOperations.EnvelopeIntersects: return geometry.EnvelopeInternal.Intersects(filter.EnvelopeInternal);
-                default: return geometry.Intersects(filter);
-            }
         }
 
         internal MgDataReader Aggregate(string className, MgFeatureAggregateOptions options)

@@ -42,12 +42,6 @@ namespace OSGeo.MapGuide
 
         public MgGeometry Buffer(double offset, MgMeasure measure) { return Wrap(Geometry.Buffer(offset)); }
         public MgGeometry Transform(MgTransform transform) { return Wrap(transform.Apply(Geometry)); }
-        public bool Intersects(MgGeometry other) { return Geometry.Intersects(other.Geometry); }
-        public bool Contains(MgGeometry other) { return Geometry.Contains(other.Geometry); }
-        public double GetArea() { return Geometry.Area; }
-        public double GetLength() { return Geometry.Length; }
-        public MgPoint GetCentroid() { return new MgPoint(Geometry.Centroid); }
-        public string ToAwkt(bool is2dOnly) { return Geometry.AsText(); }
         public override string ToString() { return Geometry.AsText(); }
     }
 
@@ -55,7 +49,6 @@ namespace OSGeo.MapGuide
     {
         internal MgPoint(Geometry g) : base(g) { }
         public MgCoordinate GetCoordinate() { return new MgCoordinate(Geometry.Coordinate); }
-        public MgCoordinate Coordinate { get { return GetCoordinate(); } }
     }
 
     public class MgLineString : MgGeometry { internal MgLineString(Geometry g) : base(g) { } }
@@ -99,12 +92,6 @@ namespace OSGeo.MapGuide
         public MgByteReader Write(MgGeometry geometry) { return new MgByteReader(new WKBWriter().Write(geometry.Geometry), MgMimeType.Agf); }
     }
 
-    public class MgWktReaderWriter
-    {
-        public MgGeometry Read(string wkt) { return MgGeometry.Wrap(new WKTReader().Read(wkt)); }
-        public string Write(MgGeometry geometry) { return geometry.Geometry.AsText(); }
-    }
-
     public abstract class MgTransform
     {
         internal abstract Geometry Apply(Geometry geometry);
@@ -128,7 +115,6 @@ namespace OSGeo.MapGuide
 
         /// <summary>Meters to the system's units: degrees along the equator for a geographic system, else the system's meters.</summary>
         public double ConvertMetersToCoordinateSystemUnits(double meters) { return IsGeographic ? meters / 111319.49079327357 : meters; }
-        public double ConvertCoordinateSystemUnitsToMeters(double units) { return IsGeographic ? units * 111319.49079327357 : units; }
         public MgCoordinateSystemMeasure GetMeasure() { return new MgCoordinateSystemMeasure(this); }
     }
 

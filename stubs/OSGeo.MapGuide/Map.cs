@@ -31,7 +31,6 @@ namespace OSGeo.MapGuide
         public void SetVisible(bool visible) { Visible = visible; }
         public bool IsVisible() { return Visible && (Group == null || Group.IsVisible()); }
         public bool DisplayInLegend { get; set; }
-        public bool GetDisplayInLegend() { return DisplayInLegend; }
         public void SetDisplayInLegend(bool display) { DisplayInLegend = display; }
         public MgLayerGroup GetGroup() { return Group; }
         public void SetGroup(MgLayerGroup group) { Group = group; }
@@ -55,8 +54,6 @@ namespace OSGeo.MapGuide
         }
 
         public bool Contains(string name) { return Items.Any(g => g.Name == name); }
-        public bool Contains(MgLayerGroup group) { return Items.Contains(group); }
-        public int IndexOf(string name) { return Items.FindIndex(g => g.Name == name); }
 
         public override void Add(MgLayerGroup group)
         {
@@ -64,8 +61,6 @@ namespace OSGeo.MapGuide
             Items.Add(group);
         }
 
-        public void Insert(int index, MgLayerGroup group) { Items.Insert(index, group); }
-        public bool Remove(MgLayerGroup group) { return Items.Remove(group); }
     }
 
     public class MgLayerBase : MgLayerItem
@@ -101,7 +96,6 @@ namespace OSGeo.MapGuide
         internal string Filter = "";
 
         public bool Selectable { get; set; }
-        public bool GetSelectable() { return Selectable; }
         public void SetSelectable(bool selectable) { Selectable = selectable; }
         public MgResourceIdentifier LayerDefinition { get; internal set; }
         public MgResourceIdentifier GetLayerDefinition() { return LayerDefinition; }
@@ -109,7 +103,6 @@ namespace OSGeo.MapGuide
         public string GetFeatureSourceId() { return FeatureSourceId; }
         public string FeatureClassName { get; internal set; }
         public string GetFeatureClassName() { return FeatureClassName; }
-        public string GetFeatureGeometryName() { return GeometryProperty; }
         public void ForceRefresh() { _refresh = true; }
         public bool NeedsRefresh() { return _refresh; }
 
@@ -145,9 +138,7 @@ namespace OSGeo.MapGuide
         }
 
         public bool Contains(string name) { return Items.Any(l => l.Name == name); }
-        public bool Contains(MgLayerBase layer) { return Items.Contains(layer); }
         public int IndexOf(string name) { return Items.FindIndex(l => l.Name == name); }
-        public int IndexOf(MgLayerBase layer) { return Items.IndexOf(layer); }
 
         public override void Add(MgLayerBase layer) { Insert(Items.Count, layer); }
 
@@ -185,7 +176,6 @@ namespace OSGeo.MapGuide
         public string GetName() { return Name; }
         public string GetObjectId() { return Name; }
         public MgResourceIdentifier MapDefinition { get; protected set; }
-        public MgResourceIdentifier GetMapDefinition() { return MapDefinition; }
         public string MapSRS { get; protected set; }
         public string GetMapSRS() { return MapSRS; }
         public MgLayerCollection GetLayers() { return Layers; }
@@ -310,7 +300,6 @@ namespace OSGeo.MapGuide
     {
         public MgSelection() { }
         public MgSelection(MgMap map) : base(map) { }
-        public MgSelection(MgMap map, string xmlSelectionString) : base(map) { FromXml(xmlSelectionString); }
 
         public void Open(MgResourceService resourceService, string mapName)
         {
@@ -376,8 +365,6 @@ namespace OSGeo.MapGuide
         }
 
         public void AddFeatureIdInt32(MgLayerBase layer, string className, int identifier) { AddId(For(layer, className), identifier); }
-        public void AddFeatureIdInt64(MgLayerBase layer, string className, long identifier) { AddId(For(layer, className), identifier); }
-        public void AddFeatureIdString(MgLayerBase layer, string className, string identifier) { AddId(For(layer, className), identifier); }
 
         public void AddFeatureIds(MgLayerBase layer, string className, MgPropertyCollection identityProperties)
         {
@@ -417,7 +404,7 @@ namespace OSGeo.MapGuide
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(Convert.ToString(id)));
         }
 
-        public void FromXml(string xml)
+        internal void FromXml(string xml)
         {
             if (_map == null) throw new MgException("A selection read from XML needs its map.");
             foreach (var layer in XElement.Parse(xml).Elements("Layer"))

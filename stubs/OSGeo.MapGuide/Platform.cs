@@ -84,8 +84,6 @@ namespace OSGeo.MapGuide
         public MgUserInformation(string sessionId) { SessionId = sessionId; }
         public MgUserInformation(string userName, string password) { UserName = userName; Password = password; }
 
-        public string GetMgSessionId() { return SessionId; }
-        public void SetMgSessionId(string sessionId) { SessionId = sessionId; }
         public void Dispose() { }
     }
 
@@ -153,11 +151,7 @@ namespace OSGeo.MapGuide
     public class MgServiceType
     {
         public const int ResourceService = 0;
-        public const int DrawingService = 1;
         public const int FeatureService = 2;
-        public const int MappingService = 3;
-        public const int RenderingService = 4;
-        public const int TileService = 5;
     }
 
     public class MgException : Exception
@@ -188,7 +182,6 @@ namespace OSGeo.MapGuide
         public MgByteReader(string content, string mimeType) : this(Encoding.UTF8.GetBytes(content), mimeType) { }
 
         public string GetMimeType() { return _mimeType; }
-        public long GetLength() { return Bytes.Length - _position; }
 
         public int Read(byte[] buffer, int length)
         {
@@ -197,8 +190,6 @@ namespace OSGeo.MapGuide
             _position += n;
             return n;
         }
-
-        public void ToFile(string fileName) { File.WriteAllBytes(Server.LocalPath(fileName), Bytes); }
 
         public override string ToString()
         {
@@ -220,14 +211,12 @@ namespace OSGeo.MapGuide
             Array.Copy(buffer, _bytes, _bytes.Length);
         }
 
-        public MgByteSource(string fileName) { _bytes = File.ReadAllBytes(Server.LocalPath(fileName)); }
-
         public void SetMimeType(string mimeType) { _mimeType = mimeType; }
         public MgByteReader GetReader() { return new MgByteReader(_bytes, _mimeType); }
         public void Dispose() { }
     }
 
-    public class MgMimeType
+    internal static class MgMimeType
     {
         public const string Xml = "text/xml";
         public const string Binary = "application/octet-stream";

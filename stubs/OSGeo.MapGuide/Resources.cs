@@ -47,15 +47,10 @@ namespace OSGeo.MapGuide
             }
         }
 
-        public string GetRepositoryType() { return _repositoryType; }
-        public string GetRepositoryName() { return _repositoryName; }
-        public string GetPath() { return _path; }
         public string Path { get { return _path; } }
         public string GetName() { return _name; }
         public string Name { get { return _name; } }
-        public string GetResourceType() { return _type; }
-        public string ResourceType { get { return _type; } }
-        public bool IsFolder { get { return _type == "Folder"; } }
+        internal bool IsFolder { get { return _type == "Folder"; } }
         public override string ToString() { return _id; }
         public void Dispose() { }
 
@@ -152,13 +147,6 @@ namespace OSGeo.MapGuide
             string file = System.IO.Path.Combine(resource.DataFolder, dataName);
             if (!File.Exists(file)) throw new MgResourceNotFoundException("Resource data was not found: " + resource + " " + dataName);
             return new MgByteReader(File.ReadAllBytes(file), MgMimeType.Binary);
-        }
-
-        public void SetResourceData(MgResourceIdentifier resource, string dataName, string dataType, MgByteReader data)
-        {
-            if (!ResourceExists(resource)) throw new MgResourceNotFoundException("Resource was not found: " + resource);
-            Directory.CreateDirectory(resource.DataFolder);
-            File.WriteAllBytes(System.IO.Path.Combine(resource.DataFolder, dataName), data.Bytes);
         }
     }
 }
