@@ -60,7 +60,7 @@ namespace CALVETIA
                     if (!string.IsNullOrEmpty(filter[0]) && !string.IsNullOrEmpty(filter[1]))
                     {
                         var column = typeof(TBL_Project).GetProperty(filter[0]);
-                        rows = rows.Where(p => System.Convert.ToString(column.GetValue(p, null)) == filter[1]).ToList();
+                        rows = rows.Where(p => System.Convert.ToString(column.GetValue(p, null)) == filter[1]);
                     }
                 return rows.ToList();
             }
