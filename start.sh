@@ -25,9 +25,11 @@ for sql in "$cal"/App_Data/*.sql "$gal"/App_Data/*.sql; do
   db=${sql%.sql}.db3
   [ -f "$db" ] || sqlite3 "$db" < "$sql"
 done
-# The file attachments database of project Main (appSettings SQLiteFolder), from its schema.
-mkdir -p "$data/projects"
-[ -f "$data/projects/Main.db3" ] || sqlite3 "$data/projects/Main.db3" < "$gal/App_Data/Projects/project.sql"
+# The file attachments database of project Main of each part (appSettings SQLiteFolder), from its schema.
+for part in CALVETIA GalveNix; do
+  mkdir -p "$data/projects/$part"
+  [ -f "$data/projects/$part/Main.db3" ] || sqlite3 "$data/projects/$part/Main.db3" < "$gal/App_Data/Projects/project.sql"
+done
 
 cat > "$run/nginx.conf" <<CONF
 worker_processes 1;

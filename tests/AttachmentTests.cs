@@ -26,9 +26,10 @@ namespace Tests
             _content.OpenMap(map, "Main", "Pipes", feature);
         }
 
-        private string Card(string project)
+        private string Card(string part, string project)
         {
-            return "GalveNix/Extensions/FeatureCard/FeatureEditor.aspx?SESSION=" + _content.SessionId + "&MAPNAME=Main&LAYOUT=Main&mgProjectId=1&ProjectName=" + project;
+            return part + (part == "GalveNix" ? "/Extensions/FeatureCard/FeatureEditor.aspx" : "/Extensions/FeatureCard/FeatureCard.aspx")
+                + "?SESSION=" + _content.SessionId + "&MAPNAME=Main&LAYOUT=Main&mgProjectId=1&ProjectName=" + project;
         }
 
         private static string Button(string page, string id)
@@ -36,28 +37,31 @@ namespace Tests
             return Regex.Match(page, "<input type=\"submit\" name=\"([^\"]*\\$" + id + ")\"").Groups[1].Value;
         }
 
-        [Fact]
-        public void UploadListDescribeAndDeleteAFeaturesFile()
+        [Theory]
+        [InlineData("GalveNix", "CALVETIA")]
+        [InlineData("CALVETIA", "GalveNix")]
+        public void UploadListDescribeAndDeleteAFeaturesFile(string part, string otherPart)
         {
-            string database = Path.Combine(ServerFixture.Top, "data/projects", _project + ".db3");
+            string database = Path.Combine(ServerFixture.Top, "data/projects", part, _project + ".db3");
             Directory.CreateDirectory(Path.GetDirectoryName(database));
             MapContent.Sql(database, File.ReadAllText(Path.Combine(ServerFixture.Top, "002_GalveNix/src/GalveNix/App_Data/Projects/project.sql")));
-            var page = _server.Get(Card(_project));
-            var uploaded = _server.PostBackFrom(Card(_project), page,
+            var page = _server.Get(Card(part, _project));
+            var uploaded = _server.PostBackFrom(Card(part, _project), page,
                 Tuple.Create("FilesTab$FileUploadControl$fileAsyncUpload", "plan.txt", Encoding.UTF8.GetBytes("the plan")),
                 "FilesTab$FileUploadControl$txtDescription=First plan", Button(page, "btnUpload") + "=העלה");
             Assert.Contains(">plan.txt<", uploaded);
             Assert.Contains("First plan", uploaded);
             string url = WebUtility.HtmlDecode(Regex.Match(uploaded, "<a href='([^']*plan.txt)'>").Groups[1].Value);
             Assert.Equal("the plan", _server.Get(url.TrimStart('/')));
+            Assert.DoesNotContain(">plan.txt<", _server.Get(Card(otherPart, _project)));
 
-            var editing = _server.PostBackFrom(Card(_project), uploaded, Button(uploaded, "btnEdit") + "=עדכון");
+            var editing = _server.PostBackFrom(Card(part, _project), uploaded, Button(uploaded, "btnEdit") + "=עדכון");
             string description = Regex.Match(editing, "name=\"([^\"]*txtDescriptionUpdate)\"").Groups[1].Value;
-            var described = _server.PostBackFrom(Card(_project), editing, description + "=Final plan", Button(editing, "btnUpdate") + "=שמור");
+            var described = _server.PostBackFrom(Card(part, _project), editing, description + "=Final plan", Button(editing, "btnUpdate") + "=שמור");
             Assert.Contains("Final plan", described);
             Assert.Equal("Final plan", MapContent.Scalar(database, "SELECT Description FROM tblFiles"));
 
-            var deleted = _server.PostBackFrom(Card(_project), described, Button(described, "btnDelete") + "=מחק");
+            var deleted = _server.PostBackFrom(Card(part, _project), described, Button(described, "btnDelete") + "=מחק");
             Assert.DoesNotContain(">plan.txt<", deleted);
             Assert.Equal(0L, MapContent.Scalar(database, "SELECT COUNT(*) FROM tblFiles"));
         }
@@ -66,7 +70,7 @@ namespace Tests
         public void AMissingProjectDatabaseGivesTheControlsError()
         {
             HttpStatusCode status;
-            var page = _server.Get(Card("NoSuchProject"), out status);
+            var page = _server.Get(Card("GalveNix", "NoSuchProject"), out status);
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Contains(">Main pipe<", page);
             Assert.DoesNotContain("<div class=\"file\">", page);

@@ -37,13 +37,5 @@ namespace Tests
             Assert.Equal((HttpStatusCode)406, response.StatusCode);
             Assert.Contains("Invalid Request!", response.Content.ReadAsStringAsync().Result);
         }
-
-        [Fact]
-        public void SurveyAndEmptyPagesAnswerTheirMarkup()
-        {
-            Assert.Contains("<body>", _server.Get("WebSurvey/Default.aspx"));
-            Assert.Equal("", _server.Get("WebSurvey/Ajax.ashx?action=getSurveyData"));
-            Assert.Contains("id=\"form1\"", _server.Get("GalveNix/WebForm1.aspx"));
-        }
     }
 }

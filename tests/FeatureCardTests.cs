@@ -20,7 +20,7 @@ namespace Tests
             _server = server;
             _featureSource = _content.FeatureSource("Parcels", "NAME", "FK_1_Type:int");
             _feature = _content.Insert(_featureSource, "Parcels", 5, 5, "NAME=Old", "FK_1_Type=1");
-            MapContent.Sql(MapContent.DataFile(_featureSource), "CREATE TABLE \"1\" (ID INTEGER, Value TEXT, Code INTEGER); INSERT INTO \"1\" VALUES (1, 'One', 1), (2, 'Two', 2)");
+            MapContent.Sql(MapContent.DataFile(_featureSource), "CREATE TABLE \"1\" (ID INTEGER, Value TEXT, Code INTEGER); INSERT INTO \"1\" VALUES (@p0, @p1, @p0), (@p2, @p3, @p2)", 1, "One", 2, "Two");
             var layer = _content.Layer("Parcels", _featureSource, "Parcels", "Parcels", "NAME=Name", "FK_1_Type=Type");
             var map = _content.Map("Card" + Guid.NewGuid().ToString("N"), "Base|Infrastructure", "Parcels|" + layer + "|Parcels|true|Base");
             _content.OpenMap(map, "Main", "Parcels", _feature);

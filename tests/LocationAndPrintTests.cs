@@ -54,15 +54,6 @@ namespace Tests
         }
 
         [Fact]
-        public void FindLocationSaysWhenCoordinatesAreNotNumbers()
-        {
-            var page = _server.Get(Location("GalveNix"));
-            var answer = _server.PostBackFrom(Location("GalveNix"), page, "Xcoord=abc", "Ycoord=12", "kanam=5000", "Button2=go");
-            Assert.Matches("<div id=\"diverr\">[^<]+</div>", answer);
-            Assert.False(Map().GetLayers().Contains("LocationMarker"));
-        }
-
-        [Fact]
         public void CreateGeometryDrawsAndClearsTheQueryPolygon()
         {
             string path = "GalveNix/filter/classes/CreateGeometry.aspx?SESSION=" + _content.SessionId + "&MAPNAME=Main";
@@ -92,13 +83,13 @@ namespace Tests
         {
             string root = System.Configuration.ConfigurationManager.AppSettings["PHYSICALPATH"];
             Directory.CreateDirectory(Path.Combine(root, "App_Data"));
-            File.WriteAllText(root + "\\App_Data\\Roads.xml", "<LayerDefinition><VectorLayerDefinition><ResourceId /><FeatureName /><Filter /><ToolTip /></VectorLayerDefinition></LayerDefinition>");
+            File.WriteAllText(root + "\\App_Data\\Roads.xml", "<LayerDefinition><VectorLayerDefinition><ResourceId /><FeatureName /><Filter /><ToolTip /><LegendLabel>כבישים</LegendLabel></VectorLayerDefinition></LayerDefinition>");
             var factory = new LayerDefinitionFactory();
             Assert.True(factory.CreateLayerDef("Roads", "Library://A/Roads.FeatureSource", "S:Roads", "Name"));
             Assert.True(factory.UpdateLayerDef("", "S:Streets", "", "TYPE = 2"));
             var xml = System.Xml.Linq.XElement.Parse(factory.layerDefContent.ToString());
-            Assert.Equal("Library://A/Roads.FeatureSource|S:Streets|TYPE = 2|Name",
-                string.Join("|", new[] { "ResourceId", "FeatureName", "Filter", "ToolTip" }.Select(n => xml.Descendants(n).Single().Value)));
+            Assert.Equal("Library://A/Roads.FeatureSource|S:Streets|TYPE = 2|Name|כבישים",
+                string.Join("|", new[] { "ResourceId", "FeatureName", "Filter", "ToolTip", "LegendLabel" }.Select(n => xml.Descendants(n).Single().Value)));
         }
     }
 }

@@ -145,22 +145,28 @@ namespace Tests
             Resources.SetResource(new MgResourceIdentifier(resourceId), new MgByteReader(xml, "text/xml"), null);
         }
 
-        /// <summary>Runs SQL on a database of a web root's App_Data.</summary>
-        public static void Sql(string database, string sql)
+        /// <summary>Runs SQL on a database of a web root's App_Data; the values are its parameters @p0, @p1...</summary>
+        public static void Sql(string database, string sql, params object[] values)
         {
-            using (var c = new SQLiteConnection("Data Source=" + database + ";Pooling=False"))
-            {
-                c.Open();
-                using (var cmd = c.CreateCommand()) { cmd.CommandText = sql; cmd.ExecuteNonQuery(); }
-            }
+            Run(database, sql, values, cmd => cmd.ExecuteNonQuery());
         }
 
-        public static object Scalar(string database, string sql)
+        public static object Scalar(string database, string sql, params object[] values)
+        {
+            return Run(database, sql, values, cmd => cmd.ExecuteScalar());
+        }
+
+        private static object Run(string database, string sql, object[] values, Func<SQLiteCommand, object> run)
         {
             using (var c = new SQLiteConnection("Data Source=" + database + ";Pooling=False"))
             {
                 c.Open();
-                using (var cmd = c.CreateCommand()) { cmd.CommandText = sql; return cmd.ExecuteScalar(); }
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                    return run(cmd);
+                }
             }
         }
     }

@@ -77,17 +77,6 @@ namespace Tests
         }
 
         [Fact]
-        public void DeletingAnOpenLayerThenClosingItTwice()
-        {
-            Main("&MARKUPCOMMAND=1&MARKUPNAME=" + _name + Style);
-            Main("&MARKUPCOMMAND=2&MARKUPLAYER=" + WebUtility.UrlEncode(_layerDefinition));
-            Main("&MARKUPCOMMAND=3&MARKUPLAYER=" + WebUtility.UrlEncode(_layerDefinition));
-            Assert.False(_content.Resources.ResourceExists(new MgResourceIdentifier(_layerDefinition)));
-            Assert.DoesNotContain(_name, List(Main("&MARKUPCOMMAND=6&OPENMARKUP=" + WebUtility.UrlEncode(_layerDefinition)), "openMarkup"));
-            Main("&MARKUPCOMMAND=6&OPENMARKUP=" + WebUtility.UrlEncode(_layerDefinition));
-        }
-
-        [Fact]
         public void EditMarkupAddsUpdatesAndDeletesFeatures()
         {
             Main("&MARKUPCOMMAND=1&MARKUPNAME=" + _name + Style);

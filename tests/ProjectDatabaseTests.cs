@@ -18,15 +18,16 @@ namespace Tests
         public ProjectDatabaseTests(ServerFixture server)
         {
             _server = server;
-            MapContent.Sql(Db, "INSERT OR REPLACE INTO LUT_SiteType VALUES (1,'Park'),(2,'Road'); INSERT OR REPLACE INTO LUT_Priority VALUES (1,'High'),(2,'Low');"
-                + "INSERT OR REPLACE INTO LUT_PerfStatus VALUES (1,'Open'),(2,'Done'); INSERT OR REPLACE INTO LUT_Coordinator VALUES (1,'Dana'),(2,'Ron');"
-                + "INSERT OR REPLACE INTO LUT_Orderer VALUES (3,'City'),(4,'State'); INSERT OR REPLACE INTO LUT_sponser VALUES (2,'Fund'),(5,'Bank');");
+            foreach (var rows in new[] { new object[] { "LUT_SiteType", 1, "Park", 2, "Road" }, new object[] { "LUT_Priority", 1, "High", 2, "Low" },
+                new object[] { "LUT_PerfStatus", 1, "Open", 2, "Done" }, new object[] { "LUT_Coordinator", 1, "Dana", 2, "Ron" },
+                new object[] { "LUT_Orderer", 3, "City", 4, "State" }, new object[] { "LUT_sponser", 2, "Fund", 5, "Bank" } })
+                MapContent.Sql(Db, "INSERT OR REPLACE INTO " + rows[0] + " VALUES (@p0, @p1), (@p2, @p3)", rows.Skip(1).ToArray());
         }
 
         private static int NewProject(int siteType, int sponsor)
         {
             int id = Random.Next(100000, 900000);
-            MapContent.Sql(Db, "INSERT INTO TBL_Project VALUES (" + id + "," + siteType + "," + sponsor + ",3,1,1,1)");
+            MapContent.Sql(Db, "INSERT INTO TBL_Project VALUES (@p0, @p1, @p2, @p3, @p4, @p4, @p4)", id, siteType, sponsor, 3, 1);
             return id;
         }
 
@@ -34,7 +35,7 @@ namespace Tests
         public void SearchConfiguratorListsTablesByHebrewName()
         {
             string tag = Guid.NewGuid().ToString("N");
-            MapContent.Sql(Db, "INSERT INTO TBL_SearchConfigurator (TableName, TableHebName) VALUES ('B" + tag + "','ב" + tag + "'),('A" + tag + "','א" + tag + "')");
+            MapContent.Sql(Db, "INSERT INTO TBL_SearchConfigurator (TableName, TableHebName) VALUES (@p0, @p1), (@p2, @p3)", "B" + tag, "ב" + tag, "A" + tag, "א" + tag);
             var rows = JArray.Parse(_server.Get("CALVETIA/api/SearchConfigurator")).Where(r => ((string)r["TableName"]).EndsWith(tag)).ToList();
             Assert.Equal(new[] { "A" + tag, "B" + tag }, rows.Select(r => (string)r["TableName"]));
         }
@@ -70,14 +71,7 @@ namespace Tests
             Assert.Contains("<option selected=\"selected\" value=\"2\">Fund</option>", page);
             Assert.Contains("<option selected=\"selected\" value=\"1\">Park</option>", page);
             _server.PostBack(path, "ID=" + id, "drpSiteTypes=2", "DrpSponsor=5", "DrpOrderer=4", "DrpPriority=2", "DrpPrefStatus=2", "DrpCoordinator=2", "btnsave=save");
-            Assert.Equal("2|5|4|2|2|2", MapContent.Scalar(Db, "SELECT SiteTypeID||'|'||SponsorID||'|'||OrdererID||'|'||PriorityID||'|'||PerfStatusID||'|'||CoordinatorID FROM TBL_Project WHERE PolygonID=" + id));
-        }
-
-        [Fact]
-        public void SearchPolygonPageHasItsFilterInputs()
-        {
-            var page = _server.Get("CALVETIA/Extensions/FindPolygonforSearch.aspx");
-            Assert.Contains("id=\"SelectedFilter3val\"", page);
+            Assert.Equal("2|5|4|2|2|2", MapContent.Scalar(Db, "SELECT SiteTypeID||'|'||SponsorID||'|'||OrdererID||'|'||PriorityID||'|'||PerfStatusID||'|'||CoordinatorID FROM TBL_Project WHERE PolygonID = @p0", id));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace Tests
         public void CalvetiaDefaultTakesTheProjectsWebLayout()
         {
             int id = new Random().Next(1000, 30000);
-            MapContent.Sql(Wego, "INSERT OR REPLACE INTO projects (id, weblayout) VALUES (" + id + ", 'Library://P" + id + "/Layouts/L.WebLayout')");
+            MapContent.Sql(Wego, "INSERT OR REPLACE INTO projects (id, weblayout) VALUES (@p0, @p1)", id, "Library://P" + id + "/Layouts/L.WebLayout");
             var page = _server.Get("CALVETIA/Default.aspx?projectid=" + id);
             Assert.Equal("Library://P" + id + "/Layouts/L.WebLayout", Span(page, "webLayout"));
             AssertIsSession(Span(page, "sessionId"));
@@ -83,10 +83,10 @@ namespace Tests
         [Fact]
         public void ClearEventsMakesEveryActiveEventInactive()
         {
-            MapContent.Sql(Wego, "INSERT INTO EVENTS (status) VALUES ('1'), ('1'), ('0')");
+            MapContent.Sql(Wego, "INSERT INTO EVENTS (status) VALUES (@p0), (@p0), (@p1)", "1", "0");
             var page = _server.PostBack("CALVETIA/Extensions/Events/ClearEvents.aspx", "Button1=Clear");
             Assert.Contains("פעולה הצליחה", page);
-            Assert.Equal(0L, MapContent.Scalar(Wego, "SELECT COUNT(*) FROM EVENTS WHERE status = '1'"));
+            Assert.Equal(0L, MapContent.Scalar(Wego, "SELECT COUNT(*) FROM EVENTS WHERE status = @p0", "1"));
         }
     }
 }

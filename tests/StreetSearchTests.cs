@@ -96,7 +96,7 @@ namespace Tests
 
             string tag = Guid.NewGuid().ToString("N");
             MapContent.Sql(Path.Combine(ServerFixture.Top, "001_CALVETIA/src/CALVETIA/App_Data/Zallavex.db3"),
-                "INSERT INTO TBL_SearchConfigurator (TableName, TableHebName) VALUES ('T" + tag + "','ט" + tag + "')");
+                "INSERT INTO TBL_SearchConfigurator (TableName, TableHebName) VALUES (@p0, @p1)", "T" + tag, "ט" + tag);
             var get = new HttpRequestMessage(HttpMethod.Get, "CALVETIA/MatchingStreetLocatorService.asmx/GetTablesToSearch?SelectedFilter1=%22%22&SelectedFilter2=%22%22"
                 + "&SelectedFilter3=%22%22&SelectedFilter1val=%22%22&SelectedFilter2val=%22%22&SelectedFilter3val=%22%22&SelectedDrpSearchBy=%22%22")
             { Content = new StringContent("", Encoding.UTF8, "application/json") };

@@ -50,7 +50,7 @@ public class LayerDefinitionFactory
             // fetched.
             LayerDefXml.XmlResolver = null;
             LayerDefXml.LoadXml(sContent);
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -79,7 +79,7 @@ public class LayerDefinitionFactory
             string sNewXml = sXml.Replace(sOldLoc, newName);
             // layerDefContent is built from the document as parsed, before the replacement. Only
             // the returned string carries the new name, and LayerDefXmlString is not touched.
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return sNewXml;
         }
         catch
@@ -110,7 +110,7 @@ public class LayerDefinitionFactory
             {
                 LayerDefXml.GetElementsByTagName("ToolTip")[0].InnerText = tooltip;
             }
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -138,7 +138,7 @@ public class LayerDefinitionFactory
             {
                 ForegroundColors[i].InnerText = color;
             }
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -199,7 +199,7 @@ public class LayerDefinitionFactory
             {
                 LayerDefXml.GetElementsByTagName("ToolTip")[0].InnerText = tooltip;
             }
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -230,7 +230,7 @@ public class LayerDefinitionFactory
             {
                 LayerDefXml.GetElementsByTagName("ToolTip")[0].InnerText = tooltip;
             }
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -264,7 +264,7 @@ public class LayerDefinitionFactory
             {
                 LayerDefXml.GetElementsByTagName("Filter")[0].InnerText = filter;
             }
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -306,7 +306,7 @@ public class LayerDefinitionFactory
             {
                 LegendGroup.Item(i).InnerText = ReplaceHebrewForXml(LegendGroup.Item(i).InnerText);
             }		   
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -341,7 +341,7 @@ public class LayerDefinitionFactory
             {
                 LegendGroup.Item(i).InnerText = ReplaceHebrewForXml(LegendGroup.Item(i).InnerText);
             }		   
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -376,7 +376,7 @@ public class LayerDefinitionFactory
             {
                 LegendGroup.Item(i).InnerText = ReplaceHebrewForXml(LegendGroup.Item(i).InnerText);
             }		   
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -407,7 +407,7 @@ public class LayerDefinitionFactory
             {
                 LegendGroup.Item(i).InnerText = ReplaceHebrewForXml(LegendGroup.Item(i).InnerText);
             }		   
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -441,7 +441,7 @@ public class LayerDefinitionFactory
 
              LayerDefXmlString = LayerDefXml.OuterXml;
              
-             layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+             layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             
         }
         catch
@@ -484,7 +484,7 @@ public class LayerDefinitionFactory
                 }
             }
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
 
             return true;
@@ -538,7 +538,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -585,7 +585,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -627,7 +627,7 @@ public class LayerDefinitionFactory
           
           LayerDefXml.GetElementsByTagName("PointTypeStyle")[0].AppendChild(oClone);
           LayerDefXmlString = LayerDefXml.OuterXml;
-          layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+          layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
           return true;
         }
         catch
@@ -661,7 +661,7 @@ public class LayerDefinitionFactory
 
             LayerDefXml.GetElementsByTagName("PointTypeStyle")[0].AppendChild(oClone);
             LayerDefXmlString = LayerDefXml.OuterXml;
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -699,7 +699,7 @@ public class LayerDefinitionFactory
 
             LayerDefXml.GetElementsByTagName("PointTypeStyle")[0].AppendChild(oClone);
             LayerDefXmlString = LayerDefXml.OuterXml;
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -762,7 +762,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -827,7 +827,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -906,7 +906,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -985,7 +985,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -1033,7 +1033,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1082,7 +1082,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1142,7 +1142,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -1185,7 +1185,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1240,7 +1240,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -1288,7 +1288,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1335,7 +1335,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1381,7 +1381,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1422,7 +1422,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1481,7 +1481,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -1538,7 +1538,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1602,7 +1602,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1678,7 +1678,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -1726,7 +1726,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1775,7 +1775,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -1821,7 +1821,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -2016,7 +2016,7 @@ public class LayerDefinitionFactory
             }
 
             LayerDefXmlString = LayerDefXml.OuterXml;
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -2038,7 +2038,7 @@ public class LayerDefinitionFactory
             LayerDefXml.GetElementsByTagName("ResourceId")[0].InnerText = datasource;
             LayerDefXml.GetElementsByTagName("FeatureName")[0].InnerText = featurename;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
@@ -2079,7 +2079,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
             return true;
         }
         catch
@@ -2227,7 +2227,7 @@ public class LayerDefinitionFactory
             }		   
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -2303,7 +2303,7 @@ public class LayerDefinitionFactory
             }
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -2360,7 +2360,7 @@ public class LayerDefinitionFactory
             }
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -2418,7 +2418,7 @@ public class LayerDefinitionFactory
             }
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -2649,7 +2649,7 @@ public class LayerDefinitionFactory
             
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -2697,7 +2697,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -2757,7 +2757,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;
@@ -2806,7 +2806,7 @@ public class LayerDefinitionFactory
 
             LayerDefXmlString = LayerDefXml.OuterXml;
 
-            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), LayerDefXml.OuterXml.Length).GetReader();
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
 
 
             return true;

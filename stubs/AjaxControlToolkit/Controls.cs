@@ -28,9 +28,9 @@ namespace AjaxControlToolkit
         public string CssClass { get; set; }
     }
 
-    public enum MaskedEditType { None, Date, Number, Time, DateTime }
+    public enum MaskedEditType { Date }
 
-    public enum MaskedEditInputDirection { LeftToRight, RightToLeft }
+    public enum MaskedEditInputDirection { RightToLeft }
 
     public class MaskedEditExtender : ExtenderControlBase
     {

@@ -115,14 +115,10 @@ namespace OSGeo.MapGuide
 
         /// <summary>Meters to the system's units: degrees along the equator for a geographic system, else the system's meters.</summary>
         public double ConvertMetersToCoordinateSystemUnits(double meters) { return IsGeographic ? meters / 111319.49079327357 : meters; }
-        public MgCoordinateSystemMeasure GetMeasure() { return new MgCoordinateSystemMeasure(this); }
+        public MgCoordinateSystemMeasure GetMeasure() { return new MgCoordinateSystemMeasure(); }
     }
 
-    public class MgCoordinateSystemMeasure : MgMeasure
-    {
-        internal readonly MgCoordinateSystem System;
-        internal MgCoordinateSystemMeasure(MgCoordinateSystem system) { System = system; }
-    }
+    public class MgCoordinateSystemMeasure : MgMeasure { }
 
     public class MgCoordinateSystemTransform : MgTransform
     {

@@ -70,7 +70,6 @@ namespace OSGeo.MapGuide
         public int DataType { get; set; }
         public void SetDataType(int dataType) { DataType = dataType; }
         public int Length { get; set; }
-        public int GetLength() { return Length; }
         public void SetLength(int length) { Length = length; }
         public bool Nullable { get; set; }
         public void SetNullable(bool nullable) { Nullable = nullable; }

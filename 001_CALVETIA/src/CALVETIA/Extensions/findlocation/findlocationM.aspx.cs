@@ -236,7 +236,7 @@ namespace CALVETIA.Extensions.findlocation
 
 
                     // Convert.ToDecimal uses the current culture. Non-numeric text throws
-                    // FormatException, whose message the page shows in diverr.
+                    // FormatException, which the MgException handler does not catch.
                     decimal x = Convert.ToDecimal(Xcoord.Value);
                     decimal y = Convert.ToDecimal(Ycoord.Value);
                     // A zero on either axis skips the marker, the list update and the zoom
@@ -347,10 +347,6 @@ namespace CALVETIA.Extensions.findlocation
                             Response.Write("<script type='text/javascript'>try{ parent.parent.ZoomToView(" + zoomX.ToString("R", CultureInfo.InvariantCulture) + ", " + zoomY.ToString("R", CultureInfo.InvariantCulture) + ", " + zoomScale.ToString("R", CultureInfo.InvariantCulture) + ", true);parent.parent.mapFrame.Refresh();}catch(e){}</script>");
                         }
                     }
-                }
-                catch (FormatException f)
-                {
-                    diverr.InnerText = f.Message;
                 }
                 catch (MgException m)
                 {

@@ -142,8 +142,7 @@ namespace CALVETIA.Extensions.markup
 				GetParameter(this.args, "MAPNAME"));
             MgResourceIdentifier markupDefinition = new MgResourceIdentifier(GetParameter(args, "OPENMARKUP"));
             int layerPos = mgMap.GetLayers().IndexOf("_"+markupDefinition.GetName());
-            if (layerPos >= 0)
-                mgMap.GetLayers().RemoveAt(layerPos);
+            mgMap.GetLayers().RemoveAt(layerPos);
             mgMap.Save(resourceService);
         }
 

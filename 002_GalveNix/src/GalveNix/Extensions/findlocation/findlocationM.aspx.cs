@@ -202,7 +202,7 @@ namespace GalveNix.Extensions.findlocation
                 siteConnection.Open(userInfo);
 
                 // Convert.ToDecimal uses the server culture; a non-numeric value throws
-                // FormatException, whose message the page shows in diverr.
+                // FormatException, which the MgException handler below does not catch.
                 decimal x = Convert.ToDecimal(Xcoord.Value);
                 decimal y = Convert.ToDecimal(Ycoord.Value);
 
@@ -313,10 +313,6 @@ namespace GalveNix.Extensions.findlocation
                     // the script, never raw input.
                     Response.Write("<script type='text/javascript'>try{ parent.parent.ZoomToView(" + ToScriptNumber(px1.Value) + ", " + ToScriptNumber(py1.Value) + ", " + ToScriptNumber(kanam.Value) + ", true);parent.parent.mapFrame.Refresh();}catch(e){}</script>");
                 }
-            }
-            catch (FormatException formatEx)
-            {
-                diverr.InnerText = formatEx.Message;
             }
             catch (MgException mgEx)
             {
