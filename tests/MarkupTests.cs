@@ -17,10 +17,7 @@ namespace Tests
         private readonly string _layerDefinition;
         private readonly int _pipe;
 
-        private const string Style = "&LABELSIZEUNITS=Points&LABELFONTSIZE=10&LABELFORECOLOR=000000&LABELBACKCOLOR=FFFFFF&LABELBACKSTYLE=Ghosted"
-            + "&MARKERSIZEUNITS=Points&MARKERSIZE=10&MARKERTYPE=Square&MARKERCOLOR=FF0000&LINEPATTERN=Solid&LINETHICKNESS=1&LINECOLOR=0000FF"
-            + "&LINESIZEUNITS=Points&FILLPATTERN=Solid&FILLTRANSPARENCY=50&FILLFORECOLOR=00FF00&FILLBACKCOLOR=FFFFFF&BORDERPATTERN=Solid"
-            + "&BORDERTHICKNESS=1&BORDERCOLOR=000000&BORDERSIZEUNITS=Points&MARKUPURL=";
+        private const string MainPage = "GalveNix/Extensions/markup/markupmain.aspx";
 
         public MarkupTests(ServerFixture server)
         {
@@ -34,9 +31,26 @@ namespace Tests
 
         private string Main(string query)
         {
-            var page = _server.Get("GalveNix/Extensions/markup/markupmain.aspx?SESSION=" + _content.SessionId + "&MAPNAME=Main" + query);
+            return NoError(_server.Get(MainPage + "?SESSION=" + _content.SessionId + "&MAPNAME=Main" + query));
+        }
+
+        private static string NoError(string page)
+        {
             Assert.Contains("<div id=\"error\"></div>", page);
             return page;
+        }
+
+        /// <summary>Creates the layer through a new-layer form with only its name typed; answers markupmain's page.</summary>
+        private string Create(string form = "GalveNix/Extensions/markup/new_markup.aspx")
+        {
+            string path = form + "?SESSION=" + _content.SessionId + "&MAPNAME=Main";
+            return NoError(_server.Submit(path, _server.Get(path), "צור", "MARKUPNAME=" + _name));
+        }
+
+        /// <summary>Presses a button of markupmain's page with a layer chosen in one of its lists.</summary>
+        private string Press(string page, string label, string chosen)
+        {
+            return NoError(_server.Submit(MainPage, page, label, chosen + "=" + _layerDefinition));
         }
 
         private static string List(string page, string id)
@@ -44,10 +58,14 @@ namespace Tests
             return Regex.Match(page, "<select id=\"" + id + "\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
         }
 
+        private string EditPage()
+        {
+            return "CALVETIA/Extensions/markup/editmarkup.aspx?SESSION=" + _content.SessionId + "&MAPNAME=Main&OPENMARKUP=" + WebUtility.UrlEncode(_layerDefinition);
+        }
+
         private string Edit(string query)
         {
-            return _server.Get("CALVETIA/Extensions/markup/editmarkup.aspx?SESSION=" + _content.SessionId + "&MAPNAME=Main&OPENMARKUP="
-                + WebUtility.UrlEncode(_layerDefinition) + query);
+            return _server.Get(EditPage() + query);
         }
 
         private XElement[] Features()
@@ -60,18 +78,20 @@ namespace Tests
             return rows.ToArray();
         }
 
-        [Fact]
-        public void MarkupLayersAreCreatedOpenedClosedAndDeleted()
+        [Theory]
+        [InlineData("CALVETIA/Extensions/markup/newmarkup.aspx")]
+        [InlineData("GalveNix/Extensions/markup/new_markup.aspx")]
+        public void MarkupLayersAreCreatedOpenedClosedAndDeleted(string form)
         {
-            Main("&MARKUPCOMMAND=1&MARKUPNAME=" + _name + Style);
-            Assert.Contains(_name, List(Main(""), "availableMarkup"));
-            var opened = Main("&MARKUPCOMMAND=2&MARKUPLAYER=" + WebUtility.UrlEncode(_layerDefinition));
+            var created = Create(form);
+            Assert.Contains(_name, List(created, "availableMarkup"));
+            var opened = Press(created, "פתח", "MARKUPLAYER");
             Assert.Contains(_name, List(opened, "openMarkup"));
             Assert.DoesNotContain(_name, List(opened, "availableMarkup"));
-            var closed = Main("&MARKUPCOMMAND=6&OPENMARKUP=" + WebUtility.UrlEncode(_layerDefinition));
+            var closed = Press(opened, "סגור", "OPENMARKUP");
             Assert.DoesNotContain(_name, List(closed, "openMarkup"));
             Assert.Contains(_name, List(closed, "availableMarkup"));
-            var deleted = Main("&MARKUPCOMMAND=3&MARKUPLAYER=" + WebUtility.UrlEncode(_layerDefinition));
+            var deleted = Press(closed, "מחק", "MARKUPLAYER");
             Assert.DoesNotContain(_name, deleted);
             Assert.False(_content.Resources.ResourceExists(new MgResourceIdentifier("Library://Markup/" + _name + ".FeatureSource")));
         }
@@ -79,9 +99,9 @@ namespace Tests
         [Fact]
         public void EditMarkupAddsUpdatesAndDeletesFeatures()
         {
-            Main("&MARKUPCOMMAND=1&MARKUPNAME=" + _name + Style);
+            Create();
             Main("&MARKUPCOMMAND=2&MARKUPLAYER=" + WebUtility.UrlEncode(_layerDefinition));
-            Edit("&EDITCOMMAND=1&GEOMETRY=10,20&TEXT=Spot");
+            _server.Submit(EditPage(), Edit(""), "הוסף נקודה", "GEOMETRY=10,20", "TEXT=Spot");
             Edit("&EDITCOMMAND=3&GEOMETRY=2,0,0,5,5&TEXT=Line");
             Edit("&EDITCOMMAND=5&GEOMETRY=4,0,0,0,5,5,5,0,0&TEXT=Area");
             var page = Edit("&EDITCOMMAND=8&TEXT=Buffer");
@@ -104,7 +124,7 @@ namespace Tests
         [InlineData("GalveNix")]
         public void GetSelectionXmlSelectsOneMarkupFeature(string part)
         {
-            Main("&MARKUPCOMMAND=1&MARKUPNAME=" + _name + Style);
+            Create();
             Main("&MARKUPCOMMAND=2&MARKUPLAYER=" + WebUtility.UrlEncode(_layerDefinition));
             Edit("&EDITCOMMAND=1&GEOMETRY=1,2&TEXT=One");
             string id = (string)Features()[0].Attribute("id");
@@ -114,16 +134,6 @@ namespace Tests
             layer.Open(_content.Resources, "Main");
             Assert.Equal(layer.GetLayers().GetItem("_" + _name).GetObjectId(), (string)xml.Element("Layer").Attribute("id"));
             Assert.Equal(int.Parse(id), BitConverter.ToInt32(Convert.FromBase64String(xml.Descendants("ID").Single().Value), 0));
-        }
-
-        [Fact]
-        public void NewMarkupPagesAnswerTheirForm()
-        {
-            Assert.Contains("name=\"MARKUPNAME\"", _server.Get("CALVETIA/Extensions/markup/newmarkup.aspx?SESSION=" + _content.SessionId));
-            var taskPage = _server.Get("GalveNix/Extensions/markup/new_markup.aspx?SESSION=" + _content.SessionId);
-            Assert.Contains("name=\"MARKUPNAME\"", taskPage);
-            Assert.Contains("_form1\"", taskPage);
-            Assert.Contains("שכבת סימון חדשה", taskPage);
         }
     }
 }

@@ -4,6 +4,8 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -80,10 +82,35 @@ namespace Tests
         /// <summary>The same, with a file (field name, file name, content) in a multipart body.</summary>
         public string PostBackFrom(string path, string page, Tuple<string, string, byte[]> file, params string[] fields)
         {
-            var form = new System.Collections.Generic.Dictionary<string, string>();
-            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(page,
-                "<input type=\"hidden\" name=\"([^\"]*)\"(?: id=\"[^\"]*\")? value=\"([^\"]*)\""))
+            return Post(path, Inputs(page, "hidden"), file, fields);
+        }
+
+        /// <summary>Submits a page's form as a browser does when the button of that label is pressed: its hidden and text
+        /// inputs, the given fields and the button's own name and value, to the button's formaction or else the form's action.</summary>
+        public string Submit(string path, string page, string label, params string[] fields)
+        {
+            var button = Regex.Match(page, "<input type=\"submit\"(?<a>[^>]*) value=\"" + label + "\"(?<b>[^>]*)>|<button type=\"submit\"(?<a>[^>]*)>" + label + "</button>");
+            Assert.True(button.Success, "no button " + label);
+            string attributes = button.Groups["a"].Value + button.Groups["b"].Value;
+            var form = Inputs(page, "hidden|text");
+            var name = Regex.Match(attributes, "name=\"([^\"]*)\"");
+            var value = Regex.Match(attributes, "value=\"([^\"]*)\"");
+            if (name.Success) form[name.Groups[1].Value] = value.Success ? value.Groups[1].Value : label;
+            var action = Regex.Match(attributes, "formaction=\"([^\"]*)\"");
+            if (!action.Success) action = Regex.Match(page, "<form [^>]*action=\"([^\"]*)\"");
+            return Post(new Uri(new Uri(Client.BaseAddress, path), WebUtility.HtmlDecode(action.Groups[1].Value)).ToString(), form, null, fields);
+        }
+
+        private static Dictionary<string, string> Inputs(string page, string types)
+        {
+            var form = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(page, "<input type=\"(?:" + types + ")\" name=\"([^\"]*)\"(?: id=\"[^\"]*\")? value=\"([^\"]*)\""))
                 form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            return form;
+        }
+
+        private string Post(string path, Dictionary<string, string> form, Tuple<string, string, byte[]> file, string[] fields)
+        {
             foreach (var f in fields)
             {
                 var pair = f.Split(new[] { '=' }, 2);
