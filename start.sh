@@ -45,6 +45,8 @@ http {
   uwsgi_temp_path $run/tmp/uwsgi;
   scgi_temp_path $run/tmp/scgi;
   client_max_body_size 50m;
+  # The pages are UTF-8, but Mono's FastCGI server names no charset: without one, browsers read the Hebrew as Latin.
+  charset utf-8;
   server {
     listen 127.0.0.1:$port;
     root $top;

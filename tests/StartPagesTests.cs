@@ -33,6 +33,8 @@ namespace Tests
             var page = _server.Get("CALVETIA/Default.aspx");
             AssertIsSession(Span(page, "sessionId"));
             Assert.Equal("Library://CALVETIA/Layouts/Main.WebLayout", Span(page, "webLayout"));
+            // A browser reads the pages' Hebrew, and encodes what is typed into their forms, by the charset they name.
+            Assert.Equal("utf-8", _server.Client.GetAsync("CALVETIA/Default.aspx").Result.Content.Headers.ContentType.CharSet);
         }
 
         [Fact]
