@@ -46,6 +46,8 @@ namespace Tests
             Directory.CreateDirectory(Path.GetDirectoryName(database));
             MapContent.Sql(database, File.ReadAllText(Path.Combine(ServerFixture.Top, "002_GalveNix/src/GalveNix/App_Data/Projects/project.sql")));
             var page = _server.Get(Card(part, _project));
+            // A browser sends the file only in a whole-page post: the page's script must not post the upload button partially.
+            Assert.Matches(@"_updateControls\(\[[^\]]*\], \[[^\]]*\], \[[^\]]*\$btnUpload'\]", page);
             var uploaded = _server.PostBackFrom(Card(part, _project), page,
                 Tuple.Create("FilesTab$FileUploadControl$fileAsyncUpload", "plan.txt", Encoding.UTF8.GetBytes("the plan")),
                 "FilesTab$FileUploadControl$txtDescription=First plan", Button(page, "btnUpload") + "=העלה");

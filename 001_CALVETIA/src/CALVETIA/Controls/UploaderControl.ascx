@@ -27,4 +27,8 @@
             </ItemTemplate>
         </asp:Repeater>
     </ContentTemplate>
+    <Triggers>
+        <%-- The file input goes with a whole-page post: a partial post carries no file. --%>
+        <asp:PostBackTrigger ControlID="btnUpload" />
+    </Triggers>
 </asp:UpdatePanel>
