@@ -32,7 +32,7 @@
         }
     </script>
 </head>
-<body>
+<body onload="CityChosen()">
     <form id="form1" runat="server">
         <select id="txtCities" runat="server" onchange="CityChosen()"></select>
         <select id="txtStreets" runat="server" onchange="StreetChosen()"></select>
