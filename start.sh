@@ -50,6 +50,8 @@ http {
   server {
     listen 127.0.0.1:$port;
     root $top;
+    # As IIS does, answer nothing from a root's App_Data and bin (databases, uploads, assemblies).
+    location ~* ^/[^/]+/(App_Data|bin)/ { return 404; }
     location / {
       fastcgi_pass 127.0.0.1:$fcgi;
       include /etc/nginx/fastcgi_params;

@@ -26,8 +26,12 @@ namespace Tests
             Assert.Equal(2, names.Length);
             var folder = names[0].Split('/')[0];
             Assert.Equal(new[] { folder + "/one.txt#", folder + "/two.txt#" }, names.OrderBy(n => n));
-            var saved = Path.Combine(ServerFixture.Top, "001_CALVETIA/src/CALVETIA/uploads", folder);
+            // Uploads are kept out of the served folders, so no uploaded page can be requested and run.
+            var saved = Path.Combine(ServerFixture.Top, "001_CALVETIA/src/CALVETIA/App_Data/uploads", folder);
             Assert.Equal("second", File.ReadAllText(Path.Combine(saved, "two.txt")));
+            HttpStatusCode status;
+            _server.Get("CALVETIA/App_Data/uploads/" + folder + "/two.txt", out status);
+            Assert.Equal(HttpStatusCode.NotFound, status);
         }
 
         [Fact]

@@ -42,6 +42,9 @@ namespace Tests
         public void FindLocationPutsAMarkerAndResetClearsIt(string part)
         {
             var page = _server.Get(Location(part));
+            // Text that is no number puts no marker.
+            _server.PostBackFrom(Location(part), page, "Xcoord=abc", "Ycoord=180000", "kanam=5000", "Button2=go");
+            Assert.False(Map().GetLayers().Contains("LocationMarker"));
             var marked = _server.PostBackFrom(Location(part), page, "Xcoord=630000", "Ycoord=180000",
                 "kanam=5000", "Button2=go");
             Assert.Contains("X: 180000", marked);
@@ -49,6 +52,11 @@ namespace Tests
             var reader = _content.Features.SelectFeatures(new MgResourceIdentifier(layer.GetFeatureSourceId()), layer.GetFeatureClassName(), null);
             Assert.True(reader.ReadNext());
             Assert.Equal("POINT (180000 630000)", new MgAgfReaderWriter().Read(reader.GetGeometry("Location")).ToString());
+            // A map server error shows its message only, not the server's stack.
+            _content.Resources.DeleteResource(new MgResourceIdentifier(layer.GetFeatureSourceId()));
+            var failed = _server.PostBackFrom(Location(part), marked, "Xcoord=630001", "Ycoord=180001", "kanam=5000", "Button2=go");
+            Assert.Contains("<tr><td>Resource was not found", failed);
+            Assert.DoesNotContain("MgResourceNotFoundException", failed);
             _server.PostBackFrom(Location(part), marked, "Button3=reset");
             Assert.False(Map().GetLayers().Contains("LocationMarker"));
         }
@@ -83,13 +91,18 @@ namespace Tests
         {
             string root = System.Configuration.ConfigurationManager.AppSettings["PHYSICALPATH"];
             Directory.CreateDirectory(Path.Combine(root, "App_Data"));
-            File.WriteAllText(root + "\\App_Data\\Roads.xml", "<LayerDefinition><VectorLayerDefinition><ResourceId /><FeatureName /><Filter /><ToolTip /><LegendLabel>כבישים</LegendLabel></VectorLayerDefinition></LayerDefinition>");
+            File.WriteAllText(root + "\\App_Data\\Roads.xml", "<LayerDefinition><VectorLayerDefinition><ResourceId /><FeatureName /><Filter /><ToolTip />"
+                + "<PropertyMapping><Name>NAME</Name><Value>N</Value></PropertyMapping><LegendLabel>כבישים</LegendLabel></VectorLayerDefinition></LayerDefinition>");
             var factory = new LayerDefinitionFactory();
             Assert.True(factory.CreateLayerDef("Roads", "Library://A/Roads.FeatureSource", "S:Roads", "Name"));
             Assert.True(factory.UpdateLayerDef("", "S:Streets", "", "TYPE = 2"));
             var xml = System.Xml.Linq.XElement.Parse(factory.layerDefContent.ToString());
             Assert.Equal("Library://A/Roads.FeatureSource|S:Streets|TYPE = 2|Name|כבישים",
                 string.Join("|", new[] { "ResourceId", "FeatureName", "Filter", "ToolTip", "LegendLabel" }.Select(n => xml.Descendants(n).Single().Value)));
+            // The filter updates find each mapping's Value however the template's whitespace was kept.
+            Assert.True(factory.UpdateFilterLayerDef("TYPE = 3"));
+            Assert.True(factory.UpdateSignFilterLayerDef("TYPE = 4"));
+            Assert.Contains("<Filter>TYPE = 4</Filter>", factory.layerDefContent.ToString());
         }
     }
 }

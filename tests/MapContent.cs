@@ -41,9 +41,9 @@ namespace Tests
             cls.GetIdentityProperties().Add(id);
             foreach (var p in stringProperties)
             {
-                // "NAME" is a string property, "NAME:int" an Int32 one
+                // "NAME" is a string property, "NAME:int" an Int32 one, "NAME:bool" a Boolean one
                 var s = new MgDataPropertyDefinition(p.Split(':')[0]);
-                s.SetDataType(p.EndsWith(":int") ? MgPropertyType.Int32 : MgPropertyType.String);
+                s.SetDataType(p.EndsWith(":int") ? MgPropertyType.Int32 : p.EndsWith(":bool") ? MgPropertyType.Boolean : MgPropertyType.String);
                 s.SetLength(255);
                 cls.GetProperties().Add(s);
             }

@@ -85,6 +85,9 @@ namespace Tests
         {
             var created = Create(form);
             Assert.Contains(_name, List(created, "availableMarkup"));
+            // The layer's link is an expression the map server reads, its quotes encoded once.
+            var url = XElement.Parse(_content.Resources.GetResourceContent(new MgResourceIdentifier(_layerDefinition)).ToString()).Descendants("Url").Single().Value;
+            Assert.Equal("concat('', concat('?key=', \"ID\"))", url);
             var opened = Press(created, "פתח", "MARKUPLAYER");
             Assert.Contains(_name, List(opened, "openMarkup"));
             Assert.DoesNotContain(_name, List(opened, "availableMarkup"));

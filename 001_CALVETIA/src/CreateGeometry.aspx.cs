@@ -150,7 +150,7 @@ public partial class filter_classes_CreateGeometry : System.Web.UI.Page
             mgFeatCmdColl.Add(new MgInsertFeatures("Filter", mgFeatProps));
             ftrSvc.UpdateFeatures(filterFeatSource, mgFeatCmdColl, false);
         }
-        catch { }
+        catch { bResult = false; }
 
         return bResult;
     }

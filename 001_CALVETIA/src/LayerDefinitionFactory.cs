@@ -43,8 +43,7 @@ public class LayerDefinitionFactory
         try
         {
             LayerDefXml = new XmlDataDocument();
-            // Whitespace nodes are kept, which also shifts child-node indexes, as in the
-            // PropertyMapping loop of UpdateFilterLayerDef.
+            // Whitespace nodes are kept.
             LayerDefXml.PreserveWhitespace = true;
             // With no resolver, DTDs and external entities referenced by the supplied XML are not
             // fetched.
@@ -151,9 +150,7 @@ public class LayerDefinitionFactory
     /// <summary>
     /// Same as the other template loader, but App_Data is resolved from the request's
     /// APPL_PHYSICAL_PATH server variable. The path is joined without a separator, so it must end
-    /// with one. Only LayerDefXml is edited; LayerDefXmlString and layerDefContent keep their
-    /// previous values. The Add methods reparse a non-empty LayerDefXmlString, so after this loader
-    /// they work on the earlier document rather than this one.
+    /// with one.
     /// </summary>
     public bool CreateLayerDef(string name,Page oPage,string datasource, string featurename, string tooltip)
     {
@@ -167,6 +164,8 @@ public class LayerDefinitionFactory
             {
                 LayerDefXml.GetElementsByTagName("ToolTip")[0].InnerText = tooltip;
             }
+            layerDefContent = new MgByteSource(Encoding.UTF8.GetBytes(LayerDefXml.OuterXml), Encoding.UTF8.GetByteCount(LayerDefXml.OuterXml)).GetReader();
+            LayerDefXmlString = LayerDefXml.OuterXml;
             return true;
         }
         catch
@@ -289,15 +288,11 @@ public class LayerDefinitionFactory
             }
             //update hebrew property names
             XmlNodeList PropGroup = LayerDefXml.GetElementsByTagName("PropertyMapping");
-            // ChildNodes[3] counts every child node, including whitespace text nodes when the
-            // document kept whitespace. For a mapping written as whitespace, Name, whitespace,
-            // Value, index 3 is the Value element. A mapping with fewer than four child nodes
-            // makes label null. The method then returns false after earlier mappings have already
-            // been changed.
+            // Each mapping's Value element is found by name, whether or not the document kept the
+            // whitespace between the mapping's child elements.
             for (int i = 0; i < PropGroup.Count; i++)
             {
-                XmlNodeList LabelNodeList = PropGroup[i].ChildNodes;
-                XmlNode label = LabelNodeList[3];
+                XmlNode label = PropGroup[i]["Value"];
                 label.InnerText =ReplaceHebrewForXml(label.InnerText);		  						  
             }
             //update hebrew legend label in style rules
@@ -316,7 +311,7 @@ public class LayerDefinitionFactory
         }
     }
     /// <summary>
-    /// Same steps as UpdateFilterLayerDef, including the positional PropertyMapping lookup and the
+    /// Same steps as UpdateFilterLayerDef, including the PropertyMapping Value lookup and the
     /// re-encoding on repeated calls.
     /// </summary>
     public bool UpdateSignFilterLayerDef(string filter)
@@ -331,8 +326,7 @@ public class LayerDefinitionFactory
             XmlNodeList PropGroup = LayerDefXml.GetElementsByTagName("PropertyMapping");
             for (int i = 0; i < PropGroup.Count; i++)
             {
-                XmlNodeList LabelNodeList = PropGroup[i].ChildNodes;
-                XmlNode label = LabelNodeList[3];
+                XmlNode label = PropGroup[i]["Value"];
                 label.InnerText =ReplaceHebrewForXml(label.InnerText);		  						  
             }
             //update hebrew legend label in style rules

@@ -169,6 +169,11 @@ public class findlocationfunctions
         {
             return null;
         }
+        finally
+        {
+            // Closing the response closes its stream and frees the connection.
+            response.Close();
+        }
         return ret;
     }
 

@@ -46,12 +46,12 @@ namespace CALVETIA
                 // Compares text forms, so assigning a value that prints the same as the current
                 // one neither validates nor marks the property updated. A rejected value throws
                 // before anything is stored or flagged.
-                if (mValue == null || mValue.ToString() != value.ToString())
+                if (mValue == null || mValue.ToString() != Convert.ToString(value))
                 {
                     // When the list is set, the value's text must match one entry exactly. A null
                     // list accepts anything.
                     if (AviableValues != null)
-                        if (!AviableValues.Contains(value.ToString()))
+                        if (!AviableValues.Contains(Convert.ToString(value)))
                         {
                             // The message wraps Alias in HTML markup for display in the page.
                             throw new InvalidOperationException(string.Format("נתונים שגוים בשדה <b>{0}</b>", Alias));
@@ -168,9 +168,9 @@ namespace CALVETIA
                     if (Alias == "תאריך עדכון" || Alias == "עדכון אחרון")
                     {
                         // Goes through the Value setter, so it sets IsUpdated and meets the
-                        // AviableValues check. The '/' in this format is the current culture's
-                        // date separator, while the split below looks for '/'.
-                        Value = DateTime.Now.ToString("dd/MM/yyyy");
+                        // AviableValues check. The invariant culture keeps the '/' that the split
+                        // below looks for.
+                        Value = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     }
                     // Day first: parts 0, 1 and 2 are day, month and year. Parts past the third
                     // are ignored, and a time after the year makes the Int16 parse fail.

@@ -179,7 +179,7 @@ namespace CALVETIA
             fqo.SetFilter(Filter);
 
             MgFeatureReader fr = this.mLayer.SelectFeatures(fqo);
-            fr.ReadNext();
+            bool found = fr.ReadNext();
             List<string> todel = new List<string>();
             int type;
             foreach (var item in this.PropertiesCollection)
@@ -199,8 +199,8 @@ namespace CALVETIA
                     }
 
                     // A null string becomes empty, while other null types keep whatever Value
-                    // already held.
-                    if (fr.IsNull(item.Key))
+                    // already held. A filter that matches no feature reads as all nulls.
+                    if (!found || fr.IsNull(item.Key))
                     {
                         if (type== (int)MgPropertyType.String )
                         {
@@ -269,6 +269,7 @@ namespace CALVETIA
             // allowed values. This runs after the removals, so only the remaining properties
             // receive them.
             this.GetAviableValues(fr.ToXml().ToString());
+            fr.Close();
         }
 
         private void GetAviableValues(string xmlSchema)
@@ -390,9 +391,9 @@ namespace CALVETIA
             {
                 // Every property needs a string-typed column of the same name in the first table,
                 // and values are taken from its first row. The filter uses the last identity
-                // property enumerated.
+                // property enumerated, or the identity field when none is marked.
                 item.Value.Value = ds.Tables[0].Rows[0].Field<string>(item.Key);
-                if (item.Value.IsIdentity)
+                if (item.Value.IsIdentity || item.Key == IdentityFieldName)
                 {
                     // For example, an Int32 FeatId of "42" gives "FeatId=42", and a string code
                     // O'Brien gives "Code='O''Brien'".
@@ -490,6 +491,8 @@ namespace CALVETIA
             MgFeatureReader fri = this.mSiteUtilities.FeatureService.SelectFeatures(featureResId, FeatureClassName.Split(':')[1], null);
             MgFeatureReader fr = this.mSiteUtilities.FeatureService.SelectFeatures(featureResId, FeatureClassName.Split(':')[1], fexistqo);
             fr.ReadNext();
+            fri.Close();
+            fr.Close();
             MgFeatureCommandCollection commands = new MgFeatureCommandCollection();
             var pc = new MgPropertyCollection();
             foreach (var item in propCollection)
@@ -521,7 +524,6 @@ namespace CALVETIA
                 MgPropertyCollection results = this.mSiteUtilities.FeatureService.UpdateFeatures(featureResId, commands, false);
                 this.mSiteUtilities.Map.Save(this.mSiteUtilities.ResourceService);
             }
-            fr.Close();
         }
 
     }

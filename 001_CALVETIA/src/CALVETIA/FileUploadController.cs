@@ -22,7 +22,7 @@ namespace CALVETIA
 
            
             var directory = Guid.NewGuid();
-            string root = HttpContext.Current.Server.MapPath("~/uploads");
+            string root = HttpContext.Current.Server.MapPath("~/App_Data/uploads");
             Directory.CreateDirectory(root + "/" + directory.ToString());
             root = root + "/" + directory.ToString();
 

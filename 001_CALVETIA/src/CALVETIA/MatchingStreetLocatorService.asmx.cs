@@ -192,6 +192,7 @@ namespace CALVETIA
             // A count of 0 adds every feature the reader returns, whereas the main selection caps
             // at 20.
             selection.AddFeatures(_layer, featureReader, 0);
+            featureReader.Close();
             return selection.ToXml();
         }
 
@@ -216,6 +217,7 @@ namespace CALVETIA
             // Create the command
             MgFeatureReader featureReader = _featureServ.SelectFeatures(new MgResourceIdentifier(_layer.FeatureSourceId),
                 _layer.FeatureClassName, queryOptions);
+            featureReader.Close();
 
             return XmlSelected;
         }

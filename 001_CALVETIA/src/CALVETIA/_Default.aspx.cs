@@ -38,7 +38,7 @@ namespace CALVETIA
                 {
                     using (var context = new wegoEntities())
                     {
-                        int projid = Convert.ToInt16(Request.QueryString["projectid"]);
+                        int projid = Convert.ToInt32(Request.QueryString["projectid"]);
                         var pp = context.projects.Where(p => p.id == projid);
                         List<projects> cc = pp.ToList();
                         if (cc.Count > 0)

@@ -153,11 +153,12 @@ namespace CALVETIA
 
         public string EscapeForHtml(string str)
         {
+            str = str.Replace("&", "&amp;");
             str = str.Replace("'", "&#39;"); //&apos; not supported in IE..
             str = str.Replace("\"", "&quot;");
             str = str.Replace("<", "&lt;");
             str = str.Replace(">", "&gt;");
-            str = str.Replace(@"\n", "<br>");
+            str = str.Replace("\n", "<br>");
 
             return str;
         }

@@ -26,9 +26,9 @@ namespace GalveNix
             }
             set
             {
-                if (mValue == null || mValue.ToString() != value.ToString())
+                if (mValue == null || mValue.ToString() != Convert.ToString(value))
                 {
-                    if (AviableValues != null && !AviableValues.Contains(value.ToString()))
+                    if (AviableValues != null && !AviableValues.Contains(Convert.ToString(value)))
                     {
                         throw new InvalidOperationException(string.Format("נתונים שגוים בשדה <b>{0}</b>", Alias));
                     }
@@ -126,7 +126,7 @@ namespace GalveNix
                     MgDateTime mgDateTime = new MgDateTime();
                     if (Alias == "תאריך עדכון" || Alias == "עדכון אחרון")
                     {
-                        Value = DateTime.Now.ToString("dd/MM/yyyy");
+                        Value = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     }
                     string[] d = Value.ToString().Split(new char[] {'/'});
                     short dayI16, monthI16, yearI16;

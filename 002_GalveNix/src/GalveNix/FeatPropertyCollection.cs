@@ -149,8 +149,9 @@ namespace GalveNix
             MgFeatureQueryOptions query = new MgFeatureQueryOptions();
             query.SetFilter(Filter);
             MgFeatureReader read = mLayer.SelectFeatures(query);
-            // Only the first feature matching the filter is read. Any further matches are ignored.
-            read.ReadNext();
+            // Only the first feature matching the filter is read. Any further matches are ignored,
+            // and with no match every property reads as null.
+            bool found = read.ReadNext();
 
             // Removals are collected and applied after the loop, because removing entries while
             // enumerating the dictionary would throw.
@@ -169,7 +170,7 @@ namespace GalveNix
                         item.Value.IsReadOnly = true;
                     }
 
-                    if (read.IsNull(item.Key))
+                    if (!found || read.IsNull(item.Key))
                     {
                         // A null of type 9 gets an empty string. Nulls of any other type keep
                         // whatever value the property already had.
@@ -248,6 +249,7 @@ namespace GalveNix
             // The reader's XML carries the schema, whose enumeration restrictions supply the
             // allowed values.
             GetAviableValues(read.ToXml().ToString());
+            read.Close();
         }
 
         #region Get the new values
@@ -391,10 +393,10 @@ namespace GalveNix
                 // read succeeds. A missing column throws ArgumentException.
                 item.Value.Value = ds.Tables[0].Rows[0].Field<System.String>(item.Key);
 
-                if (item.Value.IsIdentity)
+                if (item.Value.IsIdentity || item.Key == IdentityFieldName)
                 {
-                    // The last identity field encountered determines the filter used for all
-                    // classes.
+                    // The last identity field encountered, or the identity field when none is
+                    // marked, determines the filter used for all classes.
                     Filter = string.Format("{0}={1}", item.Key, FilterLiteral(item.Value.Value));                 
                 }
             }
@@ -459,8 +461,10 @@ namespace GalveNix
             MgFeatureQueryOptions query = new MgFeatureQueryOptions();
             query.SetFilter(QFilter);
             MgFeatureReader reader = mSiteUtilities.FeatureService.SelectFeatures(featureResId, FeatureClassName.Split(':')[1], null);
+            reader.Close();
             reader = mSiteUtilities.FeatureService.SelectFeatures(featureResId, FeatureClassName.Split(':')[1], query);
             reader.ReadNext();
+            reader.Close();
 
             MgFeatureCommandCollection commands = new MgFeatureCommandCollection();
 
@@ -505,10 +509,6 @@ namespace GalveNix
                 // The map is saved after each class update, so the session map reflects the edit.
                 mSiteUtilities.Map.Save(mSiteUtilities.ResourceService);
             }
-            
-            
-            // The reader is closed only after the update has been sent.
-            reader.Close();         
         }
         #endregion
 

@@ -74,6 +74,12 @@ namespace GalveNix
 
             sPos = fPos + 2;
           }
+          else
+          {
+            // A lone '%' at the end is kept as text by the final append.
+            sPos = fPos;
+            bFound = false;
+          }
         }
       } while (bFound);
 
@@ -304,11 +310,12 @@ namespace GalveNix
      */
     public string EscapeForHtml(string str)
     {
+      str = str.Replace("&", "&amp;");
       str = str.Replace("'", "&#39;");
       str = str.Replace("\"", "&quot;");
       str = str.Replace("<", "&lt;");
       str = str.Replace(">", "&gt;");      
-      str = str.Replace("\\n", "<br>");
+      str = str.Replace("\n", "<br>");
       return str;
     }
 

@@ -144,7 +144,7 @@ namespace GalveNix
                 if (maxNode != null)
                     max = Convert.ToDouble(maxNode.InnerText);
                 // only for this resolution
-                if (scale > min && scale < max)
+                if (scale >= min && scale < max)
                 {
                     // get all resolution tags
                     for (int i = 0; i < resolutionTags.Length; i++)

@@ -120,7 +120,7 @@ namespace CALVETIA.BOL
             _Entity.AddParameter("@sPH2", c.PH2);
             _Entity.AddParameter("@sCOMMENTS", c.COMMENTS);
             _Entity.AddParameter("@sContactType", c.ContactType);
-            _Entity.AddParameter("@iUID", c.fldID);
+            _Entity.AddParameter("@iUID", c.LayoutID);
 
             var result = _Entity.ExecuteNonQuery("Betolam_Contacts_Insert");
             return result;

@@ -224,8 +224,8 @@ namespace CALVETIA.BOL
 
         /// <summary>
         /// Here the optional dates are skipped only when they equal the empty string, not when they
-        /// are null as in Insert. Of the dates, only DtRehisha is converted to DateTime. LayoutID
-        /// is not sent, and the raw count from ExecuteNonQuery is returned.
+        /// are null as in Insert; DtRehisha, the one date converted to DateTime, is skipped when null
+        /// too. LayoutID is not sent, and the raw count from ExecuteNonQuery is returned.
         /// </summary>
         public static int Update(Customer c)
         {
@@ -248,7 +248,7 @@ namespace CALVETIA.BOL
             _Entity.Parameters.Add(new SqlParameter("@iContact1Type", c.Contact1Type));
             _Entity.Parameters.Add(new SqlParameter("@iContact2", c.Contact2));
             _Entity.Parameters.Add(new SqlParameter("@iContact3", c.Contact3));
-            if (c.DtRehisha != "")
+            if (!string.IsNullOrEmpty(c.DtRehisha))
                 _Entity.Parameters.Add(new SqlParameter("@dtREHISHA", Convert.ToDateTime(c.DtRehisha)));
             if (c.DtGiluiMazeva != "")
                 _Entity.Parameters.Add(new SqlParameter("@dtGILOUIMAZEVA", c.DtGiluiMazeva));
@@ -282,8 +282,10 @@ namespace CALVETIA.BOL
                 while (results.Read())
                 {
                 }
+                results.Close();
                 return null;
             }
+            results.Close();
             return null;
         }
 

@@ -64,9 +64,9 @@ namespace CALVETIA.Controls
                     else if (control.GetType() == typeof(CheckBox))
                     {
                         var checkBox = (CheckBox)control;
-                        // The value must be non-null text that bool.Parse accepts ("True" or
-                        // "False" in any case), or this throws.
-                        checkBox.Checked = bool.Parse(property.Value.Value.ToString());
+                        // A non-null value must be text that bool.Parse accepts ("True" or "False"
+                        // in any case), or this throws; null leaves the box unchecked.
+                        checkBox.Checked = property.Value.Value != null && bool.Parse(property.Value.Value.ToString());
                         // The yes/no caption goes in an optional label named "lbl_" plus the
                         // property key.
                         var checkLabel = (Label)_FeatureCard.FindControl("lbl_" + property.Key);

@@ -170,9 +170,10 @@ namespace CALVETIA.Core {
                 SQLiteParameter parFID = new SQLiteParameter("@FeatureId", uid);
                 SQLiteParameter parFileName = new SQLiteParameter("@FileName", fileName);
                 cmd.Parameters.AddRange(new SQLiteParameter[] { parFeatureSourceId, parFID, parFileName });
-                SQLiteDataReader reader = cmd.ExecuteReader();
-                while (reader.Read()) {
-                    ret = true;
+                using (SQLiteDataReader reader = cmd.ExecuteReader()) {
+                    while (reader.Read()) {
+                        ret = true;
+                    }
                 }
             }
             return ret;

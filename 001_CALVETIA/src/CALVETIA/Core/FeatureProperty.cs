@@ -108,13 +108,13 @@ namespace CALVETIA.Core
                     {
                         // This replaces whatever was edited and goes through the Value setter, so
                         // the allowed-values check and the updated flag apply to it as well.
-                        Value = DateTime.Now.ToString("dd/MM/yyyy");
+                        Value = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     }
 
-                    // Expects day/month/year. Parts after the third are ignored, but a time
-                    // written after the year (as in "dd/MM/yyyy HH:mm") makes the year part fail
-                    // to parse.
-                    string[] dateParts = Value.ToString().Split('/');
+                    // Expects day/month/year, and a DateTime value is read as its date. Parts after
+                    // the third are ignored, but a time written after the year (as in
+                    // "dd/MM/yyyy HH:mm") makes the year part fail to parse.
+                    string[] dateParts = (Value is DateTime ? ((DateTime)Value).ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture) : Value.ToString()).Split('/');
                     short day;
                     short month;
                     short year;
@@ -207,7 +207,7 @@ namespace CALVETIA.Core
                 {
                     DateTime d = (DateTime)Value;
                     // Year 1 is DateTime's default value, so it is shown as empty.
-                    return ((d.Year == 1) ? string.Empty : d.ToString("dd/MM/yyyy"));
+                    return ((d.Year == 1) ? string.Empty : d.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else
                     return Value.ToString();
@@ -273,11 +273,11 @@ namespace CALVETIA.Core
             {
                 // A value equal to the current one by string form is ignored and does not mark the
                 // property updated. For example, 5 assigned over "5" keeps "5".
-                if (_value == null || _value.ToString() != value.ToString())
+                if (_value == null || _value.ToString() != Convert.ToString(value))
                 {
                     // Allowed values are compared by string form, and only when the value really
                     // changes.
-                    if (AviableValues != null && !AviableValues.Contains(value.ToString()))
+                    if (AviableValues != null && !AviableValues.Contains(Convert.ToString(value)))
                     {
                         throw new InvalidOperationException(string.Format("נתונים שגוים בשדה <b>{0}</b>", Alias));
                     }

@@ -77,6 +77,7 @@ namespace CALVETIA.Core
                 f.ProjectName = projectName;
                 fileList.Add(f);
             }
+            reader.Close();
             return fileList.ToArray();
         }
 

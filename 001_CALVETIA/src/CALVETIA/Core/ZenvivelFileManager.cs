@@ -23,8 +23,8 @@ namespace CALVETIA.Core {
         var targetStream = new FileStream(Path.Combine(pathToFeatureId, name), FileMode.Create, FileAccess.Write);
         using (var bw = new BinaryWriter(targetStream)) {
           using (var br = new BinaryReader(input)) {
-            var buffer = new byte[input.Length];
-            br.Read(buffer, 0, buffer.Length);
+            // ReadBytes reads on until it has them all, where one Read may return fewer.
+            var buffer = br.ReadBytes((int)input.Length);
             bw.Write(buffer);
             bw.Flush();
           }

@@ -100,9 +100,9 @@ namespace GalveNix.Controls
                         else if (control.GetType() == typeof(CheckBox))
                         {
                             var checkBox = (CheckBox) control;
-                            // Throws if the value is null or not "True"/"False", so checkbox
-                            // properties need a boolean value before binding.
-                            checkBox.Checked = bool.Parse(kvp.Value.Value.ToString());
+                            // Throws if the value is not "True"/"False"; a null value leaves the box
+                            // unchecked.
+                            checkBox.Checked = kvp.Value.Value != null && bool.Parse(kvp.Value.Value.ToString());
 
                             var label = (Label) _FeatureCard.FindControl("lbl_" + kvp.Key);
                             if (label != null)

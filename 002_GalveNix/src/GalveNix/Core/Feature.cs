@@ -15,7 +15,7 @@ namespace GalveNix.Core
         private DataSet _dataSet;
         private ZenvivelMgHelper _helper;
         private string _identityFieldName;
-        private readonly string _uidKey;
+        private string _uidKey;
 
         private Feature()
         {
@@ -76,8 +76,8 @@ namespace GalveNix.Core
 
         public object Clone()
         {
-            // The clone shares the layer, helper and cached data set, but gets copies of each
-            // property. Its FeatId, UID and HaveUID are not copied and stay at their defaults
+            // The clone shares the layer, helper, UID key and cached data set, but gets copies of
+            // each property. Its FeatId, UID and HaveUID are not copied and stay at their defaults
             // until FillValues.
             var clone = new Feature
                         {
@@ -85,6 +85,7 @@ namespace GalveNix.Core
                                 _helper = _helper,
                                 _dataSet = _dataSet,
                                 _identityFieldName = _identityFieldName,
+                                _uidKey = _uidKey,
                                 Properties = new Dictionary<string, FeatureProperty>()
                         };
 
@@ -121,9 +122,6 @@ namespace GalveNix.Core
                         if (entries.Count > 0)
                         {
                             property.Value.LookUpValues = new Dictionary<int, string>();
-                            property.Value.IsLookupWithCode = property.Value.LookUpValues.ContainsKey(-1) &&
-                                                              property.Value.LookUpValues[-1] == "yes";
-                            property.Value.LookUpValues.Remove(-1);
 
                             foreach (XmlNode node in entries)
                             {
@@ -132,6 +130,11 @@ namespace GalveNix.Core
 
                                 property.Value.LookUpValues.Add(key, value);
                             }
+
+                            // An entry -1 = "yes" marks a lookup with codes; it is not a value.
+                            property.Value.IsLookupWithCode = property.Value.LookUpValues.ContainsKey(-1) &&
+                                                              property.Value.LookUpValues[-1] == "yes";
+                            property.Value.LookUpValues.Remove(-1);
                         }
                     }
                 }
@@ -513,10 +516,13 @@ namespace GalveNix.Core
             string filter = string.Empty;
 
             // Every property is overwritten with the string in the first row's column of the same
-            // name. The filter is rebuilt from each identity property in turn, so with several
-            // identity properties only the last one is used.
+            // name; a property with no column (an anchor value) is left as it is. The filter is
+            // rebuilt from each identity property in turn, so with several identity properties only
+            // the last one is used.
             foreach (var item in Properties)
             {
+                if (!ds.Tables[0].Columns.Contains(item.Key))
+                    continue;
                 item.Value.Value = ds.Tables[0].Rows[0].Field<string>(item.Key);
 
                 if (item.Value.IsIdentity)

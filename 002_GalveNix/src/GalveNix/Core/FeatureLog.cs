@@ -43,18 +43,25 @@ namespace GalveNix.Core
                 feature.Layer.FeatureClassName + "Log", options);
 
             var entries = new List<Dictionary<string, string>>();
-            while (featureReader.ReadNext())
+            try
             {
-                var rowEntries = new Dictionary<string, string>();
-                // Each log row gets one entry per current feature property, keyed by alias, so two
-                // properties with the same alias make Add throw.
-                foreach (var kvp in feature.Properties)
+                while (featureReader.ReadNext())
                 {
-                    var value = this._helper.GetFeaturePropertyValue(featureReader, kvp.Key, true).ToString();
-                    rowEntries.Add(kvp.Value.Alias, value);
-                }
+                    var rowEntries = new Dictionary<string, string>();
+                    // Each log row gets one entry per current feature property, keyed by alias, so two
+                    // properties with the same alias make Add throw.
+                    foreach (var kvp in feature.Properties)
+                    {
+                        var value = this._helper.GetFeaturePropertyValue(featureReader, kvp.Key, true).ToString();
+                        rowEntries.Add(kvp.Value.Alias, value);
+                    }
 
-                entries.Add(rowEntries);
+                    entries.Add(rowEntries);
+                }
+            }
+            finally
+            {
+                featureReader.Close();
             }
 
             // Reverses reader order so that, if the reader returns rows oldest first, the newest

@@ -75,7 +75,7 @@ namespace GalveNix.Core
                     var val = (DateTime)Value;
                     if (val.Year != 1)
                     {
-                        return val.ToString("dd/MM/yyyy");
+                        return val.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     return string.Empty;
@@ -96,12 +96,12 @@ namespace GalveNix.Core
             set
             {
                 // Values are compared as strings, so setting 5 over "5" changes nothing and does
-                // not mark the property. A null value throws here once a value is already held.
-                if (this._value == null || !(this._value.ToString() == value.ToString()))
+                // not mark the property. A null value compares as an empty string.
+                if (this._value == null || !(this._value.ToString() == Convert.ToString(value)))
                 {
                     // When AviableValues is set, the value's string must be in that list;
                     // otherwise the message names the field by its alias.
-                    if (AviableValues != null && !AviableValues.Contains(value.ToString()))
+                    if (AviableValues != null && !AviableValues.Contains(Convert.ToString(value)))
                     {
                         throw new InvalidOperationException(string.Format(@"נתונים שגוים בשדה <b>{0}</b>", Alias));
                     }
@@ -241,13 +241,13 @@ namespace GalveNix.Core
                     // value is always the save date.
                     if (LastUpdateAliases.Contains(this.Alias))
                     {
-                        this.Value = DateTime.Now.ToString("dd/MM/yyyy");
+                        this.Value = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     }
 
-                    // Expects day/month/year, e.g. "25/12/2011" gives day 25, month 12, year 2011.
-                    // Text without two slashes throws IndexOutOfRangeException instead of the
-                    // format message.
-                    var dateParts = Value.ToString().Split('/');
+                    // Expects day/month/year, e.g. "25/12/2011" gives day 25, month 12, year 2011;
+                    // a DateTime value is read as its date. Text without two slashes throws
+                    // IndexOutOfRangeException instead of the format message.
+                    var dateParts = (Value is DateTime ? ((DateTime)Value).ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture) : Value.ToString()).Split('/');
                     short day;
                     short month;
                     short year;

@@ -24,8 +24,8 @@ namespace GalveNix.Core {
                                                   FileAccess.Write);
                 using (BinaryWriter writer = new BinaryWriter(fs)) {
                     using (BinaryReader reader = new BinaryReader(input)) {
-                        byte[] bytes = new byte[input.Length];
-                        reader.Read(bytes, 0, bytes.Length);
+                        // ReadBytes reads on until it has them all, where one Read may return fewer.
+                        byte[] bytes = reader.ReadBytes((int)input.Length);
                         writer.Write(bytes);
                         writer.Flush();
                     }

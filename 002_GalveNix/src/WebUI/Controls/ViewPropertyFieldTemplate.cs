@@ -28,9 +28,10 @@ namespace WebUI.Controls
                 CheckBox chk = new CheckBox();
               
                 chk.ID = p.Name;
-                // bool.Parse throws unless the value's text is "True" or "False"
-                // (case-insensitive), so a null value fails here too.
-                chk.Checked = bool.Parse(p.Value.ToString());
+                // Only a value whose text is "True" (case-insensitive) checks the box; null or other
+                // text leaves it unchecked.
+                bool isChecked;
+                chk.Checked = bool.TryParse(Convert.ToString(p.Value), out isChecked) && isChecked;
                 chk.Enabled = false;
                 controls.Add(chk);
 

@@ -96,7 +96,6 @@ namespace CALVETIA.Extensions.FeatureCard
                 ViewState.Add("ProjectName", Request["ProjectName"]);
                 FileUploadControl.IdField = "FeatId";
                 // Idfield for fileUpload control
-                ViewState.Add("UIDKEY", "FeatId");
                 ViewState.Add("IdField", "FeatId");
             }
             else

@@ -113,11 +113,12 @@ namespace CALVETIA.Extensions.FeatureEdit
                 {
                     #region we are not in postback
 
-                    MgLayer layer = (MgLayer)siteUtilities.Selection.GetLayers()[0];
+                    // With nothing selected there is no layer, and the empty filter below says so.
+                    MgLayer layer = siteUtilities.Selection.GetLayers() == null ? null : (MgLayer)siteUtilities.Selection.GetLayers()[0];
 
                     // Get filter from selection
 
-                    string filter = siteUtilities.Selection.GenerateFilter(layer, layer.FeatureClassName);
+                    string filter = layer == null ? "" : siteUtilities.Selection.GenerateFilter(layer, layer.FeatureClassName);
 
                     if (filter == "")
                     {
@@ -302,13 +303,13 @@ namespace CALVETIA.Extensions.FeatureEdit
 
                     if (kvp.Value.Value != null)
                     {
-                        label.Text = kvp.Value.Value.ToString();
+                        label.Text = HttpUtility.HtmlEncode(kvp.Value.Value.ToString());
                     }
                 }
                 else if (ctrl.GetType() == typeof(CheckBox))
                 {
                     CheckBox checkbox = ctrl as CheckBox;
-                    checkbox.Checked = bool.Parse(kvp.Value.Value.ToString());
+                    checkbox.Checked = kvp.Value.Value != null && bool.Parse(kvp.Value.Value.ToString());
 
                     Label lbl = (Label)_FeatureCard.FindControl("lbl_" + kvp.Key);
                     if (lbl != null)

@@ -27,7 +27,7 @@ namespace CALVETIA.Extensions.FeatureEdit
             if (p.IsReadOnly)
             {
                 Label lbl = new Label();
-                lbl.Text = HttpUtility.HtmlEncode(p.Value.ToString());
+                lbl.Text = HttpUtility.HtmlEncode(Convert.ToString(p.Value));
                 lbl.ID = p.Name;
                 c.Add(lbl);
             }
@@ -45,7 +45,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                     }
                     // If no item has that text, IndexOf(null) gives -1 and no item is explicitly
                     // selected.
-                    ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByText(p.Value.ToString()));
+                    ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByText(Convert.ToString(p.Value)));
                     ddl.Style["width"] = "150px";
                     c.Add(ddl);
 

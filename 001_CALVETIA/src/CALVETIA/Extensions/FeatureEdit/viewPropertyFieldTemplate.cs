@@ -13,13 +13,13 @@ namespace CALVETIA.Extensions.FeatureEdit
         {
             c = new List<Control>();
 
-            // bool.Parse throws on values other than "True" or "False". The disabled box comes
-            // with a text label for its state.
+            // bool.Parse throws on values other than "True" or "False"; a null value is unchecked.
+            // The disabled box comes with a text label for its state.
             if (p.PropertyType == 1)
             {
                 CheckBox chk = new CheckBox();
                 chk.ID = p.Name;
-                chk.Checked = bool.Parse(p.Value.ToString());
+                chk.Checked = p.Value != null && bool.Parse(p.Value.ToString());
                 chk.Enabled = false;
                 c.Add(chk);
 

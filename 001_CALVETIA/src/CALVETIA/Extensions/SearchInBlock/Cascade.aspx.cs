@@ -436,6 +436,7 @@ namespace CALVETIA.Extensions.SearchInBlock
 			MgSelection selection = new MgSelection(_map);
             
 			selection.AddFeatures(_layer, featureReader, 0);
+			featureReader.Close();
 
 			return selection.ToXml();
 		}
@@ -445,6 +446,7 @@ namespace CALVETIA.Extensions.SearchInBlock
             MgFeatureQueryOptions query = new MgFeatureQueryOptions();
             query.SetFilter(filterq);
             MgFeatureReader featureReader = _featureServ.SelectFeatures(new MgResourceIdentifier(_layer.FeatureSourceId), _layer.FeatureClassName, query);
+            featureReader.Close();
 
             string script = string.Format("<script language='javascript'>CellClicked('{0}')</script>",
                                             XmlSelected);

@@ -498,6 +498,7 @@ namespace CALVETIA.Extensions.SearchInBlock
             MgSelection _MGMultSelect = new MgSelection(_map);
 
             _MGMultSelect.AddFeatures(_layer, _iterator, 0);
+            _iterator.Close();
 
             return _MGMultSelect.ToXml();
         }
@@ -514,7 +515,7 @@ namespace CALVETIA.Extensions.SearchInBlock
             _query.SetFilter(filterq);
 
             MgFeatureReader _iterator = _featureServ.SelectFeatures(new MgResourceIdentifier(_layer.FeatureSourceId), _layer.FeatureClassName, _query);
-
+            _iterator.Close();
 
 
             string JSScript = string.Format(@"<script language='javascript'>CellClicked('{0}')</script>", XmlSelected);

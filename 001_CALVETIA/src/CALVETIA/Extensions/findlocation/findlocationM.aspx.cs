@@ -235,10 +235,11 @@ namespace CALVETIA.Extensions.findlocation
                    
 
 
-                    // Convert.ToDecimal uses the current culture. Non-numeric text throws
-                    // FormatException, which the MgException handler does not catch.
-                    decimal x = Convert.ToDecimal(Xcoord.Value);
-                    decimal y = Convert.ToDecimal(Ycoord.Value);
+                    // Numbers are read with the invariant culture's '.' decimal point. Non-numeric
+                    // text leaves 0, which skips the marker as a typed zero does.
+                    decimal x, y;
+                    decimal.TryParse(Xcoord.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out x);
+                    decimal.TryParse(Ycoord.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out y);
                     // A zero on either axis skips the marker, the list update and the zoom
                     // entirely.
                     if (x != 0 && y != 0)
@@ -325,8 +326,10 @@ namespace CALVETIA.Extensions.findlocation
                         MgFeatureCommandCollection commands = new MgFeatureCommandCollection();
                         commands.Add(new MgInsertFeatures("LocationMarker", props));
 
-                        // false runs the insert without a transaction.
-                        featureService.UpdateFeatures(locationMarkerDataResId, commands, false);
+                        // false runs the insert without a transaction. The reader of the inserted
+                        // feature is closed so it does not stay open.
+                        MgFeatureProperty inserted = featureService.UpdateFeatures(locationMarkerDataResId, commands, false).GetItem(0) as MgFeatureProperty;
+                        if (inserted != null) inserted.GetValue().Close();
 
                         layer.SetVisible(true);
                         layer.ForceRefresh();
@@ -350,10 +353,8 @@ namespace CALVETIA.Extensions.findlocation
                 }
                 catch (MgException m)
                 {
-                    Response.Write("<tr><td>" + m.ToString() + "</td></tr>");
-                    Response.Write("<tr><td>" + m.GetBaseException() + "</td></tr>");
-                    Response.Write("<tr><td>" + m.GetStackTrace() + "</td></tr>");
-                    Response.Write("<tr><td>" + m.GetExceptionMessage() + "</td></tr>");
+                    // Only the message is shown; the server's stack stays on the server.
+                    Response.Write("<tr><td>" + HttpUtility.HtmlEncode(m.GetExceptionMessage()) + "</td></tr>");
                     Response.Write("<tr><td class=\"Spacer\"></td></tr>");
                 }
             }
@@ -409,8 +410,8 @@ namespace CALVETIA.Extensions.findlocation
         public static void SetGeometryProp(MgClassDefinition classDef)
         {
             MgGeometricPropertyDefinition prop = new MgGeometricPropertyDefinition("GEOM");
-            // GEOM accepts only surface geometries.
-            prop.SetGeometryTypes(MgFeatureGeometricType.Surface);
+            // GEOM accepts the points that AddPointFeature writes.
+            prop.SetGeometryTypes(MgFeatureGeometricType.Point);
 
             classDef.GetProperties().Add(prop);
         }

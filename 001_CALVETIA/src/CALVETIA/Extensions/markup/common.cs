@@ -196,6 +196,7 @@ namespace CALVETIA.Extensions.markup
             // relative to that folder.
             StreamReader tempStreamReader = File.OpenText(request.ServerVariables["APPL_PHYSICAL_PATH"] + filePath);
             String fileText = tempStreamReader.ReadToEnd();
+            tempStreamReader.Close();
 
             return fileText;
         }

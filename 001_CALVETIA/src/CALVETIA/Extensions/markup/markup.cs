@@ -167,8 +167,9 @@ namespace CALVETIA.Extensions.markup
             //Create using the selected spatial context and the schema created above
             MgCreateSdfParams createSdfParams = new MgCreateSdfParams("XY-M", map.MapSRS, schema);
             featureService.CreateFeatureSource(featureSource, createSdfParams);
-            string urlWCS = "concat(&apos;" + GetParameter(args, "MARKUPURL") + "&apos;, " +
-                                         "concat(&apos;?key=&apos;, &quot;ID&quot;)" +
+            // Plain quotes: HtmlEncode below escapes the expression once for the XML.
+            string urlWCS = "concat('" + GetParameter(args, "MARKUPURL") + "', " +
+                                         "concat('?key=', \"ID\")" +
                                          ")";
             String fillTransparency = String.Format("{0:X2}", (255*(100-int.Parse(GetParameter(args, "FILLTRANSPARENCY"))))/100);
             String fillBackAlpha = GetParameter(args, "FILLBACKTRANS").Length>0 ? "FF" : "00";
@@ -278,7 +279,8 @@ namespace CALVETIA.Extensions.markup
         public static MgDataPropertyDefinition CreateIntProperty(String name, bool autoGeneration) {
             MgDataPropertyDefinition propertyID = new MgDataPropertyDefinition(name);
             propertyID.SetDataType(MgPropertyType.Int32);
-            propertyID.SetReadOnly(true);
+            // Only a generated value is read-only; the caller supplies the others, as ProjectId.
+            propertyID.SetReadOnly(autoGeneration);
             propertyID.SetNullable(false);
             // Turn on autogeneration for this property
             propertyID.SetAutoGeneration(autoGeneration);

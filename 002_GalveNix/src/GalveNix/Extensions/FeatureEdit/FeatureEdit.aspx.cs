@@ -122,10 +122,10 @@ namespace GalveNix.Extensions.FeatureEdit
                 // selection changes.
                 if (!IsPostBack)
                 {
-                    // Take the first layer from the selected features
-                    MgLayer layer = (MgLayer)siteUtilities.Selection.GetLayers()[0];
+                    // Take the first layer from the selected features; with none selected there is no layer
+                    MgLayer layer = siteUtilities.Selection.GetLayers() == null ? null : (MgLayer)siteUtilities.Selection.GetLayers()[0];
                     // Generate filter based on selected features
-                    string filter = siteUtilities.Selection.GenerateFilter(layer, layer.FeatureClassName);
+                    string filter = layer == null ? "" : siteUtilities.Selection.GenerateFilter(layer, layer.FeatureClassName);
 
                     // An empty filter means the selection gives no features for this layer. The
                     // message is written and the response ends.
@@ -294,7 +294,7 @@ namespace GalveNix.Extensions.FeatureEdit
                             {
                                 DropDownList tb = (DropDownList)cntrl;
                                 fpCollection.PropertiesCollection[tb.ID].Value = tb.SelectedValue;
-                                dr[tb.ID] = tb.SelectedItem;
+                                dr[tb.ID] = tb.SelectedValue;
                             
                             }
                             else if (cntrl.GetType() == typeof(CheckBox))
@@ -357,14 +357,14 @@ namespace GalveNix.Extensions.FeatureEdit
                         Label tb = c as Label;
                         // We already have values from dt so lets put in inside lol
                         if (item.Value.Value!=null)
-                        tb.Text = item.Value.Value.ToString();
+                        tb.Text = HttpUtility.HtmlEncode(item.Value.Value.ToString());
                     }
                     else if (c.GetType() == typeof(CheckBox))
                     {
                         CheckBox tb = c as CheckBox;
                         // bool.Parse throws unless the value's text is "True" or "False", ignoring
-                        // case. A null value throws too.
-                        tb.Checked = bool.Parse(item.Value.Value.ToString());
+                        // case. A null value leaves the box unchecked.
+                        tb.Checked = item.Value.Value != null && bool.Parse(item.Value.Value.ToString());
                         //בשביל להציג אפל או אקס ליד התצוגה מקדימה
                         Label check = (Label)_FeatureCard.FindControl("lbl_" + item.Key);
                         // The companion label "lbl_" + key is optional and is filled only when it

@@ -27,7 +27,7 @@ namespace GalveNix.Extensions.FeatureEdit
             {
                 Label l = new Label();
                 // A Label renders Text as raw HTML, so the value is encoded first.
-                l.Text = HttpUtility.HtmlEncode(p.Value.ToString());
+                l.Text = HttpUtility.HtmlEncode(Convert.ToString(p.Value));
                 l.ID = p.Name;
                 c.Add(l);
             }
@@ -46,7 +46,7 @@ namespace GalveNix.Extensions.FeatureEdit
                     }
                     // If no item's text matches the value, FindByText returns null and IndexOf
                     // gives -1, which leaves nothing selected.
-                    drop.SelectedIndex = drop.Items.IndexOf(drop.Items.FindByText(p.Value.ToString()));
+                    drop.SelectedIndex = drop.Items.IndexOf(drop.Items.FindByText(Convert.ToString(p.Value)));
 
                     drop.Style["width"] = "150px";
 

@@ -12,7 +12,7 @@ namespace GalveNix.Extensions.FeatureEdit
 
         /// <summary>
         /// PropertyType 1 is shown as a disabled checkbox with a yes/no label; its Value must parse
-        /// as "True" or "False", and a null throws.
+        /// as "True" or "False", and a null is unchecked.
         /// </summary>
         public viewPropertyFieldTemplate(FeatProperty p)
         {
@@ -21,7 +21,7 @@ namespace GalveNix.Extensions.FeatureEdit
             {
                 var chk = new CheckBox();
                 chk.ID = p.Name;
-                chk.Checked = bool.Parse(p.Value.ToString());
+                chk.Checked = p.Value != null && bool.Parse(p.Value.ToString());
                 chk.Enabled = false;
                 this.controls.Add(chk);
 
@@ -52,7 +52,7 @@ namespace GalveNix.Extensions.FeatureEdit
                         break;
                     }
                 }
-                c.Text = p.Value.ToString();
+                c.Text = System.Web.HttpUtility.HtmlEncode(p.Value.ToString());
             }
             c.ID = p.Name;
             this.controls.Add(c);

@@ -128,20 +128,19 @@ namespace GalveNix.Extensions.ProjectManager
                         Response.OutputStream.Write(readBuffer, 0, readLen);
                         readLen = fileReader.Read(readBuffer, readBuffer.Length);
 
-                        // Response.End below throws ThreadAbortException, so the Dispose after it
-                        // is not reached.
                         Response.Flush();
                     }
 
                     //Final response to indicate the end of the file stream.
                     Response.Flush();
 
+                    //Release the reader resource; Response.End below throws
+                    //ThreadAbortException, so nothing after it runs.
+                    fileReader.Dispose();
+
                     //This is required to indicate to the browser that the byte stream is
                     //done so that it can initiate the presentation or download dialog.
                     Response.End();
-
-                    //Release the reader resource
-                    fileReader.Dispose();
                 }
             }
         }

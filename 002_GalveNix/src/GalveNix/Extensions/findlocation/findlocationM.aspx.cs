@@ -201,10 +201,11 @@ namespace GalveNix.Extensions.findlocation
                 MgSiteConnection siteConnection = new MgSiteConnection();
                 siteConnection.Open(userInfo);
 
-                // Convert.ToDecimal uses the server culture; a non-numeric value throws
-                // FormatException, which the MgException handler below does not catch.
-                decimal x = Convert.ToDecimal(Xcoord.Value);
-                decimal y = Convert.ToDecimal(Ycoord.Value);
+                // Numbers are read with the invariant culture's '.' decimal point; a non-numeric
+                // value leaves 0, which skips the marker as a typed zero does.
+                decimal x, y;
+                decimal.TryParse(Xcoord.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out x);
+                decimal.TryParse(Ycoord.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out y);
 
                 // A zero in either field skips the pin, the list and the zoom entirely, so a point
                 // on either axis can never be placed.
@@ -296,8 +297,9 @@ namespace GalveNix.Extensions.findlocation
                     MgFeatureCommandCollection cmds = new MgFeatureCommandCollection();
                     cmds.Add(new MgInsertFeatures("LocationMarker", resultProps));
 
-                    // The result collection is not released here, unlike in AddPointFeature.
-                    featureService.UpdateFeatures(locationMarkerDataResId, cmds, false);
+                    // The reader of the inserted feature is closed so it does not stay open.
+                    MgFeatureProperty inserted = featureService.UpdateFeatures(locationMarkerDataResId, cmds, false).GetItem(0) as MgFeatureProperty;
+                    if (inserted != null) inserted.GetValue().Close();
 
                     // now make sure the layer is visible
 
@@ -316,12 +318,9 @@ namespace GalveNix.Extensions.findlocation
             }
             catch (MgException mgEx)
             {
-                // MapGuide errors are written straight into the response as table rows, so they
-                // show up on the page.
-                Response.Write("<tr><td>" + mgEx.ToString() + "</td></tr>");
-                Response.Write("<tr><td>" + mgEx.GetBaseException() + "</td></tr>");
-                Response.Write("<tr><td>" + mgEx.GetStackTrace() + "</td></tr>");
-                Response.Write("<tr><td>" + mgEx.GetExceptionMessage() + "</td></tr>");
+                // The MapGuide error's message is written into the response as a table row, so it
+                // shows up on the page; the server's stack stays on the server.
+                Response.Write("<tr><td>" + HttpUtility.HtmlEncode(mgEx.GetExceptionMessage()) + "</td></tr>");
                 Response.Write("<tr><td class=\"Spacer\"></td></tr>");
             }
         }
@@ -370,9 +369,8 @@ namespace GalveNix.Extensions.findlocation
         public static void SetGeometryProp(MgClassDefinition classDef)
         {
             MgGeometricPropertyDefinition geomPropOne = new MgGeometricPropertyDefinition("GEOM");
-            // GEOM is declared for surfaces, so AddPointFeature's points may not fit a class set
-            // up by this helper.
-            geomPropOne.SetGeometryTypes(MgFeatureGeometricType.Surface);
+            // GEOM accepts the points that AddPointFeature writes.
+            geomPropOne.SetGeometryTypes(MgFeatureGeometricType.Point);
             classDef.GetProperties().Add(geomPropOne);
             return;
         }

@@ -67,6 +67,7 @@ namespace GalveNix.Extensions.markup
                 string value = featureReader.GetString("Text").Trim();
                 dictionary[key] = value;
             }
+            featureReader.Close();
 
             return dictionary.OrderBy(x => x.Value).ToDictionary(x => x.Key, x => x.Value); 
         }
@@ -183,6 +184,7 @@ namespace GalveNix.Extensions.markup
                     MgGeometry geometry =  agfRW.Read(byteReader);
                     geomColl.Add(geometry);
                 }
+                featureReader.Close();
 
                 if (geomColl.Count > 0)
                 {
@@ -340,6 +342,7 @@ namespace GalveNix.Extensions.markup
             {
                 uid = reader.GetInt32("UID");
             }
+            reader.Close();
 
             return uid;
         }
@@ -357,6 +360,7 @@ namespace GalveNix.Extensions.markup
                 {
                     maintenanceExists = true;
                 }
+                reader.Close();
             }
 
             return maintenanceExists;

@@ -20,7 +20,8 @@ namespace GalveNix.Extensions.markup
         {
             MgDataPropertyDefinition idProp = new MgDataPropertyDefinition(name);
             idProp.SetDataType(MgPropertyType.Int32);
-            idProp.SetReadOnly(true);
+            // Only a generated value is read-only; the caller supplies the others, as ProjectId.
+            idProp.SetReadOnly(autoGeneration);
             idProp.SetNullable(false);
             idProp.SetAutoGeneration(autoGeneration);
 

@@ -63,8 +63,8 @@ namespace GalveNix.Extensions.markup
                     found = true;
                     result.Append(templ.Substring(cur, idx - cur));
 
-                    // A '%' as the last character is not consumed. The loop keeps the same
-                    // position, and the final append emits it as '%'.
+                    // A '%' as the last character is not consumed. The loop stops there, and the
+                    // final append emits it as '%'.
                     if (idx < templ.Length - 1)
                     {
                         if (templ[idx + 1] == '%')
@@ -76,6 +76,11 @@ namespace GalveNix.Extensions.markup
 
                         // Skips the '%' and the character after it.
                         cur = idx + 2;
+                    }
+                    else
+                    {
+                        cur = idx;
+                        found = false;
                     }
                 }
             } while (found);
@@ -158,6 +163,7 @@ namespace GalveNix.Extensions.markup
         {
             StreamReader sr = File.OpenText(request.ServerVariables["APPL_PHYSICAL_PATH"] + filePath);
             string result = sr.ReadToEnd();
+            sr.Close();
             return result;
         }
 
