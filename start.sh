@@ -52,6 +52,9 @@ http {
     root $top;
     # As IIS does, answer nothing from a root's App_Data and bin (databases, uploads, assemblies).
     location ~* ^/[^/]+/(App_Data|bin)/ { return 404; }
+    # Attached files are sent as they are, never run as pages.
+    location ^~ /CALVETIA/Uploads/ { include /etc/nginx/mime.types; alias $cal/Uploads/; }
+    location ^~ /GalveNix/Uploads/ { include /etc/nginx/mime.types; alias $gal/Uploads/; }
     location / {
       fastcgi_pass 127.0.0.1:$fcgi;
       include /etc/nginx/fastcgi_params;
