@@ -420,16 +420,16 @@ public class LayerDefinitionFactory
     {
         try
         {
-             XmlDataDocument Hatradoc = new XmlDataDocument();
-             Hatradoc.XmlResolver = null;
+             XmlDataDocument sourceDoc = new XmlDataDocument();
+             sourceDoc.XmlResolver = null;
              // Textual rename over the whole string, so any text containing "Join1" changes, for
              // example "Join12" becomes "Join2".
              QXml = QXml.Replace("Join1", "Join");
-             Hatradoc.LoadXml(QXml);
+             sourceDoc.LoadXml(QXml);
              
-             XmlNode importNode = (XmlNode)Hatradoc.GetElementsByTagName("VectorScaleRange")[0].Clone();
+             XmlNode importNode = sourceDoc.GetElementsByTagName("VectorScaleRange")[0].Clone();
              // ImportNode makes a deep copy owned by LayerDefXml; appending a node owned by
-             // Hatradoc directly would throw. The range is added after any existing children of
+             // sourceDoc directly would throw. The range is added after any existing children of
              // the first VectorLayerDefinition.
              LayerDefXml.GetElementsByTagName("VectorLayerDefinition")[0].AppendChild(LayerDefXml.ImportNode(importNode,true));
 
@@ -2530,15 +2530,15 @@ public class LayerDefinitionFactory
             XmlElement extNode = LayerDefXml.CreateElement("Extension");
 
             XmlElement AtrNode = LayerDefXml.CreateElement("AttributeRelate");
-            XmlElement relatenxode = LayerDefXml.CreateElement("RelateProperty");
+            XmlElement relateNode = LayerDefXml.CreateElement("RelateProperty");
             XmlElement oNode = LayerDefXml.CreateElement("FeatureClassProperty");
             oNode.InnerText = FClassProperty;
-            relatenxode.AppendChild(oNode);
+            relateNode.AppendChild(oNode);
 
             oNode = LayerDefXml.CreateElement("AttributeClassProperty");
             oNode.InnerText = AttClassProperty;
-            relatenxode.AppendChild(oNode);
-            AtrNode.AppendChild(relatenxode);
+            relateNode.AppendChild(oNode);
+            AtrNode.AppendChild(relateNode);
 
             oNode = LayerDefXml.CreateElement("AttributeClass");
             oNode.InnerText = AttributeClass;

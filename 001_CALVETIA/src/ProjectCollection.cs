@@ -21,32 +21,32 @@ public class ProjectCollection : INotifyPropertyChanging, INotifyPropertyChanged
     {
         add
         {
-            PropertyChangedEventHandler handler2;
+            PropertyChangedEventHandler current;
             PropertyChangedEventHandler propertyChanged = this.propertyChangedHandler;
             // Lock-free subscribe. Delegates are immutable, so Combine builds a new list; the swap
             // succeeds only if no other thread replaced the field since it was read, otherwise the
             // loop retries with the newer list so no subscription is lost.
             do
             {
-                handler2 = propertyChanged;
-                PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler) Delegate.Combine(handler2, value);
-                propertyChanged = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChangedHandler, handler3, handler2);
+                current = propertyChanged;
+                PropertyChangedEventHandler updated = (PropertyChangedEventHandler) Delegate.Combine(current, value);
+                propertyChanged = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChangedHandler, updated, current);
             }
-            while (propertyChanged != handler2);
+            while (propertyChanged != current);
         }
         remove
         {
-            PropertyChangedEventHandler handler2;
+            PropertyChangedEventHandler current;
             PropertyChangedEventHandler propertyChanged = this.propertyChangedHandler;
             // Same retry loop as add; removing a handler that is not subscribed leaves the list
             // unchanged.
             do
             {
-                handler2 = propertyChanged;
-                PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler) Delegate.Remove(handler2, value);
-                propertyChanged = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChangedHandler, handler3, handler2);
+                current = propertyChanged;
+                PropertyChangedEventHandler updated = (PropertyChangedEventHandler) Delegate.Remove(current, value);
+                propertyChanged = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChangedHandler, updated, current);
             }
-            while (propertyChanged != handler2);
+            while (propertyChanged != current);
         }
     }
 
@@ -54,28 +54,28 @@ public class ProjectCollection : INotifyPropertyChanging, INotifyPropertyChanged
     {
         add
         {
-            PropertyChangingEventHandler handler2;
+            PropertyChangingEventHandler current;
             PropertyChangingEventHandler propertyChanging = this.propertyChangingHandler;
             // Same compare-exchange retry as PropertyChanged, for the changing list.
             do
             {
-                handler2 = propertyChanging;
-                PropertyChangingEventHandler handler3 = (PropertyChangingEventHandler) Delegate.Combine(handler2, value);
-                propertyChanging = Interlocked.CompareExchange<PropertyChangingEventHandler>(ref this.propertyChangingHandler, handler3, handler2);
+                current = propertyChanging;
+                PropertyChangingEventHandler updated = (PropertyChangingEventHandler) Delegate.Combine(current, value);
+                propertyChanging = Interlocked.CompareExchange<PropertyChangingEventHandler>(ref this.propertyChangingHandler, updated, current);
             }
-            while (propertyChanging != handler2);
+            while (propertyChanging != current);
         }
         remove
         {
-            PropertyChangingEventHandler handler2;
+            PropertyChangingEventHandler current;
             PropertyChangingEventHandler propertyChanging = this.propertyChangingHandler;
             do
             {
-                handler2 = propertyChanging;
-                PropertyChangingEventHandler handler3 = (PropertyChangingEventHandler) Delegate.Remove(handler2, value);
-                propertyChanging = Interlocked.CompareExchange<PropertyChangingEventHandler>(ref this.propertyChangingHandler, handler3, handler2);
+                current = propertyChanging;
+                PropertyChangingEventHandler updated = (PropertyChangingEventHandler) Delegate.Remove(current, value);
+                propertyChanging = Interlocked.CompareExchange<PropertyChangingEventHandler>(ref this.propertyChangingHandler, updated, current);
             }
-            while (propertyChanging != handler2);
+            while (propertyChanging != current);
         }
     }
 

@@ -202,7 +202,7 @@ namespace CALVETIA
                     // already held. A filter that matches no feature reads as all nulls.
                     if (!found || fr.IsNull(item.Key))
                     {
-                        if (type== (int)MgPropertyType.String )
+                        if (type== MgPropertyType.String )
                         {
                             item.Value.Value = string.Empty;
                         }
@@ -211,28 +211,28 @@ namespace CALVETIA
 
                     switch (type)
                     {
-                        case (int)MgPropertyType.Boolean:
+                        case MgPropertyType.Boolean:
                             item.Value.LoadValue(fr.GetBoolean(item.Key));
                             break;
-                        case (int)MgPropertyType.Byte:
+                        case MgPropertyType.Byte:
                             item.Value.LoadValue(fr.GetByte(item.Key));
                             break;
-                        case (int)MgPropertyType.Double:
+                        case MgPropertyType.Double:
                             item.Value.LoadValue(fr.GetDouble(item.Key));
                             break;
-                        case (int)MgPropertyType.Int16:
+                        case MgPropertyType.Int16:
                             item.Value.LoadValue(fr.GetInt16(item.Key));
                             break;
-                        case (int)MgPropertyType.Int32:
+                        case MgPropertyType.Int32:
                             item.Value.LoadValue(fr.GetInt32(item.Key));
                             break;
-                        case (int)MgPropertyType.Int64:
+                        case MgPropertyType.Int64:
                             item.Value.LoadValue(fr.GetInt64(item.Key));
                             break;
-                        case (int)MgPropertyType.Single:
+                        case MgPropertyType.Single:
                             item.Value.LoadValue(fr.GetSingle(item.Key));
                             break;
-                        case (int)MgPropertyType.DateTime:
+                        case MgPropertyType.DateTime:
                             // Dates become day/month/year text without zero padding; for example,
                             // day 5 and month 3 give "5/3/" followed by the year.
                             string date = "";
@@ -241,8 +241,7 @@ namespace CALVETIA
                                 date = string.Format("{0}/{1}/{2}", datetime.Day, datetime.Month, datetime.Year);
                             item.Value.LoadValue(date);
                             break;
-                        case (int)MgPropertyType.String:
-                            string st = fr.GetString(item.Key);
+                        case MgPropertyType.String:
                             item.Value.LoadValue(fr.GetString(item.Key));
                             // String values containing "<a " are removed from the collection after
                             // the loop.
@@ -275,7 +274,7 @@ namespace CALVETIA
         private void GetAviableValues(string xmlSchema)
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(xmlSchema.ToString());
+            doc.LoadXml(xmlSchema);
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
             nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
             XmlNodeList elemList = doc.GetElementsByTagName("xs:element");
@@ -423,12 +422,12 @@ namespace CALVETIA
             {
                 if (this.PropertiesCollection.ContainsKey(pdi.Name))
                 {
-                    string[] qmfc = pdi.QualifiedName.Split('.');
-                    if (!groups.ContainsKey(qmfc[0]))
+                    string[] nameParts = pdi.QualifiedName.Split('.');
+                    if (!groups.ContainsKey(nameParts[0]))
                     {
-                        groups.Add(qmfc[0], new Dictionary<string, FeatProperty>());
+                        groups.Add(nameParts[0], new Dictionary<string, FeatProperty>());
                     }
-                    groups[qmfc[0]].Add(pdi.QualifiedName.Split('.')[1], this.PropertiesCollection[pdi.Name]);
+                    groups[nameParts[0]].Add(pdi.QualifiedName.Split('.')[1], this.PropertiesCollection[pdi.Name]);
                 }
             }
 
@@ -461,13 +460,13 @@ namespace CALVETIA
             string text = Convert.ToString(prop.Value, CultureInfo.InvariantCulture) ?? string.Empty;
             switch (prop.PropertyType)
             {
-                case (int)MgPropertyType.Byte:
-                case (int)MgPropertyType.Int16:
-                case (int)MgPropertyType.Int32:
-                case (int)MgPropertyType.Int64:
+                case MgPropertyType.Byte:
+                case MgPropertyType.Int16:
+                case MgPropertyType.Int32:
+                case MgPropertyType.Int64:
                     return long.Parse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
-                case (int)MgPropertyType.Double:
-                case (int)MgPropertyType.Single:
+                case MgPropertyType.Double:
+                case MgPropertyType.Single:
                     return double.Parse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture).ToString("R", CultureInfo.InvariantCulture);
                 default:
                     return "'" + text.Replace("'", "''") + "'";
@@ -485,11 +484,11 @@ namespace CALVETIA
         {
             string existFilter = "FeatId LIKE '%%'";
 
-            MgFeatureQueryOptions fexistqo = new MgFeatureQueryOptions();
-            fexistqo.SetFilter(existFilter);
+            MgFeatureQueryOptions existOptions = new MgFeatureQueryOptions();
+            existOptions.SetFilter(existFilter);
 
             MgFeatureReader fri = this.mSiteUtilities.FeatureService.SelectFeatures(featureResId, FeatureClassName.Split(':')[1], null);
-            MgFeatureReader fr = this.mSiteUtilities.FeatureService.SelectFeatures(featureResId, FeatureClassName.Split(':')[1], fexistqo);
+            MgFeatureReader fr = this.mSiteUtilities.FeatureService.SelectFeatures(featureResId, FeatureClassName.Split(':')[1], existOptions);
             fr.ReadNext();
             fri.Close();
             fr.Close();
@@ -501,11 +500,11 @@ namespace CALVETIA
                 {
                     // A property whose GenerateProperty returns null or throws
                     // InvalidOperationException is left out of the update.
-                    var mget = item.Value.GenerateProperty();
-                    if (mget != null)
+                    var property = item.Value.GenerateProperty();
+                    if (property != null)
                     {
-                        mget.Name = item.Key;
-                        pc.Add(mget);
+                        property.Name = item.Key;
+                        pc.Add(property);
                     }
                 }
                 catch (InvalidOperationException)

@@ -1,1 +1,1 @@
-<%@ WebService Language="C#" Class="CALVETIA.srv" %>
+<%@ WebService Language="C#" Class="CALVETIA.MatchingStreetLocatorService" %>

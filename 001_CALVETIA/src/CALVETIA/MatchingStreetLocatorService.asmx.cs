@@ -16,7 +16,7 @@ namespace CALVETIA
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [System.Web.Script.Services.ScriptService]
     [System.ComponentModel.ToolboxItem(false)]
-    public class srv : Jayrock.JsonRpc.Web.JsonRpcHandler
+    public class MatchingStreetLocatorService : Jayrock.JsonRpc.Web.JsonRpcHandler
     {
         /// <summary>
         /// Set by GetLayerToSearch. SetSelect passes featureService on to the selection helpers
@@ -286,9 +286,7 @@ namespace CALVETIA
 
             // The default string comparer sorts by the current culture.
             itemslist = itemslist.OrderBy(itm => itm).ToList();
-            string[] aycompletionx = itemslist.ToArray();
-
-            return aycompletionx;
+            return itemslist.ToArray();
 
 
 
@@ -354,7 +352,7 @@ namespace CALVETIA
                 map.Open(resourceService, _mapName);
                 // "as" yields null when the item is not an MgLayer, and that case is turned into
                 // the exception below.
-                lyr = (MgLayer)(map.GetLayers().GetItem(_layer) as MgLayer);
+                lyr = map.GetLayers().GetItem(_layer) as MgLayer;
                 if (lyr == null)
                 {
                     throw new Exception("שכבה לא קיימת.");

@@ -144,7 +144,7 @@ namespace CALVETIA.Controls
             ForceRefresh();
         }
 
-        protected void _FeatureView_ModeChanging(object sender, DetailsViewModeEventArgs e)
+        protected void _FeatureCard_ModeChanging(object sender, DetailsViewModeEventArgs e)
         {
             var view = (DetailsView)sender;
             // A DetailsView with no data source control throws unless ModeChanging is handled;
@@ -225,7 +225,7 @@ namespace CALVETIA.Controls
         {
             base.OnInit(e);
             // Wired in OnInit so the handlers exist before postback events fire.
-            _FeatureCard.ModeChanging += _FeatureView_ModeChanging;
+            _FeatureCard.ModeChanging += _FeatureCard_ModeChanging;
             _FeatureCard.ItemUpdating += _FeatureCard_ItemUpdating;
             _FeatureCard.DataBound += _FeatureCard_DataBound;
         }

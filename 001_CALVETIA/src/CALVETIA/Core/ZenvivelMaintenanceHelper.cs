@@ -32,7 +32,7 @@ namespace CALVETIA.Core
         private readonly MgResourceIdentifier _sdfResId;
         private readonly string _uidKey;
         private Dictionary<string, string> _infraTypes = new Dictionary<string, string>();
-        bool cb = false;
+        bool _moduleAllowed = false;
 
         #endregion
 
@@ -91,8 +91,8 @@ namespace CALVETIA.Core
 
         public bool ModuleAllowed
         {
-            get => cb;
-            set => cb = value;
+            get => _moduleAllowed;
+            set => _moduleAllowed = value;
         }
 
         public bool NewLayerAttached { get; set; }
@@ -466,12 +466,12 @@ namespace CALVETIA.Core
             var doc = new XmlDocument();
             // The folder comes from the XmlDataFolder app setting and is resolved against the
             // application base directory.
-            string mTemplate = System.Configuration.ConfigurationManager.AppSettings["XmlDataFolder"];
-            string darta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, mTemplate);
-            string combine = Path.Combine(darta, STR_InfrastructureTypesFile);
+            string xmlDataFolder = System.Configuration.ConfigurationManager.AppSettings["XmlDataFolder"];
+            string dataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, xmlDataFolder);
+            string configPath = Path.Combine(dataFolder, STR_InfrastructureTypesFile);
             // When the file is missing, an empty skeleton is returned in memory only. Saving is
             // left to the callers.
-            if (!File.Exists(combine))
+            if (!File.Exists(configPath))
             {
                 var xmlCfgElement = doc.CreateElement(@"Configuration");
                 var xmlInfrastructuresElement = doc.CreateElement(@"Infrastructures");
@@ -483,7 +483,7 @@ namespace CALVETIA.Core
             }
 
 
-            doc.Load(combine);
+            doc.Load(configPath);
             return doc;
         }
 
@@ -557,10 +557,10 @@ namespace CALVETIA.Core
         /// <param name="doc"></param>
         private static void SaveInfraTypesDocument(XmlDocument doc)
         {
-            string mTemplate = System.Configuration.ConfigurationManager.AppSettings["XmlDataFolder"];
-            string darta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, mTemplate);
-            string combine = Path.Combine(darta, STR_InfrastructureTypesFile);
-            doc.Save(combine);
+            string xmlDataFolder = System.Configuration.ConfigurationManager.AppSettings["XmlDataFolder"];
+            string dataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, xmlDataFolder);
+            string configPath = Path.Combine(dataFolder, STR_InfrastructureTypesFile);
+            doc.Save(configPath);
         }
 
         /// <summary>
@@ -599,7 +599,7 @@ namespace CALVETIA.Core
         private void SetOrder()
         {
             // FeatureSource and UID both get 0, ahead of every other field. The rest run 1 to 13:
-            // InteriorType 1, Note 13.
+            // InfrastructureType 1, Note 13.
             int ordId = 1;
             var sdfProper = new MgBatchPropertyCollection
                                 {

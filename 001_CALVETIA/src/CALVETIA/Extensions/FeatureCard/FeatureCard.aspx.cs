@@ -164,11 +164,11 @@ namespace CALVETIA.Extensions.FeatureCard
             lblLayerLegend.Text = LayerLegend;
         }
 
-        private string dn;
+        private string _layerLegend;
         public string LayerLegend
         {
-            get { return dn; }
-            set { dn = value; }
+            get { return _layerLegend; }
+            set { _layerLegend = value; }
         }
         #endregion // Page Events
     }

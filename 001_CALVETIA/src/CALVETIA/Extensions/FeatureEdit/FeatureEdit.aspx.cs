@@ -39,7 +39,7 @@ namespace CALVETIA.Extensions.FeatureEdit
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
-            _FeatureCard.ModeChanging += new DetailsViewModeEventHandler(_FeatureView_ModeChanging);
+            _FeatureCard.ModeChanging += new DetailsViewModeEventHandler(_FeatureCard_ModeChanging);
             _FeatureCard.ItemUpdating += new DetailsViewUpdateEventHandler(_FeatureCard_ItemUpdating);
             _FeatureCard.DataBound += new EventHandler(_FeatureCard_DataBound);
         }
@@ -216,7 +216,7 @@ namespace CALVETIA.Extensions.FeatureEdit
         /// <summary>
         /// Sets the feature edit mode
         /// </summary> 
-        private void _FeatureView_ModeChanging(object sender, DetailsViewModeEventArgs e)
+        private void _FeatureCard_ModeChanging(object sender, DetailsViewModeEventArgs e)
         {
             DetailsView senderGrid = (DetailsView)sender;
             senderGrid.ChangeMode(e.NewMode);

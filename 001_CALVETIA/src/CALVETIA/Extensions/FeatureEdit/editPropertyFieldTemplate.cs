@@ -20,7 +20,7 @@ namespace CALVETIA.Extensions.FeatureEdit
         /// Controls are built once, in the constructor; InstantiateIn only adds these same
         /// instances to the container, in this order.
         /// </summary>
-        private List<Control> c = new List<Control>();
+        private List<Control> controls = new List<Control>();
         
         public editPropertyFieldTemplate(FeatProperty p, string sdfFile)
         {
@@ -29,7 +29,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                 Label lbl = new Label();
                 lbl.Text = HttpUtility.HtmlEncode(Convert.ToString(p.Value));
                 lbl.ID = p.Name;
-                c.Add(lbl);
+                controls.Add(lbl);
             }
             else
             {
@@ -47,7 +47,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                     // selected.
                     ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByText(Convert.ToString(p.Value)));
                     ddl.Style["width"] = "150px";
-                    c.Add(ddl);
+                    controls.Add(ddl);
 
                     // The list is narrowed from 150px to 130px to leave room for the "+" span. The
                     // name is URL-encoded before it goes into the script call, once bare and once
@@ -57,7 +57,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                         LiteralControl lit = new LiteralControl();
                         lit.Text = string.Format("<span class='buttonP' onclick='ShowSdfEditorDialog(\"{0}\", \"_FeatureCard_{0}\")'>+</span>", HttpUtility.UrlEncode(p.Name));
                         ddl.Style["width"] = "130px";
-                        c.Add(lit);
+                        controls.Add(lit);
                     }
                 }
                 else
@@ -80,20 +80,20 @@ namespace CALVETIA.Extensions.FeatureEdit
                             ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByValue(p.Value.ToString()));
 
                         ddl.Style["width"] = "150px";
-                        c.Add(ddl);
+                        controls.Add(ddl);
 
                         if (!string.IsNullOrEmpty(sdfFile))
                         {
                             LiteralControl lit = new LiteralControl();
                             lit.Text = string.Format("<span class='buttonP' onclick='ShowSdfEditorDialog(\"{0}\", \"_FeatureCard_{0}\")'>+</span>", HttpUtility.UrlEncode(p.Name));
                             ddl.Style["width"] = "130px";
-                            c.Add(lit);
+                            controls.Add(lit);
                         }
 
                     }
                     else
                     {
-                        if (p.PropertyType == 3)
+                        if (p.PropertyType == OSGeo.MapGuide.MgPropertyType.DateTime)
                         {
                             var txt = new TextBox();
                             txt.ID = p.Name;
@@ -107,7 +107,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                             txt.ToolTip = "dd/MM/yyyy";
                             txt.Attributes.Add("dir", "ltr");
                             txt.Style.Add("text-align", "right");
-                            c.Add(txt);
+                            controls.Add(txt);
 
                             // Fields with either of these two aliases are shown disabled, with no
                             // picker and no mask.
@@ -126,7 +126,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                                 imgPicker.ImageUrl = "~/Images/calendar.jpg";
                                 imgPicker.ImageAlign = ImageAlign.Middle;
                                 imgPicker.Height = new Unit("16px");
-                                c.Add(imgPicker);
+                                controls.Add(imgPicker);
 
                                 CalendarExtender calExt = new CalendarExtender();
                                 calExt.PopupButtonID = imgPicker.ID;
@@ -136,7 +136,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                                 calExt.ID = string.Format("{0}_ext", p.Name);
 
                                 calExt.Enabled = true;
-                                c.Add(calExt);
+                                controls.Add(calExt);
 
                                 MaskedEditExtender metext = new MaskedEditExtender();
                                 metext.Mask = "99/99/9999";
@@ -144,10 +144,10 @@ namespace CALVETIA.Extensions.FeatureEdit
                                 metext.TargetControlID = txt.ID;
                                 metext.MaskType = MaskedEditType.Date;
                                 metext.ID = string.Format("{0}_MaskEditExt", p.Name);
-                                c.Add(metext);
+                                controls.Add(metext);
                             }
                         }
-                        else if (p.PropertyType == 1)
+                        else if (p.PropertyType == OSGeo.MapGuide.MgPropertyType.Boolean)
                         {
                             CheckBox chk = new CheckBox();
                             chk.ID = p.Name;
@@ -157,7 +157,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                             if (p.Value == null)
                                 p.Value = "False";
                             chk.Checked = bool.Parse(p.Value.ToString());
-                            c.Add(chk);
+                            controls.Add(chk);
                         }
                         else // text box
                         {
@@ -168,7 +168,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                             else
                                 txt.Text = string.Empty;
 
-                            c.Add(txt);
+                            controls.Add(txt);
                         }
                     }
                 }
@@ -177,7 +177,7 @@ namespace CALVETIA.Extensions.FeatureEdit
 
         public void InstantiateIn(System.Web.UI.Control container)
         {
-            foreach (Control control in c)
+            foreach (Control control in controls)
             {
                 container.Controls.Add(control);
             }

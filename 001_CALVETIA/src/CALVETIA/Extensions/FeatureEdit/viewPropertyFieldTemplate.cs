@@ -8,25 +8,25 @@ namespace CALVETIA.Extensions.FeatureEdit
 {
     public class viewPropertyFieldTemplate : ITemplate
     {
-        private List<Control> c;
+        private List<Control> controls;
         public viewPropertyFieldTemplate(FeatProperty p)
         {
-            c = new List<Control>();
+            controls = new List<Control>();
 
             // bool.Parse throws on values other than "True" or "False"; a null value is unchecked.
             // The disabled box comes with a text label for its state.
-            if (p.PropertyType == 1)
+            if (p.PropertyType == OSGeo.MapGuide.MgPropertyType.Boolean)
             {
                 CheckBox chk = new CheckBox();
                 chk.ID = p.Name;
                 chk.Checked = p.Value != null && bool.Parse(p.Value.ToString());
                 chk.Enabled = false;
-                c.Add(chk);
+                controls.Add(chk);
 
                 var lbl = new Label();
                 lbl.Text = chk.Checked ? "(כן)" : "(לא)";
                 lbl.ID = "lbl_" + p.Name;
-                c.Add(lbl);
+                controls.Add(lbl);
             }
             else
             {
@@ -45,7 +45,7 @@ namespace CALVETIA.Extensions.FeatureEdit
                             lblTxt.Text = HttpUtility.HtmlEncode(item.Value);
                             lblTxt.ID = p.Name + "_txt";
                             lbl.Visible = false;
-                            c.Add(lblTxt);
+                            controls.Add(lblTxt);
                             break;
                         }
                             
@@ -54,14 +54,14 @@ namespace CALVETIA.Extensions.FeatureEdit
                 }
                 // The raw label is always added under p.Name, even when it is hidden or empty.
                 lbl.ID = p.Name;
-                c.Add(lbl);
+                controls.Add(lbl);
             }
             
         }
 
         public void InstantiateIn(System.Web.UI.Control container)
         {
-            foreach (Control control in c)
+            foreach (Control control in controls)
             {
                 container.Controls.Add(control);
             }

@@ -418,9 +418,9 @@ namespace CALVETIA.Extensions.SearchInBlock
         {
             map = GetMapByName(GetfieldSession_viewState(KeyMapName), GetfieldSession_viewState(KeySession));
 		    layer = GetLayerToSearch(GetfieldSession_viewState(KeySession), GetfieldSession_viewState(KeyMapName), GetfieldSession_viewState(KeyLayer1));
-		    string F_myvalues = SearchFilterBuilder(GetSelectedValuesOfSelect(controlToSearch), "OR");
-		    string xml = GetMainFeatureSelection(GetfieldSession_viewState(KeyLayer1), F_myvalues, featureService);
-		    SetSelectedMultiValuesOnMap(GetXmlMultiselectFromFeature(F_myvalues, map, layer, ref featureService), F_myvalues, layer, ref featureService);
+		    string selectedFilter = SearchFilterBuilder(GetSelectedValuesOfSelect(controlToSearch), "OR");
+		    string xml = GetMainFeatureSelection(GetfieldSession_viewState(KeyLayer1), selectedFilter, featureService);
+		    SetSelectedMultiValuesOnMap(GetXmlMultiselectFromFeature(selectedFilter, map, layer, ref featureService), selectedFilter, layer, ref featureService);
         }
 
 		string GetXmlMultiselectFromFeature(string Filter, MgMap _map, MgLayer _layer, ref MgFeatureService _featureServ)
@@ -535,9 +535,7 @@ namespace CALVETIA.Extensions.SearchInBlock
                 ValuesSuggestion.Add(ex.Message);
             }
 
-            var tmplist = ValuesSuggestion.OrderBy(k => k);
-            string[] res = tmplist.ToArray<string>();
-			return res;
+			return ValuesSuggestion.OrderBy(k => k).ToArray();
 		}
 
 		[WebMethod, System.Web.Script.Services.ScriptMethod]
@@ -617,7 +615,7 @@ namespace CALVETIA.Extensions.SearchInBlock
 				int type = read.GetPropertyType(property);
 
 
-				return type == (int)MgPropertyType.String;
+				return type == MgPropertyType.String;
 			}
 			catch (Exception)
 			{

@@ -307,22 +307,22 @@ namespace CALVETIA.Extensions.SearchInBlock
             {
                 switch (reader.GetPropertyType(keys[i]))
                 {
-                    case (int)MgPropertyType.Int32:
+                    case MgPropertyType.Int32:
                         collection.Add(new MgInt32Property(keys[i], reader.GetInt32(keys[i])));
                         break;
-                    case (int)MgPropertyType.String:
+                    case MgPropertyType.String:
                         collection.Add(new MgStringProperty(keys[i], reader.GetString(keys[i])));
                         break;
-                    case (int)MgPropertyType.Int64:
+                    case MgPropertyType.Int64:
                         collection.Add(new MgInt64Property(keys[i], reader.GetInt64(keys[i])));
                         break;
-                    case (int)MgPropertyType.Double:
+                    case MgPropertyType.Double:
                         collection.Add(new MgDoubleProperty(keys[i], reader.GetDouble(keys[i])));
                         break;
-                    case (int)MgPropertyType.Single:
+                    case MgPropertyType.Single:
                         collection.Add(new MgSingleProperty(keys[i], reader.GetSingle(keys[i])));
                         break;
-                    case (int)MgPropertyType.DateTime:
+                    case MgPropertyType.DateTime:
                         collection.Add(new MgDateTimeProperty(keys[i], reader.GetDateTime(keys[i])));
                         break;
                 }
@@ -359,11 +359,11 @@ namespace CALVETIA.Extensions.SearchInBlock
 
             foreach (string item in Values)
             {
-                var D1 = new ListItem();
-                D1.Text = item;
-                D1.Value = item;
+                var listItem = new ListItem();
+                listItem.Text = item;
+                listItem.Value = item;
 
-                listControl.Items.Add(D1);
+                listControl.Items.Add(listItem);
 
             }
 
@@ -616,9 +616,7 @@ namespace CALVETIA.Extensions.SearchInBlock
                items.Add(ex.Message);
             }
             items = items.OrderBy(k => k).ToList();
-            string[] ret = items.ToArray<string>();
-
-            return ret;
+            return items.ToArray();
 
         }
 
@@ -679,9 +677,7 @@ namespace CALVETIA.Extensions.SearchInBlock
             }
 
             items = items.OrderBy(k => k).ToList();
-            string[] ret = items.ToArray<string>();
-
-            return ret;
+            return items.ToArray();
 
         }
         [WebMethod]
@@ -746,9 +742,7 @@ namespace CALVETIA.Extensions.SearchInBlock
             }
 
             items = items.OrderBy(k => k).ToList();
-            string[] ret = items.ToArray<string>();
-
-            return ret;
+            return items.ToArray();
         }
 
         private static bool IsLayerProperty(MgFeatureService featureServ, MgLayer layer, string propertyName)
@@ -768,45 +762,45 @@ namespace CALVETIA.Extensions.SearchInBlock
 
             switch (reader.GetPropertyType(propertyName))
             {
-                case (int)MgPropertyType.Boolean:
+                case MgPropertyType.Boolean:
                     retVal = reader.GetBoolean(propertyName).ToString();
                     break;
-                case (int)MgPropertyType.Byte:
+                case MgPropertyType.Byte:
                     retVal = reader.GetByte(propertyName).ToString();
                     break;
-                case (int)MgPropertyType.Single:
+                case MgPropertyType.Single:
                     retVal = reader.GetSingle(propertyName).ToString();
                     break;
-                case (int)MgPropertyType.Double:
+                case MgPropertyType.Double:
                     retVal = reader.GetDouble(propertyName).ToString();
                     break;
-                case (int)MgPropertyType.Int16:
+                case MgPropertyType.Int16:
                     retVal = reader.GetInt16(propertyName).ToString();
                     break;
-                case (int)MgPropertyType.Int32:
+                case MgPropertyType.Int32:
                     retVal = reader.GetInt32(propertyName).ToString();
                     break;
-                case (int)MgPropertyType.Int64:
+                case MgPropertyType.Int64:
                     retVal = reader.GetInt64(propertyName).ToString();
                     break;
-                case (int)MgPropertyType.String:
+                case MgPropertyType.String:
                     retVal = reader.GetString(propertyName);
                     break;
-                case (int)MgPropertyType.DateTime:
+                case MgPropertyType.DateTime:
                     retVal = reader.GetDateTime(propertyName).ToString();
                     break;
-                case (int)MgPropertyType.Null:
+                case MgPropertyType.Null:
                     break;
-                case (int)MgPropertyType.Blob:
+                case MgPropertyType.Blob:
                     break;
-                case (int)MgPropertyType.Clob:
+                case MgPropertyType.Clob:
                     break;
-                case (int)MgPropertyType.Feature:
+                case MgPropertyType.Feature:
                     break;
-                case (int)MgPropertyType.Geometry:
+                case MgPropertyType.Geometry:
 
                     break;
-                case (int)MgPropertyType.Raster:
+                case MgPropertyType.Raster:
 
                     break;
 
@@ -849,7 +843,7 @@ namespace CALVETIA.Extensions.SearchInBlock
                 int isproptype = _iterator.GetPropertyType(property);
 
 
-                return isproptype == (int)MgPropertyType.String;
+                return isproptype == MgPropertyType.String;
 
 
             }

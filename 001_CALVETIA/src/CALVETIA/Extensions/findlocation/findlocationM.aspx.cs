@@ -113,7 +113,7 @@ namespace CALVETIA.Extensions.findlocation
                 MgByteReader geomReader = locationMarkers.GetGeometry("Location");
                 MgPoint point = reader.Read(geomReader) as MgPoint;
                 double x = point.GetCoordinate().GetX();
-                double z = point.GetCoordinate().GetY();
+                double y = point.GetCoordinate().GetY();
             }
 
             locationMarkers.Close();

@@ -43,11 +43,11 @@ namespace CALVETIA.Extensions.markup
                 if (!String.IsNullOrEmpty(GetParameter(args, "DIR")))
                     libraryPath = GetParameter(args, "DIR");
                 else {
-                    MgResourceService resourceServimark = (MgResourceService)site.CreateService(MgServiceType.ResourceService);
+                    MgResourceService resourceService = (MgResourceService)site.CreateService(MgServiceType.ResourceService);
 
-                    MgMap mapmark = new MgMap();
-                    mapmark.Open(resourceServimark, GetParameter(args, "MAPNAME"));
-                    string path = mapmark.MapDefinition.Path;
+                    MgMap map = new MgMap();
+                    map.Open(resourceService, GetParameter(args, "MAPNAME"));
+                    string path = map.MapDefinition.Path;
                     if (path.ToLower().EndsWith("maps"))
                         path = path.Substring(0, path.Length-4);
                 }
