@@ -107,7 +107,7 @@ namespace CALVETIA
                 return null;
             switch (PropertyType)
             {
-                case (int)MgPropertyType.Boolean:
+                case MgPropertyType.Boolean:
                     bool bval = false;
                     // Boolean.TryParse accepts only "True" or "False", ignoring case, so "1" or
                     // "0" throws.
@@ -117,7 +117,7 @@ namespace CALVETIA
                     }
                     prop = new MgBooleanProperty(Name, bval);
                     break;
-                case (int)MgPropertyType.Byte:
+                case MgPropertyType.Byte:
                     byte byteval = 0;
                     if (!byte.TryParse(Value.ToString(), out byteval))
                     {
@@ -126,7 +126,7 @@ namespace CALVETIA
                     prop = new MgByteProperty(Name, byteval);
                     break;
 
-                case (int)MgPropertyType.Double:
+                case MgPropertyType.Double:
                     double dval = 0;
                     // Parses with the current culture, so the decimal separator follows it.
                     if (!double.TryParse(Value.ToString(), out dval))
@@ -136,7 +136,7 @@ namespace CALVETIA
                     prop = new MgDoubleProperty(Name, dval);
                     break;
 
-                case (int)MgPropertyType.Int16:
+                case MgPropertyType.Int16:
                     Int16 i16val = 0;
                     if (!Int16.TryParse(Value.ToString(), out i16val))
                     {
@@ -145,7 +145,7 @@ namespace CALVETIA
                     prop = new MgInt16Property(Name, i16val);
                     break;
 
-                case (int)MgPropertyType.Int32:
+                case MgPropertyType.Int32:
                     int i32val = 0;
                     if (!Int32.TryParse(Value.ToString(), out i32val))
                     {
@@ -154,7 +154,7 @@ namespace CALVETIA
                     prop = new MgInt32Property(Name, i32val);
                     break;
 
-                case (int)MgPropertyType.Int64:
+                case MgPropertyType.Int64:
                     Int64 i64val = 0;
                     if (!Int64.TryParse(Value.ToString(), out i64val))
                     {
@@ -163,7 +163,7 @@ namespace CALVETIA
                     prop = new MgInt64Property(Name, i64val);
                     break;
 
-                case (int)MgPropertyType.DateTime:
+                case MgPropertyType.DateTime:
                     MgDateTime date = new MgDateTime();
                     if (Alias == "תאריך עדכון" || Alias == "עדכון אחרון")
                     {
@@ -192,7 +192,7 @@ namespace CALVETIA
                     }
                     break;
 
-                case (int)MgPropertyType.String:
+                case MgPropertyType.String:
                     string sval="";
                     sval = Value.ToString();
                     prop = new MgStringProperty(Name, sval);

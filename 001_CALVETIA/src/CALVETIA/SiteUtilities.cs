@@ -52,7 +52,7 @@ namespace CALVETIA
                 // Relies on mSiteConnection, which the constructor has already opened.
                 if (mResourceService == null)
                 {
-                    mResourceService = mSiteConnection.CreateService((int)MgServiceType.ResourceService) as MgResourceService;
+                    mResourceService = mSiteConnection.CreateService(MgServiceType.ResourceService) as MgResourceService;
                 }
                 return mResourceService;
             }
@@ -64,7 +64,7 @@ namespace CALVETIA
             {
                 if (mFeatureService == null)
                 {
-                    mFeatureService = mSiteConnection.CreateService((int)MgServiceType.FeatureService) as MgFeatureService;
+                    mFeatureService = mSiteConnection.CreateService(MgServiceType.FeatureService) as MgFeatureService;
                 }
                 return mFeatureService;
             }

@@ -141,14 +141,14 @@ namespace CALVETIA
             if (userAgent != null)
             {
                 if (userAgent.IndexOf("Windows") != -1)
-                    return 0; //OS_WINDOWS;
+                    return (int)Extensions.markup.ClientOS.Win32;
                 else if (userAgent.IndexOf("Macintosh") != -1)
-                    return 1; //OS_MAC;
+                    return (int)Extensions.markup.ClientOS.Mac;
                 else
-                    return 2; //OS_LINUX;
+                    return (int)Extensions.markup.ClientOS.Linux;
             }
             else
-                return 0; //OS_WINDOWS;
+                return (int)Extensions.markup.ClientOS.Win32;
         }
 
         public string EscapeForHtml(string str)

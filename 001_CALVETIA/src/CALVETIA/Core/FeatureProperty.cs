@@ -81,7 +81,7 @@ namespace CALVETIA.Core
 
             switch (this.PropertyType)
             {
-                case (int)MgPropertyType.Boolean:
+                case MgPropertyType.Boolean:
                     bool boolValue;
                     // Every type is parsed from the value's string form, so a bool must read
                     // "true" or "false" in any letter case.
@@ -91,7 +91,7 @@ namespace CALVETIA.Core
                     }
                     return new MgBooleanProperty(Name, boolValue);
 
-                case (int)MgPropertyType.Byte:
+                case MgPropertyType.Byte:
                     byte byteValue;
                     if (!byte.TryParse(this.Value.ToString(), out byteValue))
                     {
@@ -99,7 +99,7 @@ namespace CALVETIA.Core
                     }
                     return new MgByteProperty(this.Name, byteValue);
 
-                case (int)MgPropertyType.DateTime:
+                case MgPropertyType.DateTime:
 
                     MgDateTime date = new MgDateTime();
 
@@ -128,9 +128,9 @@ namespace CALVETIA.Core
                     date.Year = year;
                     return new MgDateTimeProperty(Name, date);
 
-                case (int)MgPropertyType.Single:
+                case MgPropertyType.Single:
                     break;
-                case (int)MgPropertyType.Double:
+                case MgPropertyType.Double:
                     double doubleValue;
                     // Parsing uses the current culture, so the decimal separator follows the
                     // server's culture settings.
@@ -140,7 +140,7 @@ namespace CALVETIA.Core
                     }
                     return new MgDoubleProperty(Name, doubleValue);
 
-                case (int)MgPropertyType.Int16:
+                case MgPropertyType.Int16:
                     short int16Value;
                     if (!short.TryParse(Value.ToString(), out int16Value))
                     {
@@ -148,7 +148,7 @@ namespace CALVETIA.Core
                     }
                     return new MgInt16Property(Name, int16Value);
 
-                case (int)MgPropertyType.Int32:
+                case MgPropertyType.Int32:
                     int int32Value;
                     if (!int.TryParse(Value.ToString(), out int32Value))
                     {
@@ -156,7 +156,7 @@ namespace CALVETIA.Core
                     }
                     return new MgInt32Property(Name, int32Value);
 
-                case (int)MgPropertyType.Int64:
+                case MgPropertyType.Int64:
                     long int64Value;
                     if (!long.TryParse(Value.ToString(), out int64Value))
                     {
@@ -164,7 +164,7 @@ namespace CALVETIA.Core
                     }
                     return new MgInt64Property(Name, int64Value);
 
-                case (int)MgPropertyType.String:
+                case MgPropertyType.String:
                     // Strings are passed on without any check.
                     return new MgStringProperty(Name, Value.ToString());
 
