@@ -86,12 +86,12 @@ namespace GalveNix
         private void GetPropertiesFields()
         {
             MgByteReader rdr = mSiteUtilities.ResourceService.GetResourceContent(mLayer.LayerDefinition);
-            string a = rdr.ToString();
+            string xml = rdr.ToString();
             rdr.Dispose();
 
             //read the property mappings of the layer definition
             XmlDocument xd = new XmlDocument();
-            xd.LoadXml(a);
+            xd.LoadXml(xml);
             XmlNodeList xl = xd.GetElementsByTagName("PropertyMapping");
          
             foreach (XmlNode node in xl)
@@ -172,43 +172,43 @@ namespace GalveNix
 
                     if (!found || read.IsNull(item.Key))
                     {
-                        // A null of type 9 gets an empty string. Nulls of any other type keep
+                        // A null string gets an empty string. Nulls of any other type keep
                         // whatever value the property already had.
-                        if (propType == 9) { item.Value.Value = string.Empty; }
+                        if (propType == MgPropertyType.String) { item.Value.Value = string.Empty; }
                         continue;
                     }
 
                     switch (propType)
                     {
-                        case (int)MgPropertyType.Boolean:
-                            item.Value.LoadValue((bool)read.GetBoolean(item.Key));                           
+                        case MgPropertyType.Boolean:
+                            item.Value.LoadValue(read.GetBoolean(item.Key));                           
                             break;
 
-                        case (int)MgPropertyType.Byte:
-                            item.Value.LoadValue((byte)read.GetByte(item.Key));                            
+                        case MgPropertyType.Byte:
+                            item.Value.LoadValue(read.GetByte(item.Key));                            
                             break;
 
-                        case (int)MgPropertyType.Double:
-                            item.Value.LoadValue((double)read.GetDouble(item.Key));                            
+                        case MgPropertyType.Double:
+                            item.Value.LoadValue(read.GetDouble(item.Key));                            
                             break;
 
-                        case (int)MgPropertyType.Int16:
-                            item.Value.LoadValue((Int16)read.GetInt16(item.Key));                            
+                        case MgPropertyType.Int16:
+                            item.Value.LoadValue(read.GetInt16(item.Key));                            
                             break;
 
-                        case (int)MgPropertyType.Int32:
-                            item.Value.LoadValue((Int32)read.GetInt32(item.Key));                            
+                        case MgPropertyType.Int32:
+                            item.Value.LoadValue(read.GetInt32(item.Key));                            
                             break;
 
-                        case (int)MgPropertyType.Int64:
-                            item.Value.LoadValue((Int64)read.GetInt64(item.Key));
+                        case MgPropertyType.Int64:
+                            item.Value.LoadValue(read.GetInt64(item.Key));
                             break;
 
-                        case (int)MgPropertyType.Single:
-                            item.Value.LoadValue((Single)read.GetSingle(item.Key));
+                        case MgPropertyType.Single:
+                            item.Value.LoadValue(read.GetSingle(item.Key));
                             break;
 
-                        case (int)MgPropertyType.DateTime:
+                        case MgPropertyType.DateTime:
                             string date = "";
 
                             MgDateTime dt = read.GetDateTime(item.Key);
@@ -221,8 +221,7 @@ namespace GalveNix
                             item.Value.LoadValue(date);
                             break;
 
-                        case (int)MgPropertyType.String:
-                            string toRemove = read.GetString(item.Key);
+                        case MgPropertyType.String:
                             item.Value.LoadValue(read.GetString(item.Key));
                             // Values containing an anchor tag are treated as hyperlinks. They are
                             // dropped so they are neither edited nor written back.
@@ -256,7 +255,7 @@ namespace GalveNix
         private void GetAviableValues(string xmlSchema)
         {
             XmlDocument xd = new XmlDocument();
-            xd.LoadXml(xmlSchema.ToString());
+            xd.LoadXml(xmlSchema);
 
             XmlNamespaceManager xnm = new XmlNamespaceManager(xd.NameTable);
             xnm.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");

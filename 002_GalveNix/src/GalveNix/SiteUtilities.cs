@@ -42,8 +42,8 @@ namespace GalveNix
                     return new MgUserInformation(mUserName, mPassword);
                 else
                 {
-                    String username = HttpContext.Current.Session["SESSION"] as string;
-                    return new MgUserInformation(username);
+                    String sessionId = HttpContext.Current.Session["SESSION"] as string;
+                    return new MgUserInformation(sessionId);
                 }
             }
         }

@@ -97,16 +97,16 @@ namespace GalveNix.Controls
 		private void GetMaintenanceFeature()
 		{
 			//Go through all mgLayer collection and find the one starting with Maint_
-			string mLayer = string.Empty;
-			foreach (MgLayerBase lyr in ((MgMapBase)_helper.Map).GetLayers())
+			string maintenanceLayerName = string.Empty;
+			foreach (MgLayerBase lyr in _helper.Map.GetLayers())
 			{
 				if (lyr.GetName().StartsWith("Maint_"))
 				{
-					mLayer = lyr.GetName();
+					maintenanceLayerName = lyr.GetName();
 					break;
 				}
 			}
-			if (String.IsNullOrEmpty(mLayer))
+			if (String.IsNullOrEmpty(maintenanceLayerName))
 			{
 				ChangeMode(false);
 				return;
@@ -114,7 +114,7 @@ namespace GalveNix.Controls
 
             string _filter = String.Format("UID={0} AND FeatureSource='{1}'", _uid, _parentLayer.GetFeatureSourceId());
             
-            _feature = Feature.GetSingleFeature(_helper, _filter, mLayer);
+            _feature = Feature.GetSingleFeature(_helper, _filter, maintenanceLayerName);
             
             if (_feature == null || _feature.UID == 0)
 			{

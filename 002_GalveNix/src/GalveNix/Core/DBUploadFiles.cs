@@ -68,8 +68,8 @@ namespace GalveNix.Core
             using (var command = _conn.CreateCommand())
             {
                 command.CommandText = "SELECT Id FROM lkpFeatureSource WHERE FeatureSource = @FeatureSource";
-                SQLiteParameter pFeatureSourceId = new SQLiteParameter("@FeatureSource", featureSource);
-                command.Parameters.Add(pFeatureSourceId);
+                SQLiteParameter pFeatureSource = new SQLiteParameter("@FeatureSource", featureSource);
+                command.Parameters.Add(pFeatureSource);
                 using (SQLiteDataReader rdr = command.ExecuteReader())
                 {
                     if (rdr.Read())
@@ -87,8 +87,8 @@ namespace GalveNix.Core
             using (var command = _conn.CreateCommand())
             {
                 command.CommandText = "INSERT INTO lkpFeatureSource(FeatureSource) VALUES(@FeatureSource)";
-                SQLiteParameter pFeatureSourceId = new SQLiteParameter("@FeatureSource", featureSource);
-                command.Parameters.Add(pFeatureSourceId);
+                SQLiteParameter pFeatureSource = new SQLiteParameter("@FeatureSource", featureSource);
+                command.Parameters.Add(pFeatureSource);
                 command.ExecuteNonQuery();
 
                 // Recursion

@@ -425,7 +425,7 @@ namespace GalveNix.Core
 
         private void GetOrderValues()
         {
-            string propertyName = Layer.FeatureClassName.Split(':')[0];
+            string schemaName = Layer.FeatureClassName.Split(':')[0];
 
             string filterStatement = string.Format("FEAT_CLASS_NAME = '{0}'",
                                                               Layer.FeatureClassName.Split(':')[1]);
@@ -434,20 +434,20 @@ namespace GalveNix.Core
 
             featureOptions.SetFilter(filterStatement);
 
-            MgStringCollection classes = _helper.FeatureService.GetClasses(new MgResourceIdentifier(Layer.FeatureSourceId), propertyName);
+            MgStringCollection classes = _helper.FeatureService.GetClasses(new MgResourceIdentifier(Layer.FeatureSourceId), schemaName);
             // The order table is optional. Without a FIELDS_ORDER class in the schema, OrderId is
             // left unchanged.
-            if (classes.Contains(propertyName + ":" + "FIELDS_ORDER"))
+            if (classes.Contains(schemaName + ":" + "FIELDS_ORDER"))
             {
                 MgFeatureReader reader = _helper.FeatureService.SelectFeatures(new MgResourceIdentifier(Layer.FeatureSourceId), "FIELDS_ORDER", featureOptions);
 
                 while (reader.ReadNext())
                 {
-                    string id = reader.GetString("PROPERTY_NAME");
+                    string propertyName = reader.GetString("PROPERTY_NAME");
                     int order = reader.GetInt32("ORDER_ID");
-                    if (Properties.ContainsKey(id))
+                    if (Properties.ContainsKey(propertyName))
                     {
-                        Properties[id].OrderId = order;
+                        Properties[propertyName].OrderId = order;
                     }
                 }
             }

@@ -83,10 +83,10 @@ namespace GalveNix.Core {
             queryOptions.SetFilter(selection.GenerateFilter(mgLayer, mgLayer.FeatureClassName));
             MgFeatureReader sourceFeatures = helper.FeatureService.SelectFeatures(new MgResourceIdentifier(mgLayer.FeatureSourceId), mgLayer.FeatureClassName, queryOptions);
             sourceFeatures.ReadNext();
-            int val1 = (int)helper.GetFeaturePropertyValue(sourceFeatures, idField);
+            int uid = (int)helper.GetFeaturePropertyValue(sourceFeatures, idField);
             sourceFeatures.Close();
             sourceFeatures.Dispose();
-            return val1;
+            return uid;
 
         }
         #region Beware! in conjunction with register.aspx.cs

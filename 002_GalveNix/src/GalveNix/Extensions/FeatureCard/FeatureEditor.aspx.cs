@@ -104,18 +104,18 @@ namespace GalveNix.Extensions.FeatureCard
 
             if (!IsPostBack)
             {
-                if (((MgSelectionBase)_helper.Selection).GetLayers() == null)
+                if (_helper.Selection.GetLayers() == null)
                 {
                     return;
                 }
-                ViewState.Add("LayerName", ((MgSelectionBase)_helper.Selection).GetLayers().GetItem(0).GetName());
+                ViewState.Add("LayerName", _helper.Selection.GetLayers().GetItem(0).GetName());
             }
 
-            MgLayer layer = (MgLayer)((MgMapBase)_helper.Map).GetLayers().GetItem(ViewState["LayerName"].ToString());
+            MgLayer layer = (MgLayer)_helper.Map.GetLayers().GetItem(ViewState["LayerName"].ToString());
             if (!IsPostBack)
             {
                 //filter
-                string filter = ((MgSelectionBase)_helper.Selection).GenerateFilter(layer, ((MgLayerBase)layer).GetFeatureClassName());
+                string filter = _helper.Selection.GenerateFilter(layer, layer.GetFeatureClassName());
 
                 if (filter == "")
                 {
@@ -128,15 +128,15 @@ namespace GalveNix.Extensions.FeatureCard
             featureEditorControl.Filter = ViewState["Filter"].ToString();
 
             //query the map
-            Feature Feat;
+            Feature feature;
             try
             {
                 
-                Feat = Feature.GetSingleFeature(_helper, ViewState["Filter"].ToString(), ViewState["LayerName"].ToString(), (string)ViewState["UIDKEY"]);
+                feature = Feature.GetSingleFeature(_helper, ViewState["Filter"].ToString(), ViewState["LayerName"].ToString(), (string)ViewState["UIDKEY"]);
                 //fetch the feature
-                featureEditorControl.Activate(_helper, Feat);
+                featureEditorControl.Activate(_helper, feature);
                 FileUploadControl.Activate(_helper, null);
-                maintenanceControl.Activate(_helper, (string)ViewState["UIDKEY"], Feat.UID, layer);
+                maintenanceControl.Activate(_helper, (string)ViewState["UIDKEY"], feature.UID, layer);
 
                 FileUploadControl.Visible = true;
                 FileUploaderDisabled.Visible = false;
@@ -150,12 +150,12 @@ namespace GalveNix.Extensions.FeatureCard
 
 			lblLayerLegend.Text = featureEditorControl.LayerLegend;
 
-            MgLayerGroup serLay2 = layer.GetGroup();
+            MgLayerGroup layerGroup = layer.GetGroup();
             LayerLegend = layer.GetLegendLabel();
-            while (serLay2 != null)
+            while (layerGroup != null)
             {
-                LayerLegend = String.Format("{0} > {1}", serLay2.GetLegendLabel(), LayerLegend);
-                serLay2 = serLay2.GetGroup();
+                LayerLegend = String.Format("{0} > {1}", layerGroup.GetLegendLabel(), LayerLegend);
+                layerGroup = layerGroup.GetGroup();
             }
             lblLayerLegend.Text = LayerLegend;
         }

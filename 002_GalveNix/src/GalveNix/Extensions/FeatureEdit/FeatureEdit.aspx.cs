@@ -42,7 +42,7 @@ namespace GalveNix.Extensions.FeatureEdit
             base.OnInit(e);
 
             // Setup events
-            _FeatureCard.ModeChanging += new DetailsViewModeEventHandler(this._FeatureView_ModeChanging);
+            _FeatureCard.ModeChanging += new DetailsViewModeEventHandler(this._FeatureCard_ModeChanging);
             _FeatureCard.ItemUpdating += new DetailsViewUpdateEventHandler(this._FeatureCard_ItemUpdating);
             _FeatureCard.DataBound += new EventHandler(this._FeatureCard_DataBound);
         }
@@ -240,7 +240,7 @@ namespace GalveNix.Extensions.FeatureEdit
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void _FeatureView_ModeChanging(object sender, DetailsViewModeEventArgs e)
+        private void _FeatureCard_ModeChanging(object sender, DetailsViewModeEventArgs e)
         {
            
             DetailsView dv = (DetailsView)sender;
@@ -292,18 +292,18 @@ namespace GalveNix.Extensions.FeatureEdit
                             }
                             else if (cntrl.GetType() == typeof(DropDownList))
                             {
-                                DropDownList tb = (DropDownList)cntrl;
-                                fpCollection.PropertiesCollection[tb.ID].Value = tb.SelectedValue;
-                                dr[tb.ID] = tb.SelectedValue;
+                                DropDownList ddl = (DropDownList)cntrl;
+                                fpCollection.PropertiesCollection[ddl.ID].Value = ddl.SelectedValue;
+                                dr[ddl.ID] = ddl.SelectedValue;
                             
                             }
                             else if (cntrl.GetType() == typeof(CheckBox))
                             {
-                                CheckBox tb = (CheckBox)cntrl;
+                                CheckBox chk = (CheckBox)cntrl;
                                 // Check boxes store a bool, whereas text boxes and drop-downs
                                 // store strings.
-                                fpCollection.PropertiesCollection[tb.ID].Value =tb.Checked;
-                                dr[tb.ID] = tb.Checked;
+                                fpCollection.PropertiesCollection[chk.ID].Value =chk.Checked;
+                                dr[chk.ID] = chk.Checked;
 
                             }
 
@@ -354,24 +354,24 @@ namespace GalveNix.Extensions.FeatureEdit
                     }
                     else if (c.GetType() == typeof(Label))
                     {
-                        Label tb = c as Label;
+                        Label lbl = c as Label;
                         // We already have values from dt so lets put in inside lol
                         if (item.Value.Value!=null)
-                        tb.Text = HttpUtility.HtmlEncode(item.Value.Value.ToString());
+                        lbl.Text = HttpUtility.HtmlEncode(item.Value.Value.ToString());
                     }
                     else if (c.GetType() == typeof(CheckBox))
                     {
-                        CheckBox tb = c as CheckBox;
+                        CheckBox chk = c as CheckBox;
                         // bool.Parse throws unless the value's text is "True" or "False", ignoring
                         // case. A null value leaves the box unchecked.
-                        tb.Checked = item.Value.Value != null && bool.Parse(item.Value.Value.ToString());
+                        chk.Checked = item.Value.Value != null && bool.Parse(item.Value.Value.ToString());
                         //בשביל להציג אפל או אקס ליד התצוגה מקדימה
-                        Label check = (Label)_FeatureCard.FindControl("lbl_" + item.Key);
+                        Label checkLabel = (Label)_FeatureCard.FindControl("lbl_" + item.Key);
                         // The companion label "lbl_" + key is optional and is filled only when it
                         // exists.
-                        if (check!= null)
+                        if (checkLabel!= null)
                         {
-                            check.Text = (tb.Checked ? "(כן)" : "(לא)");
+                            checkLabel.Text = (chk.Checked ? "(כן)" : "(לא)");
                         }
 
 

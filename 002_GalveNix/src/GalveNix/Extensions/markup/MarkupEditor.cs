@@ -60,7 +60,7 @@ namespace GalveNix.Extensions.markup
         {
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             MgResourceIdentifier resId = new MgResourceIdentifier(libraryPath + GetMarkupName() + ".FeatureSource");
-            MgFeatureReader featureReader = (MgFeatureReader)_featureService.SelectFeatures(resId, "Markup", null);
+            MgFeatureReader featureReader = _featureService.SelectFeatures(resId, "Markup", null);
             while (featureReader.ReadNext())
             {
                 string key = featureReader.GetInt32("ID").ToString();
@@ -87,7 +87,7 @@ namespace GalveNix.Extensions.markup
 
             MgCoordinateSystemTransform toMapCSTransform = csFactory.GetTransform(mapCS, layerCS);
             
-            return toMapCSTransform; ;
+            return toMapCSTransform;
         }
 
         public void AddPoint()
@@ -196,13 +196,11 @@ namespace GalveNix.Extensions.markup
 
 
                     MgGeometryFactory geometryFactory = new MgGeometryFactory();
-                    MgGeometry buff = ((MgGeometry)geometryFactory.CreateMultiGeometry(geomColl)).Buffer(bufferMeters, csMeasure);
+                    MgGeometry buff = geometryFactory.CreateMultiGeometry(geomColl).Buffer(bufferMeters, csMeasure);
 
                     if (buff != null)
                     {
                         MgByteReader reader = agfRW.Write(buff);
-                        MgGeometryFactory geometryFactory1 = new MgGeometryFactory();
-                        MgAgfReaderWriter agfRW1 = new MgAgfReaderWriter();
 
                         MgPropertyCollection props = CreatePropertyCollection(reader);
                         InsertMarkupFeature(props);
