@@ -71,7 +71,7 @@ namespace GalveNix
 
             switch (PropertyType)
             {
-                case (int)MgPropertyType.Boolean:
+                case MgPropertyType.Boolean:
                     bool valB = false;
                     if (!bool.TryParse(Value.ToString(), out valB))
                     {
@@ -79,7 +79,7 @@ namespace GalveNix
                     }
                     property = new MgBooleanProperty(Name, valB);
                     break;
-                case (int)MgPropertyType.Byte:
+                case MgPropertyType.Byte:
                     byte valBT = 0;
                     if (!byte.TryParse(Value.ToString(), out valBT))
                     {
@@ -87,9 +87,9 @@ namespace GalveNix
                     }
                     property = new MgByteProperty(Name, valBT);
                     break;
-                case (int)MgPropertyType.Single:
+                case MgPropertyType.Single:
                     break;
-                case (int)MgPropertyType.Double:
+                case MgPropertyType.Double:
                     double valD = 0;
                     if (!double.TryParse(Value.ToString(), out valD))
                     {
@@ -97,7 +97,7 @@ namespace GalveNix
                     }
                     property = new MgDoubleProperty(Name, valD);
                     break;
-                case (int)MgPropertyType.Int16:
+                case MgPropertyType.Int16:
                     short valI16 = 0;
                     if (!short.TryParse(Value.ToString(), out valI16))
                     {
@@ -105,7 +105,7 @@ namespace GalveNix
                     }
                     property = new MgInt16Property(Name, valI16);
                     break;
-                case (int)MgPropertyType.Int32:
+                case MgPropertyType.Int32:
                     int valI32 = 0;
                     if (!int.TryParse(Value.ToString(), out valI32))
                     {
@@ -113,7 +113,7 @@ namespace GalveNix
                     }
                     property = new MgInt32Property(Name, valI32);
                     break;
-                case (int)MgPropertyType.Int64:
+                case MgPropertyType.Int64:
                     Int64 valI64 = 0;
                     if (!Int64.TryParse(Value.ToString(), out valI64))
                     {
@@ -121,16 +121,16 @@ namespace GalveNix
                     }
                     property = new MgInt64Property(Name, valI64);
                     break;
-                case (int)MgPropertyType.DateTime:
+                case MgPropertyType.DateTime:
                     //now fake the date a little bit
                     MgDateTime mgDateTime = new MgDateTime();
                     if (Alias == "תאריך עדכון" || Alias == "עדכון אחרון")
                     {
                         Value = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     }
-                    string[] d = Value.ToString().Split(new char[] {'/'});
+                    string[] dateParts = Value.ToString().Split(new char[] {'/'});
                     short dayI16, monthI16, yearI16;
-                    if (d.Length < 3 || !short.TryParse(d[0], out dayI16) || !short.TryParse(d[1], out monthI16) || !short.TryParse(d[2], out yearI16))
+                    if (dateParts.Length < 3 || !short.TryParse(dateParts[0], out dayI16) || !short.TryParse(dateParts[1], out monthI16) || !short.TryParse(dateParts[2], out yearI16))
                     {
                         throw new InvalidOperationException(string.Format("<b>{0}</b> פורמת תאריך שגוי", Alias));
                     }
@@ -139,14 +139,14 @@ namespace GalveNix
                     mgDateTime.Year = yearI16;
                     property = new MgDateTimeProperty(Name, mgDateTime);
                     break; 
-                case (int)MgPropertyType.String:
+                case MgPropertyType.String:
                     string valString = "";
                     valString = Value.ToString();
                     property = new MgStringProperty(Name, valString);
                     break;
-                case (int)MgPropertyType.Blob:
-                case (int)MgPropertyType.Geometry:
-                case (int)MgPropertyType.Raster:
+                case MgPropertyType.Blob:
+                case MgPropertyType.Geometry:
+                case MgPropertyType.Raster:
                 default:
                      break;
             }

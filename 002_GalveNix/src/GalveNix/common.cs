@@ -289,18 +289,18 @@ namespace GalveNix
       {
         if (strUserAgent.IndexOf("Windows") != -1)
         {
-          return 0;
+          return (int)Extensions.markup.ClientOS.Windows;
         }
         else if (strUserAgent.IndexOf("Macintosh") != -1)
         {
-          return 1;
+          return (int)Extensions.markup.ClientOS.Macintosh;
         }
         else
         {
-          return 2;
+          return (int)Extensions.markup.ClientOS.Other;
         }
       }
-      return 0;       
+      return (int)Extensions.markup.ClientOS.Windows;       
     }
 
     /** 

@@ -117,14 +117,13 @@ namespace GalveNix
 			MgUserInformation userInfo = new MgUserInformation(sessionId);
 			MgSiteConnection siteConnection = new MgSiteConnection();
 			siteConnection.Open(userInfo);
-			MgResourceService resourceService = (MgResourceService)siteConnection.CreateService((int)MgServiceType.ResourceService);
+			MgResourceService resourceService = (MgResourceService)siteConnection.CreateService(MgServiceType.ResourceService);
 			MgMap map = new MgMap();
             map.Open(resourceService, mapName);
 			MgLayerCollection mapLayers = map.GetLayers();	
 	
 			//loop through layers
 			int numLayers = mapLayers.Count;
-			String zText = "";
 
 			for (int i = 0; i < numLayers; i++)
 			{

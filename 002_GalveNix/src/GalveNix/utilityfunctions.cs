@@ -82,37 +82,37 @@ namespace GalveNix{
             int type = featureReader.GetPropertyType(propName);
             switch (type)
             {
-                case (int)MgPropertyType.Boolean:
+                case MgPropertyType.Boolean:
                     propValue = featureReader.GetBoolean(propName).ToString();
                     break;
-                case (int)MgPropertyType.Byte:
+                case MgPropertyType.Byte:
                     propValue = featureReader.GetByte(propName).ToString();
                     break;
-                case (int)MgPropertyType.Single:
+                case MgPropertyType.Single:
                     propValue = featureReader.GetSingle(propName).ToString();
                     break;
-                case (int)MgPropertyType.Double:
+                case MgPropertyType.Double:
                     propValue = featureReader.GetDouble(propName).ToString();
                     break;
-                case (int)MgPropertyType.Int16:
+                case MgPropertyType.Int16:
                     propValue = featureReader.GetInt16(propName).ToString();
                     break;
-                case (int)MgPropertyType.Int32:
+                case MgPropertyType.Int32:
                     propValue = featureReader.GetInt32(propName).ToString();
                     break;
-                case (int)MgPropertyType.Int64:
+                case MgPropertyType.Int64:
                     propValue = featureReader.GetInt64(propName).ToString();
                     break;
-                case (int)MgPropertyType.String:
+                case MgPropertyType.String:
                     propValue = featureReader.GetString(propName);
                     break;
-                case (int)MgPropertyType.Null:
-                case (int)MgPropertyType.DateTime:
-                case (int)MgPropertyType.Blob:
-                case (int)MgPropertyType.Clob:
-                case (int)MgPropertyType.Feature:
-                case (int)MgPropertyType.Geometry:
-                case (int)MgPropertyType.Raster:
+                case MgPropertyType.Null:
+                case MgPropertyType.DateTime:
+                case MgPropertyType.Blob:
+                case MgPropertyType.Clob:
+                case MgPropertyType.Feature:
+                case MgPropertyType.Geometry:
+                case MgPropertyType.Raster:
                     propValue = "[unsupported data type]";
                     break;
             }
@@ -151,8 +151,8 @@ namespace GalveNix{
                 read = byteReader.Read(buffer, 1024);
             }
             response.ContentType = byteReader.GetMimeType();
-            Byte[] currentFeature = memStream.ToArray();
-            response.OutputStream.Write(currentFeature, 0, currentFeature.Length);
+            Byte[] bytes = memStream.ToArray();
+            response.OutputStream.Write(bytes, 0, bytes.Length);
         }
 
 	}

@@ -80,7 +80,7 @@ namespace GalveNix.Controls
 
                             // DateTime.MinValue renders as 01/01/0001; it stands for "no date" and
                             // is shown as an empty box.
-                            if (kvp.Value.PropertyType == (int)MgPropertyType.DateTime)
+                            if (kvp.Value.PropertyType == MgPropertyType.DateTime)
                             {
                                 // Ugly fix ot the date issue
                                 if (textBox.Text.StartsWith("01/01/0001"))
@@ -186,7 +186,7 @@ namespace GalveNix.Controls
             ForceRefresh();
         }
 
-        protected void _FeatureView_ModeChanging(object sender, DetailsViewModeEventArgs e)
+        protected void _FeatureCard_ModeChanging(object sender, DetailsViewModeEventArgs e)
         {
             var view = (DetailsView)sender;
             view.ChangeMode(e.NewMode);
@@ -268,7 +268,7 @@ namespace GalveNix.Controls
             base.OnInit(e);
             // Handlers are attached in OnInit so they are in place before postback events are
             // raised.
-            this._FeatureCard.ModeChanging += this._FeatureView_ModeChanging;
+            this._FeatureCard.ModeChanging += this._FeatureCard_ModeChanging;
             this._FeatureCard.ItemUpdating += this._FeatureCard_ItemUpdating;
             this._FeatureCard.DataBound += this._FeatureCard_DataBound;
         }

@@ -92,7 +92,7 @@ namespace WebUI.Controls
             }
             switch (p.PropertyType)
             {
-                case 1:
+                case OSGeo.MapGuide.MgPropertyType.Boolean:
                     cb = new CheckBox() { ID = p.Name };
                     // A missing value counts as unchecked and is written back into p.Value. Any
                     // other value must parse as a boolean, or bool.Parse throws.
@@ -103,7 +103,7 @@ namespace WebUI.Controls
                     cb.Checked = bool.Parse(p.Value.ToString());
                     this.controls.Add(cb);
                     break;
-                case 3:
+                case OSGeo.MapGuide.MgPropertyType.DateTime:
                     txtValue = new TextBox() { ID = p.Name, ToolTip = "dd/MM/yyyy" };
                     if (p.Value != null)
                         txtValue.Text = p.DisplayedValue;

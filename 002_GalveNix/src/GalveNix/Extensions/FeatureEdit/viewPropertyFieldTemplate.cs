@@ -11,13 +11,13 @@ namespace GalveNix.Extensions.FeatureEdit
         private List<Control> controls = new List<Control>();
 
         /// <summary>
-        /// PropertyType 1 is shown as a disabled checkbox with a yes/no label; its Value must parse
+        /// A Boolean PropertyType is shown as a disabled checkbox with a yes/no label; its Value must parse
         /// as "True" or "False", and a null is unchecked.
         /// </summary>
         public viewPropertyFieldTemplate(FeatProperty p)
         {
             //if its a checkbox create accordingly
-            if (p.PropertyType == 1)
+            if (p.PropertyType == OSGeo.MapGuide.MgPropertyType.Boolean)
             {
                 var chk = new CheckBox();
                 chk.ID = p.Name;

@@ -87,7 +87,7 @@ namespace GalveNix.Extensions.markup
             clsProps.Add(projProp);
 
             /* Geometry */
-            MgGeometricPropertyDefinition geomProp = CreateGeometryProperty((int)(MgFeatureGeometricType.Point | MgFeatureGeometricType.Curve | MgFeatureGeometricType.Surface));
+            MgGeometricPropertyDefinition geomProp = CreateGeometryProperty(MgFeatureGeometricType.Point | MgFeatureGeometricType.Curve | MgFeatureGeometricType.Surface);
             clsProps.Add(geomProp);
 
             MgPropertyDefinitionCollection idProps = clsDef.GetIdentityProperties();

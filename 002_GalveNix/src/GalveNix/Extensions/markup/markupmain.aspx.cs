@@ -74,24 +74,24 @@ namespace GalveNix.Extensions.markup
                     switch (commandType)
                     {
                         // Edit is accepted but does nothing here.
-                        case (int) MarkupCommand.Edit : 
+                        case MarkupCommand.Edit : 
                             break;
 
                          // refreshMap tells the client page to reload the map after markup layers
                          // change.
-                         case (int) MarkupCommand.Create : 
+                         case MarkupCommand.Create : 
                             markupManager.CreateMarkup(_sesseion, _mapName); 
                              //props will get refreshed since a new markup has been created
                             //through javascript it will refresh the props
                             refreshMap = true; 
                          break;
-                        case (int) MarkupCommand.Open : 
+                        case MarkupCommand.Open : 
                             markupManager.OpenMarkup(); 
                              //props will gets refreshed since a new markup has been opened
                             //through javascript it will refresh the props
                             refreshMap = true; 
                          break;
-                        case (int) MarkupCommand.Delete : 
+                        case MarkupCommand.Delete : 
                             // When deletion fails, an inline error box is shown instead of
                             // throwing.
                             if (!markupManager.DeleteMarkup())
@@ -101,7 +101,7 @@ namespace GalveNix.Extensions.markup
                             }
                             break;
 
-                        case  (int) MarkupCommand.Close : 
+                        case  MarkupCommand.Close : 
                             //props will get refreshed since a markup has been closed it will resize the markups found list 
                             //through javascript it will refresh the props
 
